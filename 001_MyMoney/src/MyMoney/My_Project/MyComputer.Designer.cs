@@ -1,0 +1,16 @@
+#pragma warning disable 1591
+
+namespace fennevia.AFM.Utilities.My {
+    
+    
+    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("MyTemplate", "10.0.0.0")]
+    [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Never)]
+    internal class MyComputer : global::Microsoft.VisualBasic.Devices.Computer {
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Never)]
+        [global::System.Diagnostics.DebuggerHiddenAttribute()]
+        public MyComputer() {
+        }
+    }
+}
+
+#pragma warning restore 1591

@@ -1,0 +1,8 @@
+namespace fennevia.AFM.ServerAdmin
+{
+    public enum RegistrationMode
+    {
+        AddNewCode,
+        RenewExistingCode
+    }
+}

@@ -1,0 +1,10 @@
+namespace fennevia.AFM.Shared
+{
+	public enum AggregateDateRangeOffset
+	{
+		None,
+		This,
+		Last,
+		Previous
+	}
+}

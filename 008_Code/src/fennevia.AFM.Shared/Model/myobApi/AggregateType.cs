@@ -1,0 +1,13 @@
+namespace fennevia.AFM.Shared
+{
+	public enum AggregateType
+	{
+		None,
+		Last,
+		First,
+		Sum,
+		Average,
+		Min,
+		Max
+	}
+}

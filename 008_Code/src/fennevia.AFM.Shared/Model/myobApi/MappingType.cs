@@ -1,0 +1,10 @@
+namespace fennevia.AFM.Shared
+{
+	public enum MappingType
+	{
+		CompanyFromMyob,
+		CompanyToMyob,
+		IndividualFromMyob,
+		IndividualToMyob
+	}
+}

@@ -1,0 +1,8 @@
+namespace fennevia.AFM.Shared
+{
+	public enum MyobDesignationType
+	{
+		Company,
+		Individual
+	}
+}

@@ -1,0 +1,10 @@
+namespace fennevia.AFM.Shared
+{
+	public enum MyobSaleStatus
+	{
+		Quote,
+		Order,
+		Invoice,
+		Closed
+	}
+}

@@ -1,0 +1,11 @@
+namespace fennevia.AFM.Shared
+{
+	public enum MyobSaleType
+	{
+		Item,
+		Professional,
+		Service,
+		TimeBilling,
+		Miscellaneous
+	}
+}
