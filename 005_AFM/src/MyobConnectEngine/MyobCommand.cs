@@ -51,7 +51,7 @@ namespace fennevia.AFM.Myob
                 MyobCard myobCard = BuildCardFromDataTable(dt);
                 if (myobCard != null)
                 {
-                    myobCard.CardType = MyobCardType.Customer;
+                    myobCard.CardType = MyobCardType.CustomerCard;
                 }
 
                 return myobCard;
@@ -124,7 +124,7 @@ namespace fennevia.AFM.Myob
                 MyobCard card = BuildCardFromDataTable(dt);
                 if (card != null)
                 {
-                    card.CardType = MyobCardType.Customer;
+                    card.CardType = MyobCardType.CustomerCard;
                     return card;
                 }
                 else
@@ -175,7 +175,7 @@ namespace fennevia.AFM.Myob
                 MyobCard myobCard = BuildCardFromDataTable(dt);
                 if (myobCard != null)
                 {
-                    myobCard.CardType = MyobCardType.Supplier;
+                    myobCard.CardType = MyobCardType.SupplierCard;
                 }
 
                 return myobCard;
@@ -250,7 +250,7 @@ namespace fennevia.AFM.Myob
                 MyobCard card = BuildCardFromDataTable(dt);
                 if (card != null)
                 {
-                    card.CardType = MyobCardType.Supplier;
+                    card.CardType = MyobCardType.SupplierCard;
                     return card;
                 }
                 else
@@ -439,7 +439,7 @@ namespace fennevia.AFM.Myob
         {
             try
             {
-                if (myobCard.CardType == MyobCardType.Supplier)
+                if (myobCard.CardType == MyobCardType.SupplierCard)
                 {
                     return LoadSupplierCardByDetails(myobCard);
                 }
@@ -450,7 +450,7 @@ namespace fennevia.AFM.Myob
             }
             catch (Exception ex)
             {
-                if (myobCard.CardType == MyobCardType.Supplier)
+                if (myobCard.CardType == MyobCardType.SupplierCard)
                 {
                     throw new Exception("Failed to load the existing supplier card from MYOB", ex);
                 }
@@ -478,7 +478,7 @@ namespace fennevia.AFM.Myob
                 {
                     try
                     {
-                        if (myobCard.CardType == MyobCardType.Supplier)
+                        if (myobCard.CardType == MyobCardType.SupplierCard)
                         {
                             myobCardFromDB = LoadSupplierCardByRecordID(myobCard.CardRecordID);
                         }
@@ -489,7 +489,7 @@ namespace fennevia.AFM.Myob
                     }
                     catch (Exception ex)
                     {
-                        if (myobCard.CardType == MyobCardType.Supplier)
+                        if (myobCard.CardType == MyobCardType.SupplierCard)
                         {
                             throw new Exception("Failed to load the existing supplier card from MYOB", ex);
                         }
@@ -565,7 +565,7 @@ namespace fennevia.AFM.Myob
 
                 string sql = null;
 
-                if (myobCard.CardType == MyobCardType.Supplier)
+                if (myobCard.CardType == MyobCardType.SupplierCard)
                 {
                     sql = String.Format("INSERT INTO Import_Supplier_Cards({0}) VALUES({1});", columns, values);
                 }
@@ -606,7 +606,7 @@ namespace fennevia.AFM.Myob
                     connectionIdentifier = GetNewReadOnlyConnection();
 
                     string sqlOne;
-                    if (myobCard.CardType == MyobCardType.Supplier)
+                    if (myobCard.CardType == MyobCardType.SupplierCard)
                     {
                         sqlOne = String.Format("SELECT CardRecordID FROM Suppliers WHERE LastName='{0}' AND FirstName='{1}';", myobCard.CoLastName.Replace("'", "''"), myobCard.FirstName.Replace("'", "''"));
                     }
@@ -1005,7 +1005,7 @@ namespace fennevia.AFM.Myob
                     case fennevia.AFM.Shared.AggregateType.Last:
                         aggregate = "TOP 1 {0}";
                         break;
-                    case fennevia.AFM.Shared.AggregateType.Total:
+                    case fennevia.AFM.Shared.AggregateType.Sum:
                         aggregate = "Sum({0})";
                         break;
                     case fennevia.AFM.Shared.AggregateType.Average:
@@ -1057,7 +1057,7 @@ namespace fennevia.AFM.Myob
                     var dataObj = dt.Rows[0][0];
                     var strData = dataObj.ToString();
 
-                    if (mapping.ActDestFieldDataType == fennevia.AFM.Shared.ActFieldDataType.Decimal)
+                    if (mapping.ActDestFieldDataType == fennevia.AFM.Shared.ActFieldDataType.Currency)
                     {
                         return decimal.Parse(strData);
                     }
@@ -1065,7 +1065,7 @@ namespace fennevia.AFM.Myob
                     {
                         return (DateTime)dataObj;
                     }
-                    else if (mapping.ActDestFieldDataType == fennevia.AFM.Shared.ActFieldDataType.Int)
+                    else if (mapping.ActDestFieldDataType == fennevia.AFM.Shared.ActFieldDataType.Number)
                     {
                         return int.Parse(strData);
                     }

@@ -73,7 +73,7 @@ namespace fennevia.AFM.Myob
                             sale.SaleLines = GetItemSaleLines(saleLines);
                             break;
                         }
-                    case MyobSaleType.Misc:
+                    case MyobSaleType.Miscellaneous:
                         {
                             sale.SaleLines = GetMiscSaleLines(saleLines);
                             break;
@@ -350,7 +350,7 @@ namespace fennevia.AFM.Myob
                         {
                             return GetTimeBillingInsertSQL(sale);
                         }
-                    case MyobSaleType.Misc:
+                    case MyobSaleType.Miscellaneous:
                         {
                             return GetMiscInsertSQL(sale);
                         }

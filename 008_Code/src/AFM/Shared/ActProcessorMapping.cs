@@ -321,7 +321,6 @@ namespace fennevia.AFM.Shared
 
             switch (this.AggregateDateRangeType)
             {
-                case AggregateDateRangeType.None:
                 case AggregateDateRangeType.All:
                 default:
                     //Do nothing, out params are null...

@@ -55,7 +55,7 @@ namespace fennevia.AFM.Myob
         {
             try
             {
-                List<DataRow> saleLineRows = this.GetRowsUsingID(saleID, colName: "SaleID");
+                List<DataRow> saleLineRows = this.GetRowsUsingID(saleID, idFieldName: "SaleID");
 
                 List<MyobCacheSaleLine> saleLines = new List<MyobCacheSaleLine>();
                 foreach (DataRow saleLineRow in saleLineRows)
@@ -79,7 +79,7 @@ namespace fennevia.AFM.Myob
         {
             try
             {
-                List<DataRow> saleLineRows = this.GetRowsUsingID(saleID, colName: "SaleID");
+                List<DataRow> saleLineRows = this.GetRowsUsingID(saleID, idFieldName: "SaleID");
 
                 List<MyobCacheJob> jobs = new List<MyobCacheJob>();
                 foreach (DataRow saleLineRow in saleLineRows)
@@ -127,7 +127,7 @@ namespace fennevia.AFM.Myob
                 
                 if (dataTable != null && dataTable.Rows != null && dataTable.Rows.Count > 0)
                 {
-                    List<DataRow> rowsToUpdate = this.GetRowsUsingID(cardRecordID, colName: "CardRecordID");
+                    List<DataRow> rowsToUpdate = this.GetRowsUsingID(cardRecordID, idFieldName: "CardRecordID");
                     if (rowsToUpdate != null)
                     {
                         foreach (DataRow rowToUpdate in rowsToUpdate)

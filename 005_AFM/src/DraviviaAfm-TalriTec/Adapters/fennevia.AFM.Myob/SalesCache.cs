@@ -115,7 +115,7 @@ namespace fennevia.AFM.Myob
 
                 DateTime? startDate = null;
                 DateTime? endDate = null;
-                mapping.GetDateRange(ref startDate, ref endDate);
+                mapping.GetDateRange(out startDate, out endDate);
 
                 //get correct range of data to process
                 if (!startDate.HasValue && !endDate.HasValue)
@@ -157,7 +157,7 @@ namespace fennevia.AFM.Myob
                 }
                 else if (mapping.AggregateType == AggregateType.Max)
                 {
-                    if ((mapping.ActDestFieldDataType == ActFieldDataType.DateField) || (mapping.ActDestFieldDataType == ActFieldDataType.DateTimeField))
+                    if ((mapping.ActDestFieldDataType == ActFieldDataType.Date) || (mapping.ActDestFieldDataType == ActFieldDataType.DateTime))
                     {
                         returnValue = invoices.OrderByDescending(sale => sale[mapping.MyobSourceFieldName]).Select(sale => sale["Date"]).FirstOrDefault();
                     }
@@ -178,7 +178,7 @@ namespace fennevia.AFM.Myob
                         returnValue = invoices.OrderBy(sale => sale["Date"]).Select(sale => sale[mapping.MyobSourceFieldName]).FirstOrDefault();
                     }
                 }
-                else if (mapping.AggregateType == AggregateType.Latest)
+                else if (mapping.AggregateType == AggregateType.Last)
                 {
                     returnValue = invoices.OrderByDescending(sale => sale["Date"]).Select(sale => sale[mapping.MyobSourceFieldName]).FirstOrDefault();
                 }
@@ -194,7 +194,7 @@ namespace fennevia.AFM.Myob
                 }
                 switch (mapping.ActDestFieldDataType)
                 {
-                    case ActFieldDataType.NumberField:
+                    case ActFieldDataType.Number:
                         {
                             if (returnValue == null)
                                 return null;
@@ -208,7 +208,7 @@ namespace fennevia.AFM.Myob
                             }
                             throw new Exception(string.Format("Could not convert the result into an integer: '{0}'", sValue));
                         }
-                    case ActFieldDataType.MoneyField:
+                    case ActFieldDataType.Currency:
                         {
                             //parse the result into a decimal
                             if (returnValue == null)
@@ -224,11 +224,11 @@ namespace fennevia.AFM.Myob
                             }
                             throw new Exception(string.Format("Could not convert the result into a decimal: '{0}'", sValue));
                         }
-                    case ActFieldDataType.TextField:
+                    case ActFieldDataType.Character:
                         {
                             return sValue;
                         }
-                    case ActFieldDataType.DateField:
+                    case ActFieldDataType.Date:
                         {
                             if (returnValue == null)
                                 return null;
@@ -243,7 +243,7 @@ namespace fennevia.AFM.Myob
                             }
                             throw new Exception(string.Format("Could not convert the result into a date: '{0}'", sValue));
                         }
-                    case ActFieldDataType.DateTimeField:
+                    case ActFieldDataType.DateTime:
                         {
                             if (returnValue == null)
                                 return null;
