@@ -582,6 +582,7 @@ namespace fennevia.AFM.ServerAdmin
                 this.MaximumConnections = ConfigHelper.MaximumConnections;
                 this.MaximumSalesToSend = ConfigHelper.MaximumSalesToSend;
                 this.MaximumPurchasesToSend = ConfigHelper.MaximumPurchasesToSend;
+                this.EncryptedLinkPassword = ConfigHelper.EncryptedLinkPassword;
                 this.ServerName = ConfigHelper.ServerName;
                 this.ServerPort = ConfigHelper.ServerPort;
                 this.RefreshInterval = ConfigHelper.RefreshInterval.ToString();

@@ -88,9 +88,9 @@ namespace fennevia.AFM.ServerAdmin
                     MyobSourceTableName = "Sales",
                     MyobSourceFieldName = "TotalInvoiced",
                     AggregateType = AggregateType.Sum,
-                    AggregateDateRangeType = AggregateDateRangeType.None,
+                    AggregateDateRangeType = AggregateDateRangeType.All,
                     ActDestFieldName = "MYOB Total Sales",
-                    ActDestFieldDataType = ActFieldDataType.Double
+                    ActDestFieldDataType = ActFieldDataType.Currency
                 }
                 );
 
@@ -105,7 +105,7 @@ namespace fennevia.AFM.ServerAdmin
                     AggregateDateRangeType = AggregateDateRangeType.Month,
                     AggregateDateRangeOffset = AggregateDateRangeOffset.This,
                     ActDestFieldName = "MYOB Sales this month",
-                    ActDestFieldDataType = ActFieldDataType.Double
+                    ActDestFieldDataType = ActFieldDataType.Currency
                 }
                 );
 
@@ -120,7 +120,7 @@ namespace fennevia.AFM.ServerAdmin
                     AggregateDateRangeType = AggregateDateRangeType.Month,
                     AggregateDateRangeOffset = AggregateDateRangeOffset.Last,
                     ActDestFieldName = "MYOB Sales last month",
-                    ActDestFieldDataType = ActFieldDataType.Double
+                    ActDestFieldDataType = ActFieldDataType.Currency
                 }
                 );
 
@@ -135,7 +135,7 @@ namespace fennevia.AFM.ServerAdmin
                     AggregateDateRangeType = AggregateDateRangeType.Month,
                     AggregateDateRangeOffset = AggregateDateRangeOffset.Previous,
                     ActDestFieldName = "MYOB Sales prev month",
-                    ActDestFieldDataType = ActFieldDataType.Double
+                    ActDestFieldDataType = ActFieldDataType.Currency
                 }
                 );
 
@@ -147,10 +147,10 @@ namespace fennevia.AFM.ServerAdmin
                     MyobSourceTableName = "Sales",
                     MyobSourceFieldName = "TotalInvoiced",
                     AggregateType = AggregateType.Sum,
-                    AggregateDateRangeType = AggregateDateRangeType.FinancialQuarter,
+                    AggregateDateRangeType = AggregateDateRangeType.Quarter,
                     AggregateDateRangeOffset = AggregateDateRangeOffset.This,
                     ActDestFieldName = "MYOB Sales this quarter",
-                    ActDestFieldDataType = ActFieldDataType.Double
+                    ActDestFieldDataType = ActFieldDataType.Currency
                 }
                 );
 
@@ -162,10 +162,10 @@ namespace fennevia.AFM.ServerAdmin
                     MyobSourceTableName = "Sales",
                     MyobSourceFieldName = "TotalInvoiced",
                     AggregateType = AggregateType.Sum,
-                    AggregateDateRangeType = AggregateDateRangeType.FinancialQuarter,
+                    AggregateDateRangeType = AggregateDateRangeType.Quarter,
                     AggregateDateRangeOffset = AggregateDateRangeOffset.Last,
                     ActDestFieldName = "MYOB Sales last quarter",
-                    ActDestFieldDataType = ActFieldDataType.Double
+                    ActDestFieldDataType = ActFieldDataType.Currency
                 }
                 );
 
@@ -177,10 +177,10 @@ namespace fennevia.AFM.ServerAdmin
                     MyobSourceTableName = "Sales",
                     MyobSourceFieldName = "TotalInvoiced",
                     AggregateType = AggregateType.Sum,
-                    AggregateDateRangeType = AggregateDateRangeType.FinancialQuarter,
+                    AggregateDateRangeType = AggregateDateRangeType.Quarter,
                     AggregateDateRangeOffset = AggregateDateRangeOffset.Previous,
                     ActDestFieldName = "MYOB Sales prev quarter",
-                    ActDestFieldDataType = ActFieldDataType.Double
+                    ActDestFieldDataType = ActFieldDataType.Currency
                 }
                 );
 
@@ -195,7 +195,7 @@ namespace fennevia.AFM.ServerAdmin
                     AggregateDateRangeType = AggregateDateRangeType.Year,
                     AggregateDateRangeOffset = AggregateDateRangeOffset.This,
                     ActDestFieldName = "MYOB Sales this FY",
-                    ActDestFieldDataType = ActFieldDataType.Double
+                    ActDestFieldDataType = ActFieldDataType.Currency
                 }
                 );
 
@@ -210,7 +210,7 @@ namespace fennevia.AFM.ServerAdmin
                     AggregateDateRangeType = AggregateDateRangeType.Year,
                     AggregateDateRangeOffset = AggregateDateRangeOffset.Last,
                     ActDestFieldName = "MYOB Sales last FY",
-                    ActDestFieldDataType = ActFieldDataType.Double
+                    ActDestFieldDataType = ActFieldDataType.Currency
                 }
                 );
 
@@ -225,7 +225,7 @@ namespace fennevia.AFM.ServerAdmin
                     AggregateDateRangeType = AggregateDateRangeType.Year,
                     AggregateDateRangeOffset = AggregateDateRangeOffset.Previous,
                     ActDestFieldName = "MYOB Sales prev FY",
-                    ActDestFieldDataType = ActFieldDataType.Double
+                    ActDestFieldDataType = ActFieldDataType.Currency
                 }
                 );
 
@@ -236,10 +236,10 @@ namespace fennevia.AFM.ServerAdmin
                     DisplayName = "Highest Sale Amount",
                     MyobSourceTableName = "Sales",
                     MyobSourceFieldName = "TotalInvoiced",
-                    AggregateType = AggregateType.Highest,
-                    AggregateDateRangeType = AggregateDateRangeType.None,
+                    AggregateType = AggregateType.Max,
+                    AggregateDateRangeType = AggregateDateRangeType.All,
                     ActDestFieldName = "MYOB Highest Sale Amount",
-                    ActDestFieldDataType = ActFieldDataType.Double
+                    ActDestFieldDataType = ActFieldDataType.Currency
                 }
                 );
 
@@ -251,9 +251,9 @@ namespace fennevia.AFM.ServerAdmin
                     MyobSourceTableName = "Sales",
                     MyobSourceFieldName = "TotalInvoiced",
                     AggregateType = AggregateType.Last,
-                    AggregateDateRangeType = AggregateDateRangeType.None,
+                    AggregateDateRangeType = AggregateDateRangeType.All,
                     ActDestFieldName = "MYOB Last Sale Amount",
-                    ActDestFieldDataType = ActFieldDataType.Double
+                    ActDestFieldDataType = ActFieldDataType.Currency
                 }
                 );
 
@@ -268,7 +268,7 @@ namespace fennevia.AFM.ServerAdmin
                     AggregateDateRangeType = AggregateDateRangeType.Month,
                     AggregateDateRangeOffset = AggregateDateRangeOffset.This,
                     ActDestFieldName = "MYOB Paid this month",
-                    ActDestFieldDataType = ActFieldDataType.Double
+                    ActDestFieldDataType = ActFieldDataType.Currency
                 }
                 );
 
@@ -283,7 +283,7 @@ namespace fennevia.AFM.ServerAdmin
                     AggregateDateRangeType = AggregateDateRangeType.Month,
                     AggregateDateRangeOffset = AggregateDateRangeOffset.Last,
                     ActDestFieldName = "MYOB Paid last month",
-                    ActDestFieldDataType = ActFieldDataType.Double
+                    ActDestFieldDataType = ActFieldDataType.Currency
                 }
                 );
 
@@ -298,7 +298,7 @@ namespace fennevia.AFM.ServerAdmin
                     AggregateDateRangeType = AggregateDateRangeType.Days0To30,
                     AggregateDateRangeOffset = AggregateDateRangeOffset.None,
                     ActDestFieldName = "MYOB Outstanding 0 to 30",
-                    ActDestFieldDataType = ActFieldDataType.Double
+                    ActDestFieldDataType = ActFieldDataType.Currency
                 }
                 );
 
@@ -313,7 +313,7 @@ namespace fennevia.AFM.ServerAdmin
                     AggregateDateRangeType = AggregateDateRangeType.Days31To60,
                     AggregateDateRangeOffset = AggregateDateRangeOffset.None,
                     ActDestFieldName = "MYOB Outstanding 31 to 60",
-                    ActDestFieldDataType = ActFieldDataType.Double
+                    ActDestFieldDataType = ActFieldDataType.Currency
                 }
                 );
 
@@ -328,7 +328,7 @@ namespace fennevia.AFM.ServerAdmin
                     AggregateDateRangeType = AggregateDateRangeType.Days61To90,
                     AggregateDateRangeOffset = AggregateDateRangeOffset.None,
                     ActDestFieldName = "MYOB Outstanding 61 to 90",
-                    ActDestFieldDataType = ActFieldDataType.Double
+                    ActDestFieldDataType = ActFieldDataType.Currency
                 }
                 );
 
@@ -343,7 +343,7 @@ namespace fennevia.AFM.ServerAdmin
                     AggregateDateRangeType = AggregateDateRangeType.DaysOver90,
                     AggregateDateRangeOffset = AggregateDateRangeOffset.None,
                     ActDestFieldName = "MYOB Outstanding over 90",
-                    ActDestFieldDataType = ActFieldDataType.Double
+                    ActDestFieldDataType = ActFieldDataType.Currency
                 }
                 );
 
@@ -355,10 +355,10 @@ namespace fennevia.AFM.ServerAdmin
                     MyobSourceTableName = "Sales",
                     MyobSourceFieldName = "OutstandingBalance",
                     AggregateType = AggregateType.Sum,
-                    AggregateDateRangeType = AggregateDateRangeType.None,
+                    AggregateDateRangeType = AggregateDateRangeType.All,
                     AggregateDateRangeOffset = AggregateDateRangeOffset.None,
                     ActDestFieldName = "MYOB Outstanding total",
-                    ActDestFieldDataType = ActFieldDataType.Double
+                    ActDestFieldDataType = ActFieldDataType.Currency
                 }
                 );
 
@@ -369,8 +369,8 @@ namespace fennevia.AFM.ServerAdmin
                     DisplayName = "First Sale Date",
                     MyobSourceTableName = "Sales",
                     MyobSourceFieldName = "Date",
-                    AggregateType = AggregateType.Lowest,
-                    AggregateDateRangeType = AggregateDateRangeType.None,
+                    AggregateType = AggregateType.Min,
+                    AggregateDateRangeType = AggregateDateRangeType.All,
                     ActDestFieldName = "MYOB First Sale",
                     ActDestFieldDataType = ActFieldDataType.DateTime,
                     UsesMinValue = true,
@@ -386,7 +386,7 @@ namespace fennevia.AFM.ServerAdmin
                     MyobSourceTableName = "Sales",
                     MyobSourceFieldName = "Date",
                     AggregateType = AggregateType.Last,
-                    AggregateDateRangeType = AggregateDateRangeType.None,
+                    AggregateDateRangeType = AggregateDateRangeType.All,
                     ActDestFieldName = "MYOB Last Sale",
                     ActDestFieldDataType = ActFieldDataType.DateTime
                 }
@@ -399,8 +399,8 @@ namespace fennevia.AFM.ServerAdmin
                     DisplayName = "Highest Sale Date",
                     MyobSourceTableName = "Sales",
                     MyobSourceFieldName = "TotalInvoiced",
-                    AggregateType = AggregateType.Highest,
-                    AggregateDateRangeType = AggregateDateRangeType.None,
+                    AggregateType = AggregateType.Max,
+                    AggregateDateRangeType = AggregateDateRangeType.All,
                     ActDestFieldName = "MYOB Highest Date",
                     ActDestFieldDataType = ActFieldDataType.DateTime
                 }
@@ -414,9 +414,9 @@ namespace fennevia.AFM.ServerAdmin
                     MyobSourceTableName = "Sales",
                     MyobSourceFieldName = "SalesPersonID",
                     AggregateType = AggregateType.Last,
-                    AggregateDateRangeType = AggregateDateRangeType.None,
+                    AggregateDateRangeType = AggregateDateRangeType.All,
                     ActDestFieldName = "MYOB Last Sale By",
-                    ActDestFieldDataType = ActFieldDataType.Text
+                    ActDestFieldDataType = ActFieldDataType.Character
                 }
                 );
 
@@ -427,10 +427,10 @@ namespace fennevia.AFM.ServerAdmin
                     DisplayName = "First Sale By (sales person)",
                     MyobSourceTableName = "Sales",
                     MyobSourceFieldName = "SalesPersonID",
-                    AggregateType = AggregateType.Lowest,
-                    AggregateDateRangeType = AggregateDateRangeType.None,
+                    AggregateType = AggregateType.Min,
+                    AggregateDateRangeType = AggregateDateRangeType.All,
                     ActDestFieldName = "MYOB First Sale By",
-                    ActDestFieldDataType = ActFieldDataType.Text
+                    ActDestFieldDataType = ActFieldDataType.Character
                 }
                 );
 
@@ -441,10 +441,10 @@ namespace fennevia.AFM.ServerAdmin
                     DisplayName = "MYOB Customer Card Identification",
                     MyobSourceTableName = "Customers",
                     MyobSourceFieldName = "CardIdentification",
-                    AggregateType = AggregateType.Lowest,
-                    AggregateDateRangeType = AggregateDateRangeType.None,
+                    AggregateType = AggregateType.Min,
+                    AggregateDateRangeType = AggregateDateRangeType.All,
                     ActDestFieldName = "MYOB Customer Card Identification",
-                    ActDestFieldDataType = ActFieldDataType.Text
+                    ActDestFieldDataType = ActFieldDataType.Character
                 }
                 );
 
@@ -456,9 +456,9 @@ namespace fennevia.AFM.ServerAdmin
                     MyobSourceTableName = "Customers",
                     MyobSourceFieldName = "OnHold",
                     AggregateType = AggregateType.First,
-                    AggregateDateRangeType = AggregateDateRangeType.None,
+                    AggregateDateRangeType = AggregateDateRangeType.All,
                     ActDestFieldName = "MYOB Customer Credit On Hold",
-                    ActDestFieldDataType = ActFieldDataType.Bool
+                    ActDestFieldDataType = ActFieldDataType.YesNo
                 }
                 );
         }

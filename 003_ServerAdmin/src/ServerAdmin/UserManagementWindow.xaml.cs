@@ -141,7 +141,7 @@ namespace fennevia.AFM.ServerAdmin
                         if (args.Error != null)
                         {
                             UserLogons = new List<string>();
-                            ClientLogging.HandleException(args.Error, allowThrow: true);
+                            ClientLogging.HandleException(args.Error, showMessage: true);
                         }
                         else if (args.Result is List<string>)
                         {
@@ -167,7 +167,7 @@ namespace fennevia.AFM.ServerAdmin
                 IsLoadingUserLogons = false;
                 UserLogons = new List<string>();
 
-                ClientLogging.HandleException(error, allowThrow: true);
+                ClientLogging.HandleException(error, showMessage: true);
             }
         }
 
@@ -194,7 +194,7 @@ namespace fennevia.AFM.ServerAdmin
             }
             catch (Exception error)
             {
-                ClientLogging.HandleException(error, allowThrow: true);
+                ClientLogging.HandleException(error, showMessage: true);
             }
         }
 
@@ -216,7 +216,7 @@ namespace fennevia.AFM.ServerAdmin
             }
             catch (Exception error)
             {
-                ClientLogging.HandleException(error, allowThrow: true);
+                ClientLogging.HandleException(error, showMessage: true);
             }
         }
 
@@ -228,7 +228,7 @@ namespace fennevia.AFM.ServerAdmin
             }
             catch (Exception error)
             {
-                ClientLogging.HandleException(error, allowThrow: true);
+                ClientLogging.HandleException(error, showMessage: true);
             }
         }
 
@@ -245,7 +245,7 @@ namespace fennevia.AFM.ServerAdmin
             }
             catch (Exception error)
             {
-                ClientLogging.HandleException(error, allowThrow: true);
+                ClientLogging.HandleException(error, showMessage: true);
             }
         }
 
