@@ -27,7 +27,7 @@ namespace fennevia.AFM.Client
 				customerName = existingCard.CoLastName;
 			}
 
-			if (existingCard.CardType == MyobCardType.Supplier)
+			if (existingCard.CardType == MyobCardType.SupplierCard)
 			{
 				this.headerTextBlock.Text = "A supplier card with the same name already exists in MYOB AccountRight.";
 				this.infoTextBlock.Text = string.Format("Supplier: {0}", customerName);

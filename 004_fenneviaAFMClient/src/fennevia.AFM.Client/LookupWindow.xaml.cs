@@ -408,13 +408,13 @@ namespace fennevia.AFM.Client
         }
         #endregion
 
-        private void fromDatePicker_DateValidationError(object sender, Microsoft.Windows.Controls.DatePickerDateValidationErrorEventArgs e)
+        private void fromDatePicker_DateValidationError(object sender, System.Windows.Controls.DatePickerDateValidationErrorEventArgs e)
         {
             // initializes the datepicker control to null
             e.ThrowException = false;
         }
 
-        private void toDatePicker_DateValidationError(object sender, Microsoft.Windows.Controls.DatePickerDateValidationErrorEventArgs e)
+        private void toDatePicker_DateValidationError(object sender, System.Windows.Controls.DatePickerDateValidationErrorEventArgs e)
         {
             // initializes the datepicker control to null
             e.ThrowException = false;

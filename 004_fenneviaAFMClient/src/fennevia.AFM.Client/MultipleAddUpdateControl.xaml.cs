@@ -314,7 +314,7 @@ namespace fennevia.AFM.Client
 
 						InitialiseWorker.ReportProgress(progressPercentage, progressText);
 
-						MyobCard customerCard = this.MappingHelper.ConvertFromActContact(actContact, MyobCardType.CostumerOrSupplier);
+						MyobCard customerCard = this.MappingHelper.ConvertFromActContact(actContact, MyobCardType.CustomerCard);
 						AddUpdateResult result = serviceClient.AddUpdateCard(customerCard, false);
 
 						this.ActHelper.SetContactCustomerMyobCardID(currentAssociateAct, result.CardRecordID);

@@ -15,7 +15,7 @@ namespace fennevia.AFM.Myob
         public string Password { get; set; }
         public string WriteDatafilePath { get; set; }
         public string ReadDatafilePath { get; set; }
-        private bool Is2011Connection { get; set; }
+        private bool Is2011Connection { get { return this.Driver.Equals("MYOB_AccountRight_2011", StringComparison.CurrentCultureIgnoreCase); } }
         public MyobIdentifyMode IdentificationMode { get; private set; }
         public MyobAccessType AccessType { get; private set; }
 
@@ -42,8 +42,6 @@ namespace fennevia.AFM.Myob
             this.Driver = ConfigHelper.MyobDriver;
             this.Username = ConfigHelper.MyobUsername;
             this.Password = ConfigHelper.MyobPassword;
-
-            this.Is2011Connection = this.Driver.Equals("MYOB_AccountRight_2011", StringComparison.CurrentCultureIgnoreCase);
         }
 
         public void Connect()

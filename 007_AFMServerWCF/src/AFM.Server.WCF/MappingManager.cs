@@ -64,10 +64,10 @@ namespace fennevia.AFM.Server
             MappingDictionary.Clear();
 
             //Add all of the different Mapping types
-            MappingDictionary.Add(MappingType.All, new List<MappingInfo>());
-            MappingDictionary.Add(MappingType.Customer, new List<MappingInfo>());
-            MappingDictionary.Add(MappingType.Contact, new List<MappingInfo>());
-            MappingDictionary.Add(MappingType.Supplier, new List<MappingInfo>());
+            MappingDictionary.Add(MappingType.CompanyToMyob, new List<MappingInfo>());
+            MappingDictionary.Add(MappingType.CompanyFromMyob, new List<MappingInfo>());
+            MappingDictionary.Add(MappingType.IndividualToMyob, new List<MappingInfo>());
+            MappingDictionary.Add(MappingType.IndividualFromMyob, new List<MappingInfo>());
 
             //Add all of the MYOB Fields (including the extra required fields)
             SortedList<int, string> fields = MappingHelper.MYOBFields;
@@ -85,21 +85,21 @@ namespace fennevia.AFM.Server
                 {
                     case 1:     //Company Name
                         info.ActFieldName = "TBL_CONTACT.COMPANYNAME";
-                        MappingDictionary[MappingType.Customer].Add(info);
-                        MappingDictionary[MappingType.All].Add(info);
+                        MappingDictionary[MappingType.CompanyFromMyob].Add(info);
+                        MappingDictionary[MappingType.CompanyToMyob].Add(info);
 
                         contactInfo = new MappingInfo() { MyobFieldID = key, MyobFieldName = fields[key], ActFieldName = "TBL_CONTACT.LASTNAME" };
-                        MappingDictionary[MappingType.Supplier].Add(contactInfo);
-                        MappingDictionary[MappingType.Contact].Add(contactInfo);
+                        MappingDictionary[MappingType.IndividualFromMyob].Add(contactInfo);
+                        MappingDictionary[MappingType.IndividualToMyob].Add(contactInfo);
                         break;
                     case 2:     //Given Name
                         info.ActFieldName = "TBL_CONTACT.FIRSTNAME";
-                        MappingDictionary[MappingType.Supplier].Add(info);
-                        MappingDictionary[MappingType.Contact].Add(info);
+                        MappingDictionary[MappingType.IndividualFromMyob].Add(info);
+                        MappingDictionary[MappingType.IndividualToMyob].Add(info);
 
                         contactInfo = new MappingInfo() { MyobFieldID = key, MyobFieldName = fields[key] };
-                        MappingDictionary[MappingType.Customer].Add(contactInfo);
-                        MappingDictionary[MappingType.All].Add(contactInfo);
+                        MappingDictionary[MappingType.CompanyFromMyob].Add(contactInfo);
+                        MappingDictionary[MappingType.CompanyToMyob].Add(contactInfo);
                         break;
                     case 3:     //CardID
                         //This should be the CardRecordID. The CardID field will need to be re-added in mapping as record id is required for Insert/Update actions.

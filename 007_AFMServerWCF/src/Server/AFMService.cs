@@ -264,12 +264,12 @@ namespace fennevia.AFM.Server
 
         private MyobConnection GetNewReadOnlyConnection()
         {
-            return new MyobConnection(MyobIdentifyMode.UseDefault, MyobAccessType.Read);
+            return new MyobConnection(MyobIdentifyMode.IdentifyByCardID, MyobAccessType.ReadOnly);
         }
 
         private MyobConnection GetNewReadWriteConnection(MyobIdentifyMode identificationMode)
         {
-            return new MyobConnection(identificationMode, MyobAccessType.Write);
+            return new MyobConnection(identificationMode, MyobAccessType.ReadWrite);
         }
 
         /// <summary>
@@ -484,7 +484,7 @@ namespace fennevia.AFM.Server
         {
             try
             {
-                MyobConnection cnnMyob = new MyobConnection(MyobIdentifyMode.UseDefault, MyobAccessType.Read);
+                MyobConnection cnnMyob = new MyobConnection(MyobIdentifyMode.IdentifyByCardID, MyobAccessType.ReadOnly);
                 cnnMyob.TestConnection();
                 return true;
             }
@@ -512,9 +512,9 @@ namespace fennevia.AFM.Server
         {
             try
             {
-                MyobConnection cnnMyob = new MyobConnection(MyobIdentifyMode.UseDefault, MyobAccessType.Read);
+                MyobConnection cnnMyob = new MyobConnection(MyobIdentifyMode.IdentifyByCardID, MyobAccessType.ReadOnly);
                 cnnMyob.Driver = driver;
-                cnnMyob.WriteDatafilePath = datafilePath;
+                cnnMyob.WriteDatafilePath = cnnMyob.ReadDatafilePath = datafilePath;
                 cnnMyob.ExecutablePath = executablePath;
                 cnnMyob.Username = username;
                 cnnMyob.Password = password;
@@ -1037,7 +1037,7 @@ namespace fennevia.AFM.Server
             try
             {
                 cnnMyob = this.GetNewReadOnlyConnection();
-                if (cardType == MyobCardType.Supplier)
+                if (cardType == MyobCardType.SupplierCard)
                     this.SupplierCards.UpdateCard(cnnMyob, cardRecordID);
                 else
                     this.CustomerCards.UpdateCard(cnnMyob, cardRecordID);
@@ -1141,8 +1141,8 @@ namespace fennevia.AFM.Server
         {
             try
             {
-                MyobConnection cnnMyob = new MyobConnection(MyobIdentifyMode.UseDefault, MyobAccessType.Read);
-                cnnMyob.WriteDatafilePath = datafilePath;
+                MyobConnection cnnMyob = new MyobConnection(MyobIdentifyMode.IdentifyByCardID, MyobAccessType.ReadOnly);
+                cnnMyob.WriteDatafilePath = cnnMyob.ReadDatafilePath = datafilePath;
                 cnnMyob.ExecutablePath = executablePath;
                 cnnMyob.Username = username;
                 cnnMyob.Password = password;
@@ -1620,7 +1620,7 @@ namespace fennevia.AFM.Server
             try
             {
                 MyobCommand command = new MyobCommand();
-                return command.LoadCustomerCardByDetails(myobCard);
+                return command.LoadExistingCard(myobCard);
             }
             catch (FaultException<AFMFault> ex)
             {

@@ -13,6 +13,8 @@ using fennevia.AFM.Myob;
 using Act.Framework.Phones;
 using System.Diagnostics;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("fennevia.AFM.Tests")]
+
 namespace fennevia.AFM.Server
 {
     internal class ActProcessor
@@ -237,11 +239,11 @@ namespace fennevia.AFM.Server
                                 ServerLogging.LogEvent(string.Format("ActSummaryInfo: The mapping could not be executed as the destination ACT! field cannot be found: {0}",
                                                                             mapping.ToString()), EventLogEntryType.Error);
                             }
-
-                            contact.Update();
-
-                            cardsCalculated++;
                         }
+
+                        contact.Update();
+
+                        cardsCalculated++;
                     }
                 }
 
@@ -361,11 +363,11 @@ namespace fennevia.AFM.Server
         {
             switch (actFieldDataType)
             {
-                case ActFieldDataType.Auto: return FieldDataType.Integer;
-                case ActFieldDataType.Bool: return FieldDataType.Bool;
+                case ActFieldDataType.Number: return FieldDataType.Integer;
+                case ActFieldDataType.YesNo: return FieldDataType.Bool;
                 case ActFieldDataType.Currency: return FieldDataType.Currency;
                 case ActFieldDataType.Date: return FieldDataType.Date;
-                case ActFieldDataType.Text: return FieldDataType.String;
+                case ActFieldDataType.DateTime: return FieldDataType.Date;
                 case ActFieldDataType.Character: return FieldDataType.Character;
             }
 
@@ -380,7 +382,7 @@ namespace fennevia.AFM.Server
                 ServerLogging.LogEvent(string.Format("ActProcessor: Creating new contact field ({0}) in ACT! database ({1}) for user ({2})",
                                                         displayName, PADFilename, Username), EventLogEntryType.Information);
 
-                FieldDescriptor cardIDFieldDesc = new Act.Framework.Database.FieldDescriptor(displayName, Act.Framework.RecordType.Full, dataType);
+                FieldDescriptor cardIDFieldDesc = new Act.Framework.Database.FieldDescriptor(displayName, Act.Framework.RecordType.Contacts, dataType);
                 cardIDFieldDesc.AllowEmpty = true;
 
                 framework.Fields.Save(cardIDFieldDesc);
@@ -499,7 +501,7 @@ namespace fennevia.AFM.Server
                 if (mapping.MyobSourceTableName.Equals("Sales"))
                 {
                     object value = Service.Sales.GetAggregateValue(cardRecordID, mapping);
-                    if ((value is string) && mapping.MyobSourceFieldName.Equals("SalesPersonID") && (mapping.ActDestFieldDataType == ActFieldDataType.Bool))
+                    if ((value is string) && mapping.MyobSourceFieldName.Equals("SalesPersonID") && (mapping.ActDestFieldDataType == ActFieldDataType.Character))
                     {
                         int salespersonid;
 
@@ -679,10 +681,10 @@ namespace fennevia.AFM.Server
                     actContactName = string.Format("{0}, {1}", contact.LastName, contact.FirstName);
 
                     if (!String.IsNullOrEmpty(actCompanyName))
-                        actCompanyName = actCompanyName.Replace("'", "''").ToLower();
+                        actCompanyName = actCompanyName.ToLower();
 
                     if (!String.IsNullOrEmpty(actContactName))
-                        actContactName = actContactName.Replace("'", "''").ToLower();
+                        actContactName = actContactName.ToLower();
 
                     var linkIDs = new MyobCardInfo();
 
@@ -897,7 +899,7 @@ namespace fennevia.AFM.Server
 
                         Contact addedContact = AddContact(framework, actContact, cacheCard.CardTypeID == "S", cardIDField, supplierIDField);
 
-                        if (config.AutoImportLinkCompanies && AddCompanyLink(framework, addedContact, config.AutoImportLinkCompanies))
+                        if (config.AutoImportLinkCompanies && AddCompanyLink(framework, addedContact, config.AutoImportAddCompanies))
                             addedCompanies++;
 
                         cardsImported++;
@@ -916,12 +918,6 @@ namespace fennevia.AFM.Server
                     {
                         string actCompanyName = contact.Company;
                         string actContactName = string.Format("{0}, {1}", contact.LastName, contact.FirstName);
-
-                        if (!String.IsNullOrEmpty(actCompanyName))
-                            actCompanyName = actCompanyName.Replace("'", "''");
-
-                        if (!String.IsNullOrEmpty(actContactName))
-                            actContactName = actContactName.Replace("'", "''");
 
                         int? supplierCardID = GetACTIntValue(contact, supplierIDField);
 
@@ -1031,8 +1027,8 @@ namespace fennevia.AFM.Server
 
                 List<Criteria> criteriaList = new List<Criteria>();
 
-                criteriaList.Add(new Criteria(LogicalOperator.Or, 0, 0, cardIDCriteria, OperatorEnum.IsNotEqualTo, ValueEnum.Empty));
-                criteriaList.Add(new Criteria(LogicalOperator.None, 0, 0, suppliedCardIDCriteria, OperatorEnum.IsNotEqualTo, ValueEnum.Empty));
+                criteriaList.Add(new Criteria(LogicalOperator.Or, 0, 0, cardIDCriteria, OperatorEnum.NotEqualTo, ValueEnum.Empty));
+                criteriaList.Add(new Criteria(LogicalOperator.None, 0, 0, suppliedCardIDCriteria, OperatorEnum.NotEqualTo, ValueEnum.Empty));
 
                 Act.Framework.Contacts.ContactList contactList = LookupContacts(framework, criteriaList);
 
@@ -1194,7 +1190,7 @@ namespace fennevia.AFM.Server
 
                     CriteriaColumn criteriaColumn = framework.Lookups.GetCriteriaColumn(companyField);
 
-                    CompanyLookup lookup = framework.Lookups.LookupCompaniesReplace(contact.Company, OperatorEnum.IsEqualTo, criteriaColumn);
+                    CompanyLookup lookup = framework.Lookups.LookupCompaniesReplace(contact.Company, OperatorEnum.EqualTo, criteriaColumn);
 
                     if (lookup != null)
                     {

@@ -37,7 +37,7 @@ namespace fennevia.AFM.Shared
 			{
 				if (DesignationType == MyobDesignationType.Individual)
 				{
-					Attributes.SetByName("FirstName", value);
+					SetAttribute(2, "FirstName", value);
 				}
 			}
 		}
@@ -45,13 +45,13 @@ namespace fennevia.AFM.Shared
 		public string CoLastName
 		{
 			get { return Attributes.ValueByName<string>("CoLastName"); }
-			set { Attributes.SetByName("CoLastName", value); }
+			set { SetAttribute(1, "CoLastName", value); }
 		}
 
 		public int CardRecordID
 		{
 			get { return Attributes.ValueByName<int>("RecordID"); }
-			set { Attributes.SetByName("RecordID", value); }
+			set { SetAttribute(3, "RecordID", value); }
 		}
 
 		public void SetAttribute(int id, string name, object value)

@@ -290,7 +290,7 @@ namespace fennevia.AFM.Client
                     // because they contain a reference to the card identification rather than the record ID
                     List<Criteria> sCriteria = new List<Criteria>();
                     sCriteria.Add(new Criteria(LogicalOperator.Begin, 0, 0, cardColumn, OperatorEnum.IsNotNull, ValueEnum.Null));     // (MYOB Card ID Is Not Null
-                    sCriteria.Add(new Criteria(LogicalOperator.And, 0, 0, customerCardColumn, OperatorEnum.Equals, ValueEnum.Null));  // AND MYOB Customer Card ID Equals Null
+                    sCriteria.Add(new Criteria(LogicalOperator.And, 0, 0, customerCardColumn, OperatorEnum.EqualTo, ValueEnum.Null));  // AND MYOB Customer Card ID Equals Null
 
                     InitialiseWorker.ReportProgress(25, "Searching for ACT! contacts to migrate...");
                     Act.Framework.Contacts.ContactList matchingContacts = ActHelper.LookupContacts(sCriteria);

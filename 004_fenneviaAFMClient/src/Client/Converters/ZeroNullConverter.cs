@@ -44,7 +44,7 @@ namespace fennevia.AFM.Client.Converters
 
                     if (string.IsNullOrEmpty(s))
                     {
-                        return 0;
+                        return 0d;
                     }
                     else
                     {
@@ -63,15 +63,15 @@ namespace fennevia.AFM.Client.Converters
                         if (double.TryParse(s, out result))
                             return result;
                         else
-                            return 0;
+                            return 0d;
                     }
                 }
                 else
-                    return 0;
+                    return 0d;
             }
             catch
             {
-                return 0;
+                return 0d;
             }
         }
     }

@@ -127,11 +127,11 @@ namespace fennevia.AFM.Client
 									}
 									else if (this.CurrentTypeName == "Sale")
 									{
-										saleWindow.CurrentSale.SaleStatus = MyobSaleStatus.Sale;
+										saleWindow.CurrentSale.SaleStatus = MyobSaleStatus.Invoice;
 									}
 									else
 									{
-										saleWindow.CurrentSale.SaleStatus = MyobSaleStatus.Fixed;
+										saleWindow.CurrentSale.SaleStatus = MyobSaleStatus.Quote;
 									}
 
 

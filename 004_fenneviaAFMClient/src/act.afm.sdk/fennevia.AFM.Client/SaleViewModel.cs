@@ -1,3 +1,4 @@
+using System;
 using fennevia.AFM.Shared;
 
 namespace fennevia.AFM.Client
@@ -72,6 +73,22 @@ namespace fennevia.AFM.Client
             }
         }
       
+        /// <summary>
+        /// The aged receivables days of an open sale (Options): days since the sale date or, using the card's terms, days overdue.
+        /// </summary>
+        public void SetAgedDays(bool useTermsForAgedReceivables, int balanceDueDays, DateTime today)
+        {
+            if (InvoiceStatusID != "O")
+            {
+                AgedDays = null;
+                return;
+            }
+
+            int daysSinceSale = (today.Date - SaleDate.Date).Days;
+            AgedDays = useTermsForAgedReceivables ? daysSinceSale - balanceDueDays : daysSinceSale;
+        }
+
+        public int? AgedDays { get; private set; }
         public string FormattedSaleDate { get; set; }
         public double Quoted { get; set; } 
         public double Amount { get; set; }

@@ -235,6 +235,16 @@ namespace fennevia.AFM.Client
 			}
 		}
 
+		/// <summary>
+		/// Whether the login reminder with this result code is still hidden: the ReminderDialog's "don't show this message
+		/// for another month" (code 1) or "week" (code 2) sets the date it shows again. Code 3 (trial days left) always shows.
+		/// </summary>
+		public static bool IsReminderSuppressed(int code)
+		{
+			DateTime? nextDate = code == 1 ? Code1NextDate : code == 2 ? Code2NextDate : null;
+			return nextDate.HasValue && nextDate.Value > DateTime.Today;
+		}
+
 		#region Config 
 		public static void SetConfigValue(string configName, string configValue)
 		{

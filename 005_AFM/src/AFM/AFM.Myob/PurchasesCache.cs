@@ -61,7 +61,7 @@ namespace fennevia.AFM.Myob
         DateTime today = DateTime.Today;
         DateTime startDate = new DateTime(today.Year, today.Month, 1).AddMonths(-11);
 
-        IEnumerable<MonthTotal<int, int, double>> monthGroups = CacheTable.Rows.Cast<System.Data.DataRow>().Where(row => row["CardRecordID"] is int && row["CardRecordID"] != DBNull.Value && (int)row["CardRecordID"] == cardRecordID && (DateTime)row["Date"] >= startDate && (string)row["PurchaseStatusID"] != "Q").OrderBy(row => (DateTime)row["Date"]).GroupBy(row => ((DateTime)row["Date"]).Month).Select(monthGroup => new MonthTotal<int, int, double>(((DateTime)monthGroup.First()["Date"]).Year, monthGroup.Key, monthGroup.Sum(row => (double)row["TotalInvoiced"])));
+        IEnumerable<MonthTotal<int, int, double>> monthGroups = CacheTable.Rows.Cast<System.Data.DataRow>().Where(row => row["CardRecordID"] is int && row["CardRecordID"] != DBNull.Value && (int)row["CardRecordID"] == cardRecordID && (DateTime)row["Date"] >= startDate && (string)row["PurchaseStatusID"] != "Q").OrderBy(row => (DateTime)row["Date"]).GroupBy(row => new DateTime(((DateTime)row["Date"]).Year, ((DateTime)row["Date"]).Month, 1)).Select(monthGroup => new MonthTotal<int, int, double>(monthGroup.Key.Year, monthGroup.Key.Month, monthGroup.Sum(row => (double)row["TotalInvoiced"])));
 
         DateTime currentMonth = startDate;
         for (int i = 0; i < 12; i++)

@@ -738,8 +738,6 @@ namespace fennevia.AFM.Myob
                     configFileWriter.WriteLine("    <add key=\"ActDatabaseUsername\" value=\"\" />");
                     configFileWriter.WriteLine("    <add key=\"ActDatabasePassword\" value=\"\" />");
                     configFileWriter.WriteLine("  </appSettings>");
-                    configFileWriter.WriteLine("  <applicationSettings>");
-                    configFileWriter.WriteLine("  </applicationSettings>");
                     configFileWriter.WriteLine("</configuration>");
                     configFileWriter.Close();
                 }

@@ -27,7 +27,7 @@ namespace fennevia.AFM.Shared
             }
             set
             {
-                Attributes.SetByName("TBL_CONTACT.FIRSTNAME", value);
+                Attributes.Add("TBL_CONTACT.FIRSTNAME", value);
             }
         }
 
@@ -43,7 +43,7 @@ namespace fennevia.AFM.Shared
             }
             set
             {
-                Attributes.SetByName("TBL_CONTACT.LASTNAME", value);
+                Attributes.Add("TBL_CONTACT.LASTNAME", value);
             }
         }
 
@@ -59,7 +59,7 @@ namespace fennevia.AFM.Shared
             }
             set
             {
-                Attributes.SetByName("TBL_CONTACT.COMPANYNAME", value);
+                Attributes.Add("TBL_CONTACT.COMPANYNAME", value);
             }
         }
 

@@ -54,7 +54,7 @@ namespace fennevia.AFM.Service
 				eventLog.WriteEntry("AFM Enterprise Server is starting");
 
 				// Time it takes to start
-				this.RequestAdditionalTime(600000);
+				try { this.RequestAdditionalTime(600000); } catch (NotImplementedException) { } // mono-service does not implement it
 
 				// If the service host has already been started, close it first before starting/restarting again
 				if (this.serviceHost != null)
@@ -64,7 +64,8 @@ namespace fennevia.AFM.Service
 
 				// Start up
 				eventLog.WriteEntry(String.Format("AFM Enterprise Server: Creating service host on http://{0}:{1}", serverName, serverPort));
-				this.serviceHost = new ServiceHost(typeof(fennevia.AFM.Server.AFMService), new Uri(String.Format("http://{0}:{1}/AFMService", serverName, serverPort), UriKind.Absolute));
+				this.serviceHost = new ServiceHost(new fennevia.AFM.Server.AFMService(), new Uri(String.Format("http://{0}:{1}/AFMService", serverName, serverPort), UriKind.Absolute));
+				this.serviceHost.AddServiceEndpoint(typeof(IAFMService), new WSHttpBinding(SecurityMode.None), "");
 				eventLog.WriteEntry(String.Format("AFM Enterprise Server: Opening service host on http://{0}:{1}", serverName, serverPort));
 				this.serviceHost.Open();
 				eventLog.WriteEntry(String.Format("AFM Enterprise Server started on http://{0}:{1}", serverName, serverPort));

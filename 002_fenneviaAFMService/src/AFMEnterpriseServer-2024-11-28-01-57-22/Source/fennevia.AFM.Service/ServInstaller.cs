@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using System.Configuration.Install;
-using System.Diagnostics.Design;
 using System.ServiceProcess;
 
 namespace fennevia.AFM.Service

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Linq;
 
 namespace fennevia.AFM.Client.ViewModels
 {
@@ -66,6 +67,7 @@ namespace fennevia.AFM.Client.ViewModels
 
 
             RecordOwner = opportunity.RecordCreator;
+            ProductCount = opportunity.GetProducts(null).Count();
             Total = total;
         }
 
@@ -196,6 +198,8 @@ namespace fennevia.AFM.Client.ViewModels
             }
 
         }
+
+        public int ProductCount { get; private set; }
 
         private decimal _Total;
         public decimal Total

@@ -39,7 +39,7 @@ namespace fennevia.AFM.Client
         /// <returns></returns>
         public object GetOpportunity(Guid opportunityID)
         {
-            OpportunityList opportunityList = CurrentFramework.Opportunities.GetOpportunitiesByID(null, new Guid[] { opportunityID });
+            OpportunityList opportunityList = CurrentFramework.Opportunities.GetOpportunities(new Guid[] { opportunityID }, null);
             if (opportunityList != null && opportunityList.Count > 0)
             {
                 return opportunityList[0];
@@ -170,7 +170,7 @@ namespace fennevia.AFM.Client
                 actOpportunity.UpdateContacts(new Guid[] { actContact.ID }, null);
                 actOpportunity.UpdateCompanies(new Guid[] { actContact.CompanyID }, null);
 
-                if (myobSale.SaleType == MyobSaleType.Quote)
+                if (myobSale.SaleStatus == MyobSaleStatus.Quote)
                 {
                     // Add ACT! opportunity product items.
                     List<OpportunityProduct> opportunityProductList = new List<OpportunityProduct>();

@@ -68,7 +68,7 @@ namespace fennevia.AFM.Myob
         {
             try
             {
-                string sql = string.Format("SELECT CardRecordID, SaleID, Date, InvoiceNumber, CustomerPONumber, TotalPaid, OutstandingBalance, TotalLines, TotalTax, (TotalLines+TotalTax) as TotalInvoiced, InvoiceStatusID, SalesPersonID, CurrencyID FROM Sales WHERE CardRecordID = {0}", cardRecordID);
+                string sql = string.Format("SELECT CardRecordID, SaleID, {1} as Date, InvoiceNumber, CustomerPONumber, TotalPaid, OutstandingBalance, TotalLines, TotalTax, (TotalLines+TotalTax) as TotalInvoiced, InvoiceStatusID, SalesPersonID, CurrencyID FROM {2} WHERE CardRecordID = {0}", cardRecordID, Is2011Connection ? "InvoiceDate" : "Date", Is2011Connection ? "SalesInvoices" : "Sales");
                 DataTable dataTable = connection.ExecuteSQL(sql);
                 if ((dataTable != null) && (dataTable.Rows != null) && (dataTable.Rows.Count > 0))
                 {
@@ -285,8 +285,8 @@ namespace fennevia.AFM.Myob
                                          ((DateTime)row["Date"] >= startDate) && 
                                          ((string)row["InvoiceStatusID"] != "Q"))
                                   orderby (DateTime)row["Date"]
-                                  group row by ((DateTime)row["Date"]).Month into monthGroup
-                                  select new { Year = ((DateTime)monthGroup.First()["Date"]).Year, Month = monthGroup.Key, Total = monthGroup.Sum(row => (double)row["TotalInvoiced"]) };
+                                  group row by new { ((DateTime)row["Date"]).Year, ((DateTime)row["Date"]).Month } into monthGroup
+                                  select new { Year = monthGroup.Key.Year, Month = monthGroup.Key.Month, Total = monthGroup.Sum(row => (double)row["TotalInvoiced"]) };
                 DateTime currentMonth = startDate;
                 for (int i = 0; i < 12; i++)
                 {

@@ -1,0 +1,241 @@
+using System;
+using System.Data.Odbc;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Xml.Linq;
+using fennevia.AFM.Myob;
+using fennevia.AFM.Server;
+using fennevia.AFM.Shared;
+using Xunit;
+
+namespace fennevia.AFM.Tests
+{
+    /// <summary>
+    /// S16-S18: the ACT! processor (contact field sync, auto-link, auto-import) on an ACT! database (copy of the stand-in's sample)
+    /// and a MYOB company file made here. The timer runs these only while a user licence is valid, so the tests call the
+    /// processor directly, behind that check. Then the rules they rest on: aggregates and date ranges of the mappings.
+    /// </summary>
+    [Collection("Server")]
+    public class ActProcessorTests
+    {
+        static readonly string Today = DateTime.Today.ToString("yyyy-MM-dd");
+        static readonly Lazy<AFMService> service = new Lazy<AFMService>(StartService);
+
+        // Customers 1 Acme (linked to Jane Citizen in the sample, on hold), 2 Blue Sky Plumbing, 3 Smith, Mary (individual), 4 New Customer Ltd;
+        // suppliers 5 Acme (linked to Peter Jones), 6 O'Brien's Hardware, 7 New Customer Ltd; sales of card 1 by employee card 9; one quote.
+        static AFMService StartService()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "afm-actp-" + Guid.NewGuid().ToString("N") + ".myo");
+            Func<int, string> daysAgo = days => DateTime.Today.AddDays(-days).ToString("yyyy-MM-dd");
+            using (var connection = new OdbcConnection("DRIVER={SQLite3};DATABASE=" + file))
+            {
+                connection.Open();
+                string schema = File.ReadAllText(Path.Combine(Root, "stubs", "Myob", "schema.sql"));
+                foreach (string sql in schema.Split(new[] { ";\n" }, StringSplitOptions.None).Concat(new[] {
+                    "INSERT INTO TermsOfPayment VALUES ('C.O.D', 'Cash on delivery')",
+                    "INSERT INTO Terms (TermsID, TermsOfPaymentID, BalanceDueDays, BalanceDueDate) VALUES (1, 'C.O.D', 0, 0)",
+                    Card("Customers", 1, "Acme Trading Pty Ltd", "", "N", ", OnHold", ", 'Y'"),
+                    Card("Customers", 2, "Blue Sky Plumbing", "", "N", ", OnHold", ", 'N'"),
+                    Card("Customers", 3, "Smith", "Mary", "Y", ", OnHold", ", 'N'"),
+                    Card("Customers", 4, "New Customer Ltd", "", "N", ", OnHold", ", 'N'"),
+                    Card("Suppliers", 5, "Acme Trading Pty Ltd", "", "N", "", ""),
+                    Card("Suppliers", 6, "O'Brien's Hardware", "", "N", "", ""),
+                    Card("Suppliers", 7, "New Customer Ltd", "", "N", "", ""),
+                    "INSERT INTO Employees (EmployeeID, CardRecordID, Name, LastName, FirstName, IsInactive) VALUES (1, 9, 'Seller, Bob', 'Seller', 'Bob', 'N')",
+                    Sale(1, daysAgo(400), 100, 0, "C"), Sale(2, daysAgo(45), 300, 330, "O"), Sale(3, Today, 50, 55, "O"), Sale(4, Today, 1000, 0, "Q") }))
+                {
+                    if (sql.Trim().Length > 0)
+                        new OdbcCommand(sql, connection).ExecuteNonQuery();
+                }
+            }
+
+            string driver = ConfigHelper.MyobDriver, write = ConfigHelper.MyobWriteDatafilePath, read = ConfigHelper.MyobReadDatafilePath;
+            ConfigHelper.MyobDriver = "MYOAU1001";
+            ConfigHelper.MyobWriteDatafilePath = file;
+            ConfigHelper.MyobReadDatafilePath = file;
+            try
+            {
+                var started = new AFMService();
+                ((System.Timers.Timer)typeof(AFMService).GetField("PollingTimer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(started)).Stop();
+                return started;
+            }
+            finally
+            {
+                ConfigHelper.MyobDriver = driver;
+                ConfigHelper.MyobWriteDatafilePath = write;
+                ConfigHelper.MyobReadDatafilePath = read;
+            }
+        }
+
+        static string Card(string table, int id, string last, string first, string individual, string extraColumn, string extraValue)
+        {
+            string name = individual == "Y" ? last + ", " + first : last;
+            return String.Format("INSERT INTO {0} (CardRecordID, CardIdentification, Name, LastName, FirstName, IsIndividual, IsInactive, CurrencyID, TermsID, CreditLimit, CurrentBalance{1}) " +
+                                 "VALUES ({2}, 'C{2}', '{3}', '{4}', '{5}', '{6}', 'N', 1, 1, 0, 0{7})", table, extraColumn, id, name.Replace("'", "''"), last.Replace("'", "''"), first, individual, extraValue);
+        }
+
+        static string Sale(int id, string date, double lines, double outstanding, string status)
+        {
+            return String.Format(CultureInfo.InvariantCulture, "INSERT INTO Sales (SaleID, CardRecordID, InvoiceNumber, Date, InvoiceDate, TotalLines, TotalTax, TotalPaid, OutstandingBalance, InvoiceStatusID, SalesPersonID, CurrencyID) " +
+                                 "VALUES ({0}, 1, '0000000{0}', '{1}', '{1}', {2}, {3}, {4}, {5}, '{6}', 9, 1)", id, date, lines, lines / 10, lines * 1.1 - outstanding, outstanding, status);
+        }
+
+        internal static string Root
+        {
+            get
+            {
+                string root = AppDomain.CurrentDomain.BaseDirectory;
+                while (!File.Exists(Path.Combine(root, "AFM.slnx")))
+                    root = Path.GetDirectoryName(root);
+                return root;
+            }
+        }
+
+        /// <summary>A copy of the stand-in's sample ACT! database (users Admin/admin and Sales/no password)</summary>
+        internal static string ActDatabase()
+        {
+            string pad = Path.Combine(Path.GetTempPath(), "afm-act-" + Guid.NewGuid().ToString("N") + ".pad");
+            File.Copy(Path.Combine(Root, "stubs", "Act", "sample", "AFM-sample.pad"), pad);
+            return pad;
+        }
+
+        static ActProcessor Processor(string pad, params ActProcessorMapping[] mappings)
+        {
+            var config = new ActProcessorConfig();
+            config.Mapping.AddRange(mappings);
+            var processor = new ActProcessor(service.Value);
+            processor.Initialise(pad, "Admin", AFMSecurity.Encrypt("admin", ""), config.GetXML());
+            return processor;
+        }
+
+        static ActProcessorMapping Mapping(string table, string field, AggregateType type, ActFieldDataType destType, string destName = "MYOB Value")
+        {
+            return new ActProcessorMapping { IsEnabled = true, DisplayName = destName, MyobSourceTableName = table, MyobSourceFieldName = field, AggregateType = type,
+                                             ActDestFieldName = destName, ActDestFieldDataType = destType };
+        }
+
+        /// <summary>The contacts of the ACT! database file, each as display name -> stored text</summary>
+        internal static XElement[] Contacts(string pad, out Func<XElement, string, string> value)
+        {
+            XElement root = XDocument.Load(pad).Root;
+            var names = root.Element("Fields").Elements("Field").Where(f => (string)f.Attribute("record") == "Contact").ToDictionary(f => (string)f.Attribute("display"), f => (string)f.Attribute("name"));
+            value = (contact, display) => contact.Elements("Value").Where(v => (string)v.Attribute("field") == names[display]).Select(v => v.Value).FirstOrDefault();
+            return root.Element("Contacts").Elements("Contact").ToArray();
+        }
+
+        static void AddActRecord(string pad, string collection, XElement record)
+        {
+            XDocument doc = XDocument.Load(pad);
+            doc.Root.Element(collection).Add(record);
+            doc.Save(pad);
+        }
+
+        [Fact]
+        public void FieldSyncWritesTheMappedSalesAndCardValuesIntoTheLinkedContacts()
+        {
+            string pad = ActDatabase();
+            ActProcessor processor = Processor(pad,
+                Mapping("Sales", "TotalInvoiced", AggregateType.Sum, ActFieldDataType.Currency, "MYOB Total Sales"),
+                Mapping("Sales", "TotalInvoiced", AggregateType.Last, ActFieldDataType.Currency, "MYOB Last Sale Amount"),
+                Mapping("Sales", "Date", AggregateType.Last, ActFieldDataType.DateTime, "MYOB Last Sale"),
+                Mapping("Sales", "TotalInvoiced", AggregateType.Max, ActFieldDataType.DateTime, "MYOB Highest Date"),
+                Mapping("Sales", "SalesPersonID", AggregateType.Last, ActFieldDataType.Character, "MYOB Last Sale By"),
+                Mapping("Customers", "OnHold", AggregateType.First, ActFieldDataType.YesNo, "MYOB Customer Credit On Hold"));
+
+            processor.ValidateACTFields();
+            processor.Start();
+
+            Func<XElement, string, string> value;
+            XElement jane = Contacts(pad, out value).Single(c => value(c, "MYOB Customer Card ID") == "1");
+            Assert.Equal("495", value(jane, "MYOB Total Sales"));
+            Assert.Equal("55", value(jane, "MYOB Last Sale Amount"));
+            Assert.Equal(Today + "T00:00:00", value(jane, "MYOB Last Sale"));
+            Assert.Equal(DateTime.Today.AddDays(-45).ToString("yyyy-MM-dd") + "T00:00:00", value(jane, "MYOB Highest Date"));
+            Assert.Equal("Seller, Bob", value(jane, "MYOB Last Sale By"));
+            Assert.Equal("True", value(jane, "MYOB Customer Credit On Hold"));
+            Assert.Equal("Updated fields for 1 out of 1 ACT! contact(s)", processor.GetProcessorStatus().LastContactFieldSyncStatus);
+        }
+
+        static string CompanyName(string pad, XElement contact)
+        {
+            return XDocument.Load(pad).Root.Element("Companies").Elements("Company").Where(c => (string)c.Attribute("id") == (string)contact.Attribute("companyId"))
+                            .SelectMany(c => c.Elements("Value")).Where(v => (string)v.Attribute("field") == "TBL_COMPANY.NAME").Select(v => v.Value).SingleOrDefault();
+        }
+
+        [Fact]
+        public void AutoLinkMatchesCardsByCompanyAndByLastFirstAndCreatesCompanies()
+        {
+            string pad = ActDatabase();
+            AddActRecord(pad, "Contacts", new XElement("Contact", new XAttribute("id", Guid.NewGuid()),
+                new XElement("Value", new XAttribute("field", "TBL_CONTACT.LASTNAME"), "Kelly"),
+                new XElement("Value", new XAttribute("field", "TBL_CONTACT.COMPANYNAME"), "o'brien's hardware")));
+            ActProcessor processor = Processor(pad);
+
+            processor.LinkMatchingCards(new ActProcessorConfiguration { AutoLinkCompanies = true, AutoLinkAddCompanies = true });
+
+            Func<XElement, string, string> value;
+            XElement[] contacts = Contacts(pad, out value);
+            Func<string, XElement> byLastName = last => contacts.Single(c => value(c, "Last Name") == last);
+            Assert.Equal("2", value(byLastName("Baker"), "MYOB Customer Card ID"));      // by company
+            Assert.Equal("3", value(byLastName("Smith"), "MYOB Customer Card ID"));      // by "Last, First"
+            Assert.Equal("6", value(byLastName("Kelly"), "MYOB Supplier Card ID"));      // apostrophes, other case
+            Assert.Equal("1", value(byLastName("Jones"), "MYOB Customer Card ID"));      // linked to a supplier card, gets the customer card too
+            Assert.Equal("Blue Sky Plumbing", CompanyName(pad, byLastName("Baker")));
+            Assert.Null(CompanyName(pad, byLastName("Smith")));
+            Assert.Equal("Updated 5 ACT! contact(s) with new link details. Created 2 companies(s) in ACT! during the automatic link.",
+                         processor.GetProcessorStatus().LastAutoLinkStatus);
+        }
+
+        [Fact]
+        public void AutoImportAddsTheUnlinkedCardsAndOnlyLinksExistingCompaniesInModeOne()
+        {
+            string pad = ActDatabase();
+            AddActRecord(pad, "Companies", new XElement("Company", new XAttribute("id", Guid.NewGuid()),
+                new XElement("Value", new XAttribute("field", "TBL_COMPANY.NAME"), "Blue Sky Plumbing")));
+            ActProcessor processor = Processor(pad);
+
+            processor.ImportNewCards(new ActProcessorConfiguration { AutoImportLinkCompanies = true, AutoImportAddCompanies = false, AutoImportSetIDStatus = true,
+                                                                     AutoImportField1Name = "City", AutoImportField1Value = "Imported", AutoImportField2Name = "(None)" });
+
+            Func<XElement, string, string> value;
+            XElement[] imported = Contacts(pad, out value).Where(c => value(c, "City") == "Imported").ToArray();
+            Func<string, string, XElement> byCard = (field, id) => imported.Single(c => value(c, field) == id);
+            Assert.Equal(4, imported.Length);
+            Assert.Equal("Blue Sky Plumbing", CompanyName(pad, byCard("MYOB Customer Card ID", "2")));
+            Assert.Equal("Mary", value(byCard("MYOB Customer Card ID", "3"), "First Name"));
+            Assert.Equal("Customer", value(byCard("MYOB Customer Card ID", "3"), "ID/Status"));
+            Assert.Null(CompanyName(pad, byCard("MYOB Customer Card ID", "4")));
+            Assert.Equal("7", value(byCard("MYOB Customer Card ID", "4"), "MYOB Supplier Card ID"));
+            Assert.Equal("Customer;Supplier", value(byCard("MYOB Customer Card ID", "4"), "ID/Status"));
+            Assert.Equal("Supplier", value(byCard("MYOB Supplier Card ID", "6"), "ID/Status"));
+            Assert.Equal(2, XDocument.Load(pad).Root.Element("Companies").Elements().Count());
+            Assert.Equal("Imported 4 card(s) from MYOB to ACT! and linked 1 contact(s) to supplier card(s). Created 0 companies(s) in ACT! during the import.",
+                         processor.GetProcessorStatus().LastAutoImportStatus);
+        }
+
+        [Theory]
+        [InlineData(AggregateType.Sum, AggregateDateRangeType.All, 0, 495)]
+        [InlineData(AggregateType.Average, AggregateDateRangeType.All, 0, 165)]
+        [InlineData(AggregateType.Min, AggregateDateRangeType.All, 0, 55)]
+        [InlineData(AggregateType.Max, AggregateDateRangeType.All, 0, 330)]
+        [InlineData(AggregateType.First, AggregateDateRangeType.All, 0, 110)]
+        [InlineData(AggregateType.First, AggregateDateRangeType.All, 200, 330)]
+        [InlineData(AggregateType.Last, AggregateDateRangeType.All, 0, 55)]
+        [InlineData(AggregateType.Sum, AggregateDateRangeType.Month, 0, 55)]
+        [InlineData(AggregateType.Sum, AggregateDateRangeType.Days0To30, 0, 55)]
+        [InlineData(AggregateType.Sum, AggregateDateRangeType.Days31To60, 0, 330)]
+        [InlineData(AggregateType.Sum, AggregateDateRangeType.Days61To90, 0, 0)]
+        [InlineData(AggregateType.Sum, AggregateDateRangeType.DaysOver90, 0, 110)]
+        public void SalesAggregatesOverTheMappingsDateRangeLeaveOutQuotes(AggregateType type, AggregateDateRangeType range, double minValue, double expected)
+        {
+            ActProcessorMapping mapping = Mapping("Sales", "TotalInvoiced", type, ActFieldDataType.Currency);
+            mapping.AggregateDateRangeType = range;
+            mapping.UsesMinValue = minValue > 0;
+            mapping.MinValue = minValue;
+
+            Assert.Equal((decimal)expected, service.Value.Sales.GetAggregateValue(1, mapping));
+        }
+    }
+}
