@@ -1,6 +1,5 @@
 using System;
-using System.Data.Odbc;
-using System.Globalization;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -23,35 +22,30 @@ namespace fennevia.AFM.Tests
         static readonly string Today = DateTime.Today.ToString("yyyy-MM-dd");
         static readonly Lazy<AFMService> service = new Lazy<AFMService>(StartService);
 
-        // Customers 1 Acme (linked to Jane Citizen in the sample, on hold), 2 Blue Sky Plumbing, 3 Smith, Mary (individual), 4 New Customer Ltd;
-        // suppliers 5 Acme (linked to Peter Jones), 6 O'Brien's Hardware, 7 New Customer Ltd; sales of card 1 by employee card 9; one quote.
+        // The MYOB stand-in's sample (customers 1 Citizen, Jane - linked to Jane Citizen in the ACT! sample, 2 Acme Trading Pty Ltd, 3 Bright Ideas Pty Ltd;
+        // suppliers 5 Jones, Peter - linked to Peter Jones, 6 Office Supplies Co; employee card 7 Seller, Sam) and: customer 20 with sales dated from today
+        // (one a quote), customers 21 "Smith, Mary" and 23 Blue Sky Plumbing, suppliers 22 O'Brien's Hardware and 24 Bright Ideas Pty Ltd.
         static AFMService StartService()
         {
             string file = Path.Combine(Path.GetTempPath(), "afm-actp-" + Guid.NewGuid().ToString("N") + ".myo");
-            Func<int, string> daysAgo = days => DateTime.Today.AddDays(-days).ToString("yyyy-MM-dd");
-            using (var connection = new OdbcConnection("DRIVER={SQLite3};DATABASE=" + file))
-            {
-                connection.Open();
-                string schema = File.ReadAllText(Path.Combine(Root, "stubs", "Myob", "schema.sql"));
-                foreach (string sql in schema.Split(new[] { ";\n" }, StringSplitOptions.None).Concat(new[] {
-                    "INSERT INTO TermsOfPayment VALUES ('C.O.D', 'Cash on delivery')",
-                    "INSERT INTO Terms (TermsID, TermsOfPaymentID, BalanceDueDays, BalanceDueDate) VALUES (1, 'C.O.D', 0, 0)",
-                    Card("Customers", 1, "Acme Trading Pty Ltd", "", "N", ", OnHold", ", 'Y'"),
-                    Card("Customers", 2, "Blue Sky Plumbing", "", "N", ", OnHold", ", 'N'"),
-                    Card("Customers", 3, "Smith", "Mary", "Y", ", OnHold", ", 'N'"),
-                    Card("Customers", 4, "New Customer Ltd", "", "N", ", OnHold", ", 'N'"),
-                    Card("Suppliers", 5, "Acme Trading Pty Ltd", "", "N", "", ""),
-                    Card("Suppliers", 6, "O'Brien's Hardware", "", "N", "", ""),
-                    Card("Suppliers", 7, "New Customer Ltd", "", "N", "", ""),
-                    "INSERT INTO Employees (EmployeeID, CardRecordID, Name, LastName, FirstName, IsInactive) VALUES (1, 9, 'Seller, Bob', 'Seller', 'Bob', 'N')",
-                    Sale(1, daysAgo(400), 100, 0, "C"), Sale(2, daysAgo(45), 300, 330, "O"), Sale(3, Today, 50, 55, "O"), Sale(4, Today, 1000, 0, "Q") }))
-                {
-                    if (sql.Trim().Length > 0)
-                        new OdbcCommand(sql, connection).ExecuteNonQuery();
-                }
-            }
+            string card = "INSERT INTO {0} (CardRecordID, CardIdentification, Name, LastName, FirstName, IsIndividual, IsInactive, CurrencyID, TermsID, CreditLimit, CurrentBalance) " +
+                          "VALUES ({1}, '*None', '{2}', '{3}', '{4}', '{5}', 'N', 1, 3, 0, 0);\n";
+            string sale = "INSERT INTO Sales (SaleID, CardRecordID, InvoiceNumber, Date, InvoiceDate, TotalLines, TotalTax, TotalPaid, OutstandingBalance, InvoiceTypeID, InvoiceStatusID, SalesPersonID, CurrencyID) " +
+                          "VALUES ({0}, 20, '{0:00000000}', '{1:yyyy-MM-dd}', '{1:yyyy-MM-dd}', {2}, {3}, 0, 0, 'I', '{4}', 7, 1);\n";
+            string data = File.ReadAllText(Path.Combine(Root, "stubs", "Myob", "schema.sql")) + File.ReadAllText(Path.Combine(Root, "stubs", "Myob", "sample.sql")) +
+                String.Format(card, "Customers", 20, "Aggregate Test Pty Ltd", "Aggregate Test Pty Ltd", "", "N") + String.Format(card, "Customers", 21, "Smith, Mary", "Smith", "Mary", "Y") +
+                String.Format(card, "Customers", 23, "Blue Sky Plumbing", "Blue Sky Plumbing", "", "N") + String.Format(card, "Suppliers", 22, "O''Brien''s Hardware", "O''Brien''s Hardware", "", "N") +
+                String.Format(card, "Suppliers", 24, "Bright Ideas Pty Ltd", "Bright Ideas Pty Ltd", "", "N") +
+                String.Format(sale, 201, DateTime.Today.AddDays(-400), 100, 10, "C") + String.Format(sale, 202, DateTime.Today.AddDays(-45), 300, 30, "O") +
+                String.Format(sale, 203, DateTime.Today, 50, 5, "O") + String.Format(sale, 204, DateTime.Today, 1000, 100, "Q");
+            var sqlite = Process.Start(new ProcessStartInfo("sqlite3", "-bail \"" + file + "\"") { UseShellExecute = false, RedirectStandardInput = true });
+            sqlite.StandardInput.Write(data);
+            sqlite.StandardInput.Close();
+            sqlite.WaitForExit();
+            Assert.Equal(0, sqlite.ExitCode);
 
-            string driver = ConfigHelper.MyobDriver, write = ConfigHelper.MyobWriteDatafilePath, read = ConfigHelper.MyobReadDatafilePath;
+            // the service fills its caches from this file; the shared server keeps its own settings
+            string write = ConfigHelper.MyobWriteDatafilePath, read = ConfigHelper.MyobReadDatafilePath;
             ConfigHelper.MyobDriver = "MYOAU1001";
             ConfigHelper.MyobWriteDatafilePath = file;
             ConfigHelper.MyobReadDatafilePath = file;
@@ -63,23 +57,9 @@ namespace fennevia.AFM.Tests
             }
             finally
             {
-                ConfigHelper.MyobDriver = driver;
                 ConfigHelper.MyobWriteDatafilePath = write;
                 ConfigHelper.MyobReadDatafilePath = read;
             }
-        }
-
-        static string Card(string table, int id, string last, string first, string individual, string extraColumn, string extraValue)
-        {
-            string name = individual == "Y" ? last + ", " + first : last;
-            return String.Format("INSERT INTO {0} (CardRecordID, CardIdentification, Name, LastName, FirstName, IsIndividual, IsInactive, CurrencyID, TermsID, CreditLimit, CurrentBalance{1}) " +
-                                 "VALUES ({2}, 'C{2}', '{3}', '{4}', '{5}', '{6}', 'N', 1, 1, 0, 0{7})", table, extraColumn, id, name.Replace("'", "''"), last.Replace("'", "''"), first, individual, extraValue);
-        }
-
-        static string Sale(int id, string date, double lines, double outstanding, string status)
-        {
-            return String.Format(CultureInfo.InvariantCulture, "INSERT INTO Sales (SaleID, CardRecordID, InvoiceNumber, Date, InvoiceDate, TotalLines, TotalTax, TotalPaid, OutstandingBalance, InvoiceStatusID, SalesPersonID, CurrencyID) " +
-                                 "VALUES ({0}, 1, '0000000{0}', '{1}', '{1}', {2}, {3}, {4}, {5}, '{6}', 9, 1)", id, date, lines, lines / 10, lines * 1.1 - outstanding, outstanding, status);
         }
 
         internal static string Root

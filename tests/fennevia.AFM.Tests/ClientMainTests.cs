@@ -11,6 +11,7 @@ namespace fennevia.AFM.Tests
     /// and the aged receivables days of the contact's sales (C3, chosen in the options, C9).
     /// The connect/login sequence itself lives in the WPF control and is followed by reading only.
     /// </summary>
+    [Collection("Client settings")]
     public class ClientMainTests
     {
         static ClientMainTests()

@@ -19,16 +19,16 @@ namespace fennevia.AFM.Tests
     /// The client's rules (004) that run without WPF: the opportunity's products as sale lines and the invoice number written back (C6)
     /// against the ACT! stand-in, the client settings (C2, C6), the paged item lists (C6-C8) and the Excel export (C10).
     /// </summary>
+    [Collection("Client settings")]
     public class ClientTests
     {
         static readonly Guid OpportunityID = new Guid("d0000000-0000-0000-0000-0000000000aa");
 
-        static readonly string appData;
-
         static ClientTests()
         {
             // ClientConfig keeps its file under the user's application data: point that at a folder of this run
-            appData = Path.Combine(Path.GetTempPath(), "afm-client-tests-" + Guid.NewGuid().ToString("N"));
+            // (ClientMainTests does the same; the collection keeps the two classes from running at once)
+            string appData = Path.Combine(Path.GetTempPath(), "afm-client-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(appData);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", appData);
             Environment.SetEnvironmentVariable("APPDATA", appData);
@@ -101,7 +101,7 @@ namespace fennevia.AFM.Tests
         [Fact]
         public void ClientSettingsHaveDefaultsAndKeepTheChoicesMade()
         {
-            File.Delete(Path.Combine(appData, "fennevia software\\AFM", "fennevia.AFM.Plugin.dll.config"));
+            File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "fennevia software\\AFM", "fennevia.AFM.Plugin.dll.config"));
             Assert.Equal("65200", ClientConfig.ServerPort);
             Assert.Equal("I", ClientConfig.LastCreateInvoiceType);
             Assert.True(ClientConfig.OppTaxInclusive);

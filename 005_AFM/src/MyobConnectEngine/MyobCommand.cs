@@ -390,7 +390,7 @@ namespace fennevia.AFM.Myob
                 string sql = String.Format("SELECT Address.StreetLine1, Address.StreetLine2, Address.StreetLine3, Address.StreetLine4, Address.City, Address.State, Address.Postcode, Address.Country, Address.Location " +
                     "FROM Address WHERE Address.CardRecordID = {0}", cardRecordID);
 
-                DataTable dt = connection.ExecuteSQL(sql + " ORDER BY Address.Location");
+                DataTable dt = connection.ExecuteSQL(sql);
 
                 List<MyobCacheCardAddress> addresses = new List<MyobCacheCardAddress>();
 
@@ -927,7 +927,7 @@ namespace fennevia.AFM.Myob
 
                 string sql = String.Format("SELECT Sales.SaleID, Sales.CardRecordID, Sales.InvoiceNumber, Sales.CustomerPONumber, Sales.InvoiceDate, Sales.ShipToAddressLine1, Sales.ShipToAddressLine2, Sales.ShipToAddressLine3, Sales.ShipToAddressLine4, ShippingMethods.ShippingMethod, Sales.TaxExclusiveFreight, Sales.TaxInclusiveFreight, Sales.FreightTaxCodeID, TaxCodes.[TaxCode] AS FreightTaxCode, Sales.TotalTax, Sales.InvoiceTypeID, Sales.InvoiceStatusID, Sales.TotalLines, Sales.TotalPaid, Sales.TotalCredits, Sales.TotalDiscounts, Sales.OutstandingBalance, Sales.SalesPersonID, Employees.FirstName AS SalesPersonFN, Employees.LastName AS SalesPersonLN, Sales.Memo, Sales.Comment, Sales.PromisedDate, ReferralSources.Description AS ReferralSourceDesc, Sales.IsTaxInclusive, Sales.IsPrinted, Sales.InvoiceDeliveryID, Sales.CostCentreID FROM ((((Sales LEFT JOIN ShippingMethods ON Sales.ShippingMethodID = ShippingMethods.ShippingMethodID) LEFT JOIN ReferralSources ON Sales.ReferralSourceID = ReferralSources.ReferralSourceID) LEFT JOIN CostCentres ON Sales.CostCentreID = CostCentres.CostCentreID) LEFT JOIN TaxCodes ON Sales.FreightTaxCodeID = TaxCodes.TaxCodeID) LEFT JOIN Employees ON Sales.SalesPersonID = Employees.EmployeeID WHERE SaleID={0};", saleID);
 
-                DataTable dt = connection.ExecuteSQL(sql + " ORDER BY Address.Location");
+                DataTable dt = connection.ExecuteSQL(sql);
 
                 if (dt != null && dt.Rows != null && dt.Rows.Count == 1)
                 {

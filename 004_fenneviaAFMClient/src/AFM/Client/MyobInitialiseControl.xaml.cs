@@ -153,6 +153,8 @@ namespace fennevia.AFM.Client
         {
             try
             {
+                CreateACTFields();
+
                 // Refresh the cache
                 InitialiseWorker.ReportProgress(10, "Loading latest cards from MYOB...");
 
