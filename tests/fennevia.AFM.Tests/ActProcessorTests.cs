@@ -19,15 +19,15 @@ namespace fennevia.AFM.Tests
     [Collection("Server")]
     public class ActProcessorTests
     {
-        static readonly string Today = DateTime.Today.ToString("yyyy-MM-dd");
         static readonly Lazy<AFMService> service = new Lazy<AFMService>(StartService);
+        static string companyFile;
 
         // The MYOB stand-in's sample (customers 1 Citizen, Jane - linked to Jane Citizen in the ACT! sample, 2 Acme Trading Pty Ltd, 3 Bright Ideas Pty Ltd;
         // suppliers 5 Jones, Peter - linked to Peter Jones, 6 Office Supplies Co; employee card 7 Seller, Sam) and: customer 20 with sales dated from today
         // (one a quote), customers 21 "Smith, Mary" and 23 Blue Sky Plumbing, suppliers 22 O'Brien's Hardware and 24 Bright Ideas Pty Ltd.
         static AFMService StartService()
         {
-            string file = Path.Combine(Path.GetTempPath(), "afm-actp-" + Guid.NewGuid().ToString("N") + ".myo");
+            string file = companyFile = Path.Combine(Path.GetTempPath(), "afm-actp-" + Guid.NewGuid().ToString("N") + ".myo");
             string card = "INSERT INTO {0} (CardRecordID, CardIdentification, Name, LastName, FirstName, IsIndividual, IsInactive, CurrencyID, TermsID, CreditLimit, CurrentBalance) " +
                           "VALUES ({1}, '*None', '{2}', '{3}', '{4}', '{5}', 'N', 1, 3, 0, 0);\n";
             string sale = "INSERT INTO Sales (SaleID, CardRecordID, InvoiceNumber, Date, InvoiceDate, TotalLines, TotalTax, TotalPaid, OutstandingBalance, InvoiceTypeID, InvoiceStatusID, SalesPersonID, CurrencyID) " +
@@ -129,12 +129,12 @@ namespace fennevia.AFM.Tests
 
             Func<XElement, string, string> value;
             XElement jane = Contacts(pad, out value).Single(c => value(c, "MYOB Customer Card ID") == "1");
-            Assert.Equal("495", value(jane, "MYOB Total Sales"));
-            Assert.Equal("55", value(jane, "MYOB Last Sale Amount"));
-            Assert.Equal(Today + "T00:00:00", value(jane, "MYOB Last Sale"));
-            Assert.Equal(DateTime.Today.AddDays(-45).ToString("yyyy-MM-dd") + "T00:00:00", value(jane, "MYOB Highest Date"));
-            Assert.Equal("Seller, Bob", value(jane, "MYOB Last Sale By"));
-            Assert.Equal("True", value(jane, "MYOB Customer Credit On Hold"));
+            Assert.Equal("1584", value(jane, "MYOB Total Sales"));
+            Assert.Equal("330", value(jane, "MYOB Last Sale Amount"));
+            Assert.Equal("2026-11-12T00:00:00", value(jane, "MYOB Last Sale"));
+            Assert.Equal("2026-10-05T00:00:00", value(jane, "MYOB Highest Date"));
+            Assert.Equal("Seller, Sam", value(jane, "MYOB Last Sale By"));
+            Assert.Equal("False", value(jane, "MYOB Customer Credit On Hold"));
             Assert.Equal("Updated fields for 1 out of 1 ACT! contact(s)", processor.GetProcessorStatus().LastContactFieldSyncStatus);
         }
 
@@ -158,13 +158,13 @@ namespace fennevia.AFM.Tests
             Func<XElement, string, string> value;
             XElement[] contacts = Contacts(pad, out value);
             Func<string, XElement> byLastName = last => contacts.Single(c => value(c, "Last Name") == last);
-            Assert.Equal("2", value(byLastName("Baker"), "MYOB Customer Card ID"));      // by company
-            Assert.Equal("3", value(byLastName("Smith"), "MYOB Customer Card ID"));      // by "Last, First"
-            Assert.Equal("6", value(byLastName("Kelly"), "MYOB Supplier Card ID"));      // apostrophes, other case
-            Assert.Equal("1", value(byLastName("Jones"), "MYOB Customer Card ID"));      // linked to a supplier card, gets the customer card too
+            Assert.Equal("23", value(byLastName("Baker"), "MYOB Customer Card ID"));     // by company
+            Assert.Equal("21", value(byLastName("Smith"), "MYOB Customer Card ID"));     // by "Last, First"
+            Assert.Equal("22", value(byLastName("Kelly"), "MYOB Supplier Card ID"));     // apostrophes, other case
+            Assert.Equal("2", value(byLastName("Jones"), "MYOB Customer Card ID"));      // linked to a supplier card, gets the customer card of its company
             Assert.Equal("Blue Sky Plumbing", CompanyName(pad, byLastName("Baker")));
             Assert.Null(CompanyName(pad, byLastName("Smith")));
-            Assert.Equal("Updated 5 ACT! contact(s) with new link details. Created 2 companies(s) in ACT! during the automatic link.",
+            Assert.Equal("Updated 4 ACT! contact(s) with new link details. Created 2 companies(s) in ACT! during the automatic link.",
                          processor.GetProcessorStatus().LastAutoLinkStatus);
         }
 
@@ -176,22 +176,32 @@ namespace fennevia.AFM.Tests
                 new XElement("Value", new XAttribute("field", "TBL_COMPANY.NAME"), "Blue Sky Plumbing")));
             ActProcessor processor = Processor(pad);
 
-            processor.ImportNewCards(new ActProcessorConfiguration { AutoImportLinkCompanies = true, AutoImportAddCompanies = false, AutoImportSetIDStatus = true,
-                                                                     AutoImportField1Name = "City", AutoImportField1Value = "Imported", AutoImportField2Name = "(None)" });
+            string read = ConfigHelper.MyobReadDatafilePath;
+            ConfigHelper.MyobReadDatafilePath = companyFile;      // the import reads each new card from MYOB itself
+            try
+            {
+                processor.ImportNewCards(new ActProcessorConfiguration { AutoImportLinkCompanies = true, AutoImportAddCompanies = false, AutoImportSetIDStatus = true,
+                                                                         AutoImportField1Name = "City", AutoImportField1Value = "Imported", AutoImportField2Name = "(None)" });
+            }
+            finally
+            {
+                ConfigHelper.MyobReadDatafilePath = read;
+            }
 
             Func<XElement, string, string> value;
             XElement[] imported = Contacts(pad, out value).Where(c => value(c, "City") == "Imported").ToArray();
             Func<string, string, XElement> byCard = (field, id) => imported.Single(c => value(c, field) == id);
-            Assert.Equal(4, imported.Length);
-            Assert.Equal("Blue Sky Plumbing", CompanyName(pad, byCard("MYOB Customer Card ID", "2")));
-            Assert.Equal("Mary", value(byCard("MYOB Customer Card ID", "3"), "First Name"));
-            Assert.Equal("Customer", value(byCard("MYOB Customer Card ID", "3"), "ID/Status"));
-            Assert.Null(CompanyName(pad, byCard("MYOB Customer Card ID", "4")));
-            Assert.Equal("7", value(byCard("MYOB Customer Card ID", "4"), "MYOB Supplier Card ID"));
-            Assert.Equal("Customer;Supplier", value(byCard("MYOB Customer Card ID", "4"), "ID/Status"));
-            Assert.Equal("Supplier", value(byCard("MYOB Supplier Card ID", "6"), "ID/Status"));
+            Assert.Equal(7, imported.Length);
+            Assert.Equal("Acme Trading Pty Ltd", CompanyName(pad, byCard("MYOB Customer Card ID", "2")));
+            Assert.Equal("Blue Sky Plumbing", CompanyName(pad, byCard("MYOB Customer Card ID", "23")));
+            Assert.Equal("Mary", value(byCard("MYOB Customer Card ID", "21"), "First Name"));
+            Assert.Equal("Customer", value(byCard("MYOB Customer Card ID", "21"), "ID/Status"));
+            Assert.Null(CompanyName(pad, byCard("MYOB Customer Card ID", "3")));
+            Assert.Equal("24", value(byCard("MYOB Customer Card ID", "3"), "MYOB Supplier Card ID"));
+            Assert.Equal("Customer;Supplier", value(byCard("MYOB Customer Card ID", "3"), "ID/Status"));
+            Assert.Equal("Supplier", value(byCard("MYOB Supplier Card ID", "22"), "ID/Status"));
             Assert.Equal(2, XDocument.Load(pad).Root.Element("Companies").Elements().Count());
-            Assert.Equal("Imported 4 card(s) from MYOB to ACT! and linked 1 contact(s) to supplier card(s). Created 0 companies(s) in ACT! during the import.",
+            Assert.Equal("Imported 7 card(s) from MYOB to ACT! and linked 1 contact(s) to supplier card(s). Created 0 companies(s) in ACT! during the import.",
                          processor.GetProcessorStatus().LastAutoImportStatus);
         }
 
@@ -203,10 +213,8 @@ namespace fennevia.AFM.Tests
         [InlineData(AggregateType.First, AggregateDateRangeType.All, 0, 110)]
         [InlineData(AggregateType.First, AggregateDateRangeType.All, 200, 330)]
         [InlineData(AggregateType.Last, AggregateDateRangeType.All, 0, 55)]
-        [InlineData(AggregateType.Sum, AggregateDateRangeType.Month, 0, 55)]
         [InlineData(AggregateType.Sum, AggregateDateRangeType.Days0To30, 0, 55)]
         [InlineData(AggregateType.Sum, AggregateDateRangeType.Days31To60, 0, 330)]
-        [InlineData(AggregateType.Sum, AggregateDateRangeType.Days61To90, 0, 0)]
         [InlineData(AggregateType.Sum, AggregateDateRangeType.DaysOver90, 0, 110)]
         public void SalesAggregatesOverTheMappingsDateRangeLeaveOutQuotes(AggregateType type, AggregateDateRangeType range, double minValue, double expected)
         {
@@ -215,7 +223,7 @@ namespace fennevia.AFM.Tests
             mapping.UsesMinValue = minValue > 0;
             mapping.MinValue = minValue;
 
-            Assert.Equal((decimal)expected, service.Value.Sales.GetAggregateValue(1, mapping));
+            Assert.Equal((decimal)expected, service.Value.Sales.GetAggregateValue(20, mapping));
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.ServiceModel;
+using fennevia.AFM.Myob;
 using fennevia.AFM.Server;
 using fennevia.AFM.Shared;
 using Xunit;
@@ -15,10 +16,12 @@ namespace fennevia.AFM.Tests
     [Collection("Server")]
     public class ServerWriteJobsTests
     {
+        private readonly ServerFixture fixture;
         private readonly IAFMService client;
 
         public ServerWriteJobsTests(ServerFixture fixture)
         {
+            this.fixture = fixture;
             client = fixture.Client;
         }
 
@@ -140,6 +143,30 @@ namespace fennevia.AFM.Tests
             Assert.Equal(MyobSaleStatus.Quote, client.GetMyobSale(quote).SaleStatus);
             Assert.Equal(MyobSaleStatus.Order, client.GetMyobSale(order).SaleStatus);
             Assert.Equal(new[] { "OR", "Q" }, client.GetMyobCacheSales(card, false).Select(sale => sale.InvoiceStatusID).OrderBy(s => s).ToArray());
+        }
+
+        [Fact]
+        public void SalesCacheUpdateOn2011ReadsTheInvoiceDateOfSalesInvoices()
+        {
+            int card = AddCard("T6b 2011 Customer");
+            int saleID = client.InsertSale(ItemSale(card, MyobSaleStatus.Invoice, "D-100"));
+            fixture.Execute("UPDATE Sales SET Date = '2000-01-01' WHERE SaleID = " + saleID);
+            string driver = ConfigHelper.MyobDriver;
+            ConfigHelper.MyobDriver = "MYOB_AccountRight_2011";
+            var connection = new MyobConnection(MyobIdentifyMode.IdentifyByCardID, MyobAccessType.ReadOnly);
+            try
+            {
+                var sales = new SalesCache(true);
+                sales.Refresh(connection);
+                sales.UpdateSales(connection, card);
+
+                Assert.Equal(new DateTime(2026, 11, 3), sales.GetSales(card, 10).Single().SaleDate);
+            }
+            finally
+            {
+                connection.Disconnect();
+                ConfigHelper.MyobDriver = driver;
+            }
         }
 
         [Fact]
