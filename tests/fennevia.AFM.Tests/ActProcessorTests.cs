@@ -3,6 +3,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.ServiceModel;
+using System.Threading;
 using System.Xml.Linq;
 using fennevia.AFM.Myob;
 using fennevia.AFM.Server;
@@ -12,6 +14,7 @@ using Xunit;
 namespace fennevia.AFM.Tests
 {
     /// <summary>
+    /// S15: the ACT! database jobs of the Server Administrator through a WCF client.
     /// S16-S18: the ACT! processor (contact field sync, auto-link, auto-import) on an ACT! database (copy of the stand-in's sample)
     /// and a MYOB company file made here. The timer runs these only while a user licence is valid, so the tests call the
     /// processor directly, behind that check. Then the rules they rest on: aggregates and date ranges of the mappings.
@@ -21,6 +24,12 @@ namespace fennevia.AFM.Tests
     {
         static readonly Lazy<AFMService> service = new Lazy<AFMService>(StartService);
         static string companyFile;
+        private readonly ServerFixture server;
+
+        public ActProcessorTests(ServerFixture server)
+        {
+            this.server = server;
+        }
 
         // The MYOB stand-in's sample (customers 1 Citizen, Jane - linked to Jane Citizen in the ACT! sample, 2 Acme Trading Pty Ltd, 3 Bright Ideas Pty Ltd;
         // suppliers 5 Jones, Peter - linked to Peter Jones, 6 Office Supplies Co; employee card 7 Seller, Sam) and: customer 20 with sales dated from today
@@ -110,6 +119,53 @@ namespace fennevia.AFM.Tests
             XDocument doc = XDocument.Load(pad);
             doc.Root.Element(collection).Add(record);
             doc.Save(pad);
+        }
+
+        [Fact]
+        public void AdminTestsTheActDatabaseListsLogonsAndFieldsAndCreatesTheMappedFields()
+        {
+            string pad = ActDatabase(), adminPassword = AFMSecurity.Encrypt("admin", "");
+            IAFMService client = server.Client;
+
+            client.TestCustomActConnection(pad, "Admin", adminPassword);
+            Assert.ThrowsAny<FaultException>(() => client.TestCustomActConnection(pad, "Admin", AFMSecurity.Encrypt("wrong", "")));
+            Assert.Equal(new[] { "Admin", "Sales" }, client.GetUserLogons(pad, "Sales", ""));
+            Assert.Contains("MYOB Customer Card ID", client.GetAllFields(pad, "Admin", adminPassword, false).Select(field => field.DisplayName));
+            Assert.DoesNotContain("Edit Date", client.GetAllFields(pad, "Admin", adminPassword, false).Select(field => field.DisplayName));
+            Assert.Contains("Edit Date", client.GetAllFields(pad, "Admin", adminPassword, true).Select(field => field.DisplayName));
+
+            var config = new ActProcessorConfig();
+            config.Mapping.AddRange(new[] { Mapping("Sales", "TotalInvoiced", AggregateType.Sum, ActFieldDataType.Currency, "MYOB Total Sales"),
+                                            Mapping("Sales", "Date", AggregateType.Last, ActFieldDataType.DateTime, "MYOB Last Sale"),
+                                            Mapping("Sales", "SalesPersonID", AggregateType.Last, ActFieldDataType.Character, "MYOB Last Sale By"),
+                                            Mapping("Customers", "OnHold", AggregateType.First, ActFieldDataType.YesNo, "MYOB Customer Credit On Hold") });
+            client.ValidateActFields(pad, "Admin", adminPassword, config.GetXML());
+            XElement database = XDocument.Load(pad).Root;
+            Func<string, string> type = display => database.Element("Fields").Elements("Field").Where(f => (string)f.Attribute("display") == display).Select(f => (string)f.Attribute("type")).Single();
+            Assert.Equal(new[] { "Currency", "Date", "Character", "Bool" }, config.Mapping.Select(mapping => type(mapping.ActDestFieldName)));
+            Assert.Null(database.Element("Lock"));
+
+            // the saved ACT! settings, read when the server (re)loads its settings
+            string[] saved = { ConfigHelper.ActDatabasePADFile, ConfigHelper.ActDatabaseUsername, ConfigHelper.ActDatabasePassword };
+            try
+            {
+                ConfigHelper.ActDatabasePADFile = pad;
+                ConfigHelper.ActDatabaseUsername = "Sales";
+                ConfigHelper.ActDatabasePassword = "";
+                client.ReloadConfiguration();
+                for (int i = 0; !client.GetMyobCustomLists().Any(); i++)
+                {
+                    Assert.True(i < 300, "The cache was not refreshed after the reload");
+                    Thread.Sleep(100);
+                }
+                client.TestActConnection();
+            }
+            finally
+            {
+                ConfigHelper.ActDatabasePADFile = saved[0];
+                ConfigHelper.ActDatabaseUsername = saved[1];
+                ConfigHelper.ActDatabasePassword = saved[2];
+            }
         }
 
         [Fact]

@@ -69,6 +69,7 @@ namespace fennevia.AFM.Tests
             factory.Abort();
             if (service.serviceHost != null)
                 service.serviceHost.Close();
+            File.Delete(CompanyFile);
         }
 
         /// <summary>

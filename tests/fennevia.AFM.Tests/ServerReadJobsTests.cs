@@ -80,23 +80,25 @@ namespace fennevia.AFM.Tests
         public void RegistrationsAreAddedAndRenewedButACodeNotValidForThisMachineGivesNoSeat()
         {
             var registration = new AFMRegistration { InstallID = "2345-6789-ABCD-EF-GH-JKLM-NPQR-ST", UnlockCode = "2345-6789-ABCD-EFGH-JK", ExpiryDate = DateTime.Today.AddYears(1) };
-            var renewed = new AFMRegistration { InstallID = registration.InstallID, UnlockCode = "2345-6789-ABCD-EFGH-LM", ExpiryDate = DateTime.Today.AddYears(2) };
+            var renewed = new AFMRegistration { InstallID = registration.InstallID, UnlockCode = "2345-6789-ABCD-EFGH-LM", ExpiryDate = DateTime.Today.AddYears(2), AssignedACTUsername = "Admin" };
+            string message;
+            int resultCode;
             try
             {
                 Assert.Empty(Client.GetCurrentRegistrations());
                 Client.AddRegistration(registration);
                 Client.AddRegistration(registration);
                 Assert.Equal(new[] { registration.UnlockCode }, Client.GetCurrentRegistrations().Select(reg => reg.UnlockCode));
-                Client.RenewRegistration(registration, renewed);
-                Assert.Equal(new[] { renewed.UnlockCode }, Client.GetCurrentRegistrations().Select(reg => reg.UnlockCode));
-
-                string message;
-                int resultCode;
                 Assert.Null(Client.Login("", "Admin", out message, out resultCode));
                 Assert.StartsWith("No trial period has been setup for this server.", message);
                 Assert.True(String.IsNullOrEmpty(Client.GetCurrentRegistrations().Single().AssignedACTUsername));
+
+                Client.RenewRegistration(registration, renewed);
+                Assert.Equal(new[] { renewed.UnlockCode }, Client.GetCurrentRegistrations().Select(reg => reg.UnlockCode));
+                Assert.Null(Client.Login("", "Admin", out message, out resultCode));
+                Assert.StartsWith("Your user license has expired", message);
                 var fault = Assert.Throws<FaultException<AFMFault>>(() => Client.GetMyobCacheCustomerCard(1, "Admin"));
-                Assert.StartsWith("Your session has expired.", fault.Detail.Message);
+                Assert.StartsWith("Your user license has expired.", fault.Detail.Message);
             }
             finally
             {
@@ -105,6 +107,9 @@ namespace fennevia.AFM.Tests
             }
         }
 
+        /// <summary>
+        /// Also the MYOB AccountRight 2011 driver's SQL (through the stand-in's 2011 data source)
+        /// </summary>
         [Fact]
         public void ReloadReadsTheChangedSettings()
         {
@@ -112,11 +117,14 @@ namespace fennevia.AFM.Tests
             try
             {
                 ConfigHelper.MyobWriteDatafilePath = ConfigHelper.MyobReadDatafilePath = copy;
+                ConfigHelper.MyobDriver = "MYOB_AccountRight_2011";
                 Reload();
                 Assert.Contains("Reload Test Pty Ltd", Client.GetAllMyobCacheCustomerCards().Select(card => card.Name));
+                Assert.Equal("Chart chairs", Client.GetMyobCachePurchaseLines(101).Single().Description);
             }
             finally
             {
+                ConfigHelper.MyobDriver = "MYOAU1001";
                 ConfigHelper.MyobWriteDatafilePath = ConfigHelper.MyobReadDatafilePath = server.CompanyFile;
                 Reload();
             }

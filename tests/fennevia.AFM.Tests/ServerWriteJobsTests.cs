@@ -59,10 +59,10 @@ namespace fennevia.AFM.Tests
         }
 
         [Fact]
-        public void ANamesakeCardIsAddedAndTheNewOneIsFoundAgain()
+        public void ANamesakeCardIsAddedAndTheNewOneIsFoundAgainByItsCleanedName()
         {
             int first = AddCard("T6b Namesake");
-            int second = AddCard("T6b Namesake");
+            int second = AddCard("T6b\nNamesake");
 
             Assert.True(second > first);
             Assert.Equal(2, client.GetAllMyobCacheCustomerCards().Count(card => card.Name == "T6b Namesake"));
@@ -150,7 +150,7 @@ namespace fennevia.AFM.Tests
         {
             int card = AddCard("T6b 2011 Customer");
             int saleID = client.InsertSale(ItemSale(card, MyobSaleStatus.Invoice, "D-100"));
-            fixture.Execute("UPDATE Sales SET Date = '2000-01-01' WHERE SaleID = " + saleID);
+            ServerFixture.Execute(fixture.CompanyFile, "UPDATE Sales SET Date = '2000-01-01' WHERE SaleID = " + saleID);
             string driver = ConfigHelper.MyobDriver;
             ConfigHelper.MyobDriver = "MYOB_AccountRight_2011";
             var connection = new MyobConnection(MyobIdentifyMode.IdentifyByCardID, MyobAccessType.ReadOnly);
