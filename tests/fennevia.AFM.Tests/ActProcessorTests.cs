@@ -53,7 +53,7 @@ namespace fennevia.AFM.Tests
             sqlite.WaitForExit();
             Assert.Equal(0, sqlite.ExitCode);
 
-            // the service fills its caches from this file; the shared server keeps its own settings
+            // the service fills its caches from this file and its timer is stopped (no later refresh); the shared server keeps its own settings
             string write = ConfigHelper.MyobWriteDatafilePath, read = ConfigHelper.MyobReadDatafilePath;
             ConfigHelper.MyobDriver = "MYOAU1001";
             ConfigHelper.MyobWriteDatafilePath = file;
