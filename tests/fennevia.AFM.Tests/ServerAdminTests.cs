@@ -1,9 +1,11 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.ServiceModel;
 using fennevia.AFM.Myob;
 using fennevia.AFM.Shared;
 using fennevia.AFM.ServerAdmin;
+using fennevia.AFM.ServerAdmin.AFMService;
 using fennevia.AFM.ServerAdmin.AFMRegistrationService;
 using Xunit;
 
@@ -87,6 +89,34 @@ namespace fennevia.AFM.Tests
             var error = Assert.Throws<Exception>(() => service.ConnectToService());
 
             Assert.Equal("Failed to connect to the AFM Service on http://localhost:65219", error.Message);
+        }
+    }
+
+    /// <summary>
+    /// The Server Administrator's own copy of the server's contract (AFMServiceClient through ServiceAccess) against the running server
+    /// </summary>
+    [Collection("Server")]
+    public class ServerAdminProxyTests
+    {
+        private readonly ServerFixture server;
+
+        public ServerAdminProxyTests(ServerFixture server)
+        {
+            this.server = server;
+        }
+
+        // A1/A2: the admin's operations, data contracts and AFMFault reach the server's as they are named there
+        [Fact]
+        public void AdminProxyReadsTheServerAndReceivesItsFaults()
+        {
+            var service = new ServiceAccess("localhost", server.Port);
+            AFMServiceClient client = service.ServiceClient;
+
+            Assert.Equal(server.Client.GetCurrentRegistrations().Select(r => r.UnlockCode), client.GetCurrentRegistrations().Select(r => r.UnlockCode));
+            Assert.NotNull(client.GetProcessorStatus());
+            Assert.True(client.TestCustomConnection("MYOAU1001", server.CompanyFile, "", "AFM", ""));
+            Assert.Throws<FaultException<AFMFault>>(() => client.TestCustomConnection("MYOAU1001", "/nonexistent/folder/company.myo", "", "AFM", ""));
+            service.DisconnectFromService();
         }
     }
 }
