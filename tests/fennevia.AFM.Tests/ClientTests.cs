@@ -6,9 +6,11 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.ServiceModel;
 using Act.Framework;
 using fennevia.AFM.Client;
+using fennevia.AFM.Client.AFMService;
 using fennevia.AFM.Shared;
 using Xunit;
 using MSExcel = Microsoft.Office.Interop.Excel;
@@ -27,7 +29,6 @@ namespace fennevia.AFM.Tests
         static ClientTests()
         {
             // ClientConfig keeps its file under the user's application data: point that at a folder of this run
-            // (ClientMainTests does the same; the collection keeps the two classes from running at once)
             string appData = Path.Combine(Path.GetTempPath(), "afm-client-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(appData);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", appData);
@@ -211,6 +212,45 @@ namespace fennevia.AFM.Tests
             var sheet = (MSExcel.Worksheet)excel.GetType().GetProperty("CurrentWorksheet", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(excel);
             Assert.Equal(new object[] { "line", "line", "line", "Total" }, new[] { 5, 6, 7, 8 }.Select(row => sheet.get_Range("A" + row, Type.Missing).Value2).ToArray());
             Assert.Equal(10.5, sheet.get_Range("B7", Type.Missing).Value2);
+        }
+    }
+
+    /// <summary>
+    /// The client's own proxy (ServiceAccess, AFMServiceClient) against the running server, as the client tab (C2-C8) calls it
+    /// </summary>
+    [Collection("Server")]
+    public class ClientProxyTests
+    {
+        private readonly ServerFixture server;
+
+        public ClientProxyTests(ServerFixture server)
+        {
+            this.server = server;
+            RuntimeHelpers.RunClassConstructor(typeof(ClientTests).TypeHandle); // the client settings file in this run's folder
+        }
+
+        // C2-C8: out parameters, nested data contracts and the licence refusals arrive as the server gives them
+        [Fact]
+        public void ClientProxyReachesTheServerAndReceivesItsRefusals()
+        {
+            ClientConfig.ServerName = "localhost";
+            ClientConfig.ServerPort = server.Port.ToString();
+            var serviceAccess = new ServiceAccess();
+            AFMServiceClient client = serviceAccess.ServiceClient;
+
+            string message, selected;
+            int resultCode, totalCount, allItemsCount;
+            Assert.Null(client.Login(out message, out resultCode, "", "Admin"));
+            Assert.StartsWith("No trial period has been setup for this server.", message);
+            var refusal = Assert.Throws<FaultException<AFMFault>>(() => client.GetMyobCacheCustomerCard(40, "Admin"));
+            Assert.StartsWith("Your session has expired.", refusal.Detail.Message);
+
+            Assert.Equal(new[] { "D-100" }, client.GetMyobCacheItems(out totalCount, out allItemsCount, true, "DESK", 0, 10).Select(item => item.ItemNumber));
+            Assert.Equal(new[] { 1, 5 }, new[] { totalCount, allItemsCount });
+            Assert.Equal(new[] { 40 }, client.FindInvoiceNumber(out selected, "102", null, null));
+            Assert.Equal("00000102", selected);
+            Assert.Equal("J101 (Office fit-out)", client.GetMyobCacheSales(40, true).Single(sale => sale.SaleID == 101).Jobs.Single().JobNumberName);
+            serviceAccess.DisconnectFromService();
         }
     }
 }
