@@ -117,7 +117,7 @@ namespace fennevia.AFM.ServerAdmin
                 {
                     ClientLogging.HandleException(args.Error, showMessage: true);
                 }
-                else if (completed != null)
+                else
                 {
                     completed(args.Result);
                 }

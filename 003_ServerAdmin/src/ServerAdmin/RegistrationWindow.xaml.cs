@@ -15,6 +15,8 @@ namespace fennevia.AFM.ServerAdmin
     /// </summary>
     public partial class RegistrationWindow : Window
     {
+        #region Dependency Properties
+
         public static readonly DependencyProperty IsRegisteringProperty =
             DependencyProperty.Register("IsRegistering", typeof(bool), typeof(RegistrationWindow), new UIPropertyMetadata(false));
         public bool IsRegistering
@@ -23,9 +25,9 @@ namespace fennevia.AFM.ServerAdmin
             set { SetValue(IsRegisteringProperty, value); }
         }
 
-        private RegistrationMode Mode { get; set; }
-        private AFMRegistration ExistingRegistration { get; set; }
-        private AFMServerOptions CurrentOptions { get; set; }
+        #endregion
+
+        #region Constructor
 
         public RegistrationWindow(RegistrationMode mode, AFMRegistration existingRegistration, AFMServerOptions options)
         {
@@ -45,6 +47,18 @@ namespace fennevia.AFM.ServerAdmin
                 serialTextBox.IsReadOnly = true;
             }
         }
+
+        #endregion
+
+        #region Private Properties
+
+        private RegistrationMode Mode { get; set; }
+        private AFMRegistration ExistingRegistration { get; set; }
+        private AFMServerOptions CurrentOptions { get; set; }
+
+        #endregion
+
+        #region Control Events
 
         private void serialTextBox_TextChanged(object sender, TextChangedEventArgs e)
         {
@@ -112,5 +126,7 @@ namespace fennevia.AFM.ServerAdmin
             IsRegistering = true;
             worker.RunWorkerAsync();
         }
+
+        #endregion
     }
 }
