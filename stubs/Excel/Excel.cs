@@ -51,19 +51,15 @@ namespace Microsoft.Office.Interop.Excel
     public class Workbooks
     {
         private readonly Application application;
-        private readonly List<Workbook> workbooks = new List<Workbook>();
 
         internal Workbooks(Application application)
         {
             this.application = application;
         }
 
-        public int Count { get { return workbooks.Count; } }
-
         public Workbook Add(object template)
         {
-            Workbook workbook = new Workbook(application, null);
-            workbooks.Add(workbook);
+            Workbook workbook = new Workbook(application);
             application.ActiveSheet = (Worksheet)workbook.Worksheets[1];
             return workbook;
         }
@@ -74,27 +70,18 @@ namespace Microsoft.Office.Interop.Excel
         {
             if (!File.Exists(filename))
                 throw new FileNotFoundException("The workbook could not be found", filename);
-            Workbook workbook = new Workbook(application, Path.GetFullPath(filename));
-            workbooks.Add(workbook);
-            application.ActiveSheet = (Worksheet)workbook.Worksheets[1];
-            return workbook;
+            return Add(filename);
         }
     }
 
     public class Workbook
     {
-        internal Workbook(Application application, string fullName)
+        internal Workbook(Application application)
         {
-            Application = application;
-            FullName = fullName;
             Worksheets = new Sheets();
             for (int i = 1; i <= 3; i++)
-                Worksheets.Add(new Worksheet(application, "Sheet" + i));
+                Worksheets.Add(new Worksheet(application));
         }
-
-        public Application Application { get; private set; }
-
-        public string FullName { get; private set; }
 
         public Sheets Worksheets { get; private set; }
     }
@@ -107,8 +94,6 @@ namespace Microsoft.Office.Interop.Excel
         {
             sheets.Add(sheet);
         }
-
-        public int Count { get { return sheets.Count; } }
 
         /// <summary>The sheet at a 1-based index.</summary>
         public object this[object index]
@@ -125,15 +110,12 @@ namespace Microsoft.Office.Interop.Excel
         /// <summary>The values of the cells set so far, by (row, column).</summary>
         internal readonly Dictionary<Tuple<int, int>, object> Values = new Dictionary<Tuple<int, int>, object>();
 
-        internal Worksheet(Application application, string name)
+        internal Worksheet(Application application)
         {
             Application = application;
-            Name = name;
         }
 
-        public Application Application { get; private set; }
-
-        public string Name { get; set; }
+        internal Application Application { get; private set; }
 
         public Range Cells
         {
@@ -205,8 +187,6 @@ namespace Microsoft.Office.Interop.Excel
         internal int LastRow { get; private set; }
 
         internal int LastColumn { get; private set; }
-
-        public Worksheet Worksheet { get { return sheet; } }
 
         public Range Cells { get { return this; } }
 

@@ -1,10 +1,8 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.ServiceModel;
-using System.Threading;
 using System.Xml.Linq;
 using fennevia.AFM.Myob;
 using fennevia.AFM.Server;
@@ -36,22 +34,16 @@ namespace fennevia.AFM.Tests
         // (one a quote), customers 21 "Smith, Mary" and 23 Blue Sky Plumbing, suppliers 22 O'Brien's Hardware and 24 Bright Ideas Pty Ltd.
         static AFMService StartService()
         {
-            string file = companyFile = Path.Combine(Path.GetTempPath(), "afm-actp-" + Guid.NewGuid().ToString("N") + ".myo");
             string card = "INSERT INTO {0} (CardRecordID, CardIdentification, Name, LastName, FirstName, IsIndividual, IsInactive, CurrencyID, TermsID, CreditLimit, CurrentBalance) " +
                           "VALUES ({1}, '*None', '{2}', '{3}', '{4}', '{5}', 'N', 1, 3, 0, 0);\n";
             string sale = "INSERT INTO Sales (SaleID, CardRecordID, InvoiceNumber, Date, InvoiceDate, TotalLines, TotalTax, TotalPaid, OutstandingBalance, InvoiceTypeID, InvoiceStatusID, SalesPersonID, CurrencyID) " +
                           "VALUES ({0}, 20, '{0:00000000}', '{1:yyyy-MM-dd}', '{1:yyyy-MM-dd}', {2}, {3}, 0, 0, 'I', '{4}', 7, 1);\n";
-            string data = File.ReadAllText(Path.Combine(Root, "stubs", "Myob", "schema.sql")) + File.ReadAllText(Path.Combine(Root, "stubs", "Myob", "sample.sql")) +
+            string file = companyFile = ServerFixture.NewCompanyFile("afm-actp-",
                 String.Format(card, "Customers", 20, "Aggregate Test Pty Ltd", "Aggregate Test Pty Ltd", "", "N") + String.Format(card, "Customers", 21, "Smith, Mary", "Smith", "Mary", "Y") +
                 String.Format(card, "Customers", 23, "Blue Sky Plumbing", "Blue Sky Plumbing", "", "N") + String.Format(card, "Suppliers", 22, "O''Brien''s Hardware", "O''Brien''s Hardware", "", "N") +
                 String.Format(card, "Suppliers", 24, "Bright Ideas Pty Ltd", "Bright Ideas Pty Ltd", "", "N") +
                 String.Format(sale, 201, DateTime.Today.AddDays(-400), 100, 10, "C") + String.Format(sale, 202, DateTime.Today.AddDays(-45), 300, 30, "O") +
-                String.Format(sale, 203, DateTime.Today, 50, 5, "O") + String.Format(sale, 204, DateTime.Today, 1000, 100, "Q");
-            var sqlite = Process.Start(new ProcessStartInfo("sqlite3", "-bail \"" + file + "\"") { UseShellExecute = false, RedirectStandardInput = true });
-            sqlite.StandardInput.Write(data);
-            sqlite.StandardInput.Close();
-            sqlite.WaitForExit();
-            Assert.Equal(0, sqlite.ExitCode);
+                String.Format(sale, 203, DateTime.Today, 50, 5, "O") + String.Format(sale, 204, DateTime.Today, 1000, 100, "Q"));
 
             // the service fills its caches from this file and its timer is stopped (no later refresh); the shared server keeps its own settings
             string write = ConfigHelper.MyobWriteDatafilePath, read = ConfigHelper.MyobReadDatafilePath;
@@ -71,22 +63,11 @@ namespace fennevia.AFM.Tests
             }
         }
 
-        internal static string Root
-        {
-            get
-            {
-                string root = AppDomain.CurrentDomain.BaseDirectory;
-                while (!File.Exists(Path.Combine(root, "AFM.slnx")))
-                    root = Path.GetDirectoryName(root);
-                return root;
-            }
-        }
-
         /// <summary>A copy of the stand-in's sample ACT! database (users Admin/admin and Sales/no password)</summary>
         internal static string ActDatabase()
         {
             string pad = Path.Combine(Path.GetTempPath(), "afm-act-" + Guid.NewGuid().ToString("N") + ".pad");
-            File.Copy(Path.Combine(Root, "stubs", "Act", "sample", "AFM-sample.pad"), pad);
+            File.Copy(Path.Combine(ServerFixture.Root, "stubs", "Act", "sample", "AFM-sample.pad"), pad);
             return pad;
         }
 
@@ -152,12 +133,7 @@ namespace fennevia.AFM.Tests
                 ConfigHelper.ActDatabasePADFile = pad;
                 ConfigHelper.ActDatabaseUsername = "Sales";
                 ConfigHelper.ActDatabasePassword = "";
-                client.ReloadConfiguration();
-                for (int i = 0; !client.GetMyobCustomLists().Any(); i++)
-                {
-                    Assert.True(i < 300, "The cache was not refreshed after the reload");
-                    Thread.Sleep(100);
-                }
+                server.Reload();
                 client.TestActConnection();
             }
             finally

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.ServiceModel;
@@ -165,11 +163,7 @@ namespace fennevia.AFM.Tests
         [Fact]
         public void PagingHelperGathersEveryPageOfItems()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-
+            int port = ServerFixture.FreePort();
             var host = new ServiceHost(new ItemsService());
             host.AddServiceEndpoint(typeof(IItemsService), new WSHttpBinding(SecurityMode.None), string.Format("http://localhost:{0}/AFMService", port));
             host.Open();

@@ -7,6 +7,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.ServiceModel;
 using System.Text;
+using System.Threading;
 using fennevia.AFM.Myob;
 using fennevia.AFM.Server;
 using fennevia.AFM.Service;
@@ -73,6 +74,21 @@ namespace fennevia.AFM.Tests
         }
 
         /// <summary>
+        /// Reloads the settings and waits for the background cache refresh (custom lists are refreshed last)
+        /// </summary>
+        public void Reload()
+        {
+            Client.ReloadConfiguration();
+            for (int i = 1; !Client.GetMyobCustomLists().Any(); i++)
+            {
+                Assert.True(i < 300, "The cache was not refreshed after the reload");
+                if (i % 50 == 0)
+                    Client.RefreshEntireCache();
+                Thread.Sleep(100);
+            }
+        }
+
+        /// <summary>
         /// A date n months from today as MYOB stores it
         /// </summary>
         public static string MonthsFromToday(int months)
@@ -98,14 +114,9 @@ namespace fennevia.AFM.Tests
         /// </summary>
         private static string MakeCompanyFile()
         {
-            string root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "AFM.slnx")))
-                root = Path.GetDirectoryName(root);
-            string file = Path.Combine(Path.GetTempPath(), "afm-server-" + Guid.NewGuid().ToString("N") + ".myo");
             string sale = "({0}, {1}, '{2:00000000}', '', '{3}', '{3}', {4}, {5}, {6}, {7}, 'I', '{8}', 7, 1, 1, NULL, 1)";
             string purchase = "({0}, 41, '{1}', '{0:00000000}', '', 0, {2}, {3}, {4}, 'O', 1)";
-            var data = new StringBuilder(File.ReadAllText(Path.Combine(root, "stubs", "Myob", "schema.sql")));
-            data.AppendLine(File.ReadAllText(Path.Combine(root, "stubs", "Myob", "sample.sql")));
+            var data = new StringBuilder();
             data.AppendLine("INSERT INTO Customers (CardRecordID, CardIdentification, Name, LastName, FirstName, IsIndividual, IsInactive, CurrencyID, TermsID, CreditLimit, CurrentBalance, OnHold) VALUES (40, 'CUS040', 'Chart Test Pty Ltd', 'Chart Test Pty Ltd', '', 'N', 'N', 1, 3, 0, 385, 'N');");
             data.AppendLine("INSERT INTO Suppliers (CardRecordID, CardIdentification, Name, LastName, FirstName, IsIndividual, IsInactive, CurrencyID, TermsID, CreditLimit, CurrentBalance) VALUES (41, 'SUP041', 'Chart Supplies Pty Ltd', 'Chart Supplies Pty Ltd', '', 'N', 'N', 1, 3, 0, 440);");
             data.AppendLine("INSERT INTO Sales (SaleID, CardRecordID, InvoiceNumber, CustomerPONumber, Date, InvoiceDate, TotalLines, TotalTax, TotalPaid, OutstandingBalance, InvoiceTypeID, InvoiceStatusID, SalesPersonID, CurrencyID, ShippingMethodID, CostCentreID, FreightTaxCodeID) VALUES " + String.Join(", ",
@@ -121,15 +132,38 @@ namespace fennevia.AFM.Tests
                 String.Join(", ", String.Format(purchase, 101, MonthsFromToday(-2), 330, 300, 30), String.Format(purchase, 102, MonthsFromToday(1), 44, 40, 4), String.Format(purchase, 103, MonthsFromToday(-11), 66, 60, 6)) + ";");
             data.AppendLine("INSERT INTO PurchaseLines (PurchaseLineID, PurchaseID, Description, TaxInclusiveAmount, JobID) VALUES (101, 101, 'Chart chairs', 330, NULL), (102, 102, 'Chart desk', 44, NULL), (103, 103, 'Chart chairs', 66, NULL);");
             data.AppendLine("INSERT INTO ItemPurchaseLines (PurchaseLineID, Quantity, ItemID) VALUES (101, 3, 2), (102, 1, 1), (103, 1, 2);");
+            return NewCompanyFile("afm-server-", data.ToString());
+        }
+
+        /// <summary>
+        /// A new company file in the temp folder: the MYOB stand-in's schema and sample data (stubs/Myob), then the given SQL
+        /// </summary>
+        internal static string NewCompanyFile(string prefix, string sql)
+        {
+            string file = Path.Combine(Path.GetTempPath(), prefix + Guid.NewGuid().ToString("N") + ".myo");
             var sqlite = Process.Start(new ProcessStartInfo("sqlite3", "-bail \"" + file + "\"") { UseShellExecute = false, RedirectStandardInput = true });
-            sqlite.StandardInput.Write(data.ToString());
+            sqlite.StandardInput.Write(File.ReadAllText(Path.Combine(Root, "stubs", "Myob", "schema.sql")) + File.ReadAllText(Path.Combine(Root, "stubs", "Myob", "sample.sql")) + sql);
             sqlite.StandardInput.Close();
             sqlite.WaitForExit();
             Assert.Equal(0, sqlite.ExitCode);
             return file;
         }
 
-        private static int FreePort()
+        /// <summary>
+        /// The folder of AFM.slnx
+        /// </summary>
+        internal static string Root
+        {
+            get
+            {
+                string root = AppDomain.CurrentDomain.BaseDirectory;
+                while (!File.Exists(Path.Combine(root, "AFM.slnx")))
+                    root = Path.GetDirectoryName(root);
+                return root;
+            }
+        }
+
+        internal static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.ServiceModel;
-using System.Threading;
 using fennevia.AFM.Myob;
 using fennevia.AFM.Server;
 using fennevia.AFM.Shared;
@@ -22,21 +21,6 @@ namespace fennevia.AFM.Tests
         public ServerReadJobsTests(ServerFixture server)
         {
             this.server = server;
-        }
-
-        /// <summary>
-        /// Reloads the settings and waits for the background cache refresh (custom lists are refreshed last)
-        /// </summary>
-        private void Reload()
-        {
-            Client.ReloadConfiguration();
-            for (int i = 1; !Client.GetMyobCustomLists().Any(); i++)
-            {
-                Assert.True(i < 300, "The cache was not refreshed after the reload");
-                if (i % 50 == 0)
-                    Client.RefreshEntireCache();
-                Thread.Sleep(100);
-            }
         }
 
         private string CopyCompanyFile(string sql)
@@ -103,7 +87,7 @@ namespace fennevia.AFM.Tests
             finally
             {
                 ConfigHelper.Registrations = "<AFMRegistrations />";
-                Reload();
+                server.Reload();
             }
         }
 
@@ -118,7 +102,7 @@ namespace fennevia.AFM.Tests
             {
                 ConfigHelper.MyobWriteDatafilePath = ConfigHelper.MyobReadDatafilePath = copy;
                 ConfigHelper.MyobDriver = "MYOB_AccountRight_2011";
-                Reload();
+                server.Reload();
                 Assert.Contains("Reload Test Pty Ltd", Client.GetAllMyobCacheCustomerCards().Select(card => card.Name));
                 Assert.Equal("Chart chairs", Client.GetMyobCachePurchaseLines(101).Single().Description);
             }
@@ -126,7 +110,7 @@ namespace fennevia.AFM.Tests
             {
                 ConfigHelper.MyobDriver = "MYOAU1001";
                 ConfigHelper.MyobWriteDatafilePath = ConfigHelper.MyobReadDatafilePath = server.CompanyFile;
-                Reload();
+                server.Reload();
             }
             Assert.DoesNotContain("Reload Test Pty Ltd", Client.GetAllMyobCacheCustomerCards().Select(card => card.Name));
         }

@@ -99,13 +99,11 @@ namespace Act.Framework
         }
 
         internal ContactFieldDescriptor Field { get; private set; }
-        internal Operation Op { get; private set; }
         internal object Value { get; private set; }
 
         public ComparisonFilterCriteria(ContactFieldDescriptor field, Operation op, object value)
         {
             Field = field;
-            Op = op;
             Value = value;
         }
 

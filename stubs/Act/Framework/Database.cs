@@ -24,14 +24,12 @@ namespace Act.Framework.Database
         public FieldDescriptor(string displayName, RecordType recordType, FieldDataType dataType)
         {
             DisplayName = displayName;
-            RecordType = recordType;
             DataType = dataType;
         }
 
         public bool AllowEmpty { internal get; set; }
 
         internal string DisplayName { get; private set; }
-        internal RecordType RecordType { get; private set; }
         internal FieldDataType DataType { get; private set; }
     }
 

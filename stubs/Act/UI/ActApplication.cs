@@ -1,5 +1,5 @@
 // Stand-in for the ACT! SDK (Act.UI): ACT! is a host program these machines lack. Only the members AFM calls, and the
-// host's part (the constructor, ShowContact, ExecuteCommand) with which a program plays ACT! for the plug-in:
+// host's part (the constructor, ShowContact) with which a program plays ACT! for the plug-in:
 // it logs an ActFramework on, creates the ActApplication, calls IPlugin.OnLoad, then shows contacts and opportunities.
 using System;
 using System.Collections.Generic;
@@ -36,7 +36,6 @@ namespace Act.UI
 
     public class ActApplication : Form
     {
-        readonly Dictionary<string, CommandHandler> commands = new Dictionary<string, CommandHandler>();
         readonly TabControl contactDetailTabs = new TabControl { Dock = DockStyle.Fill };
 
         // The host's part: ACT! hands its logged-on framework to the application window.
@@ -69,9 +68,9 @@ namespace Act.UI
         public string CurrentViewName { get; private set; }
         public object CurrentView { get; private set; }
 
+        // A command runs when the user clicks its button in ACT!; nothing clicks here.
         public void RegisterCommand(string commandName, CommandHandler handler, RegisterType registerType)
         {
-            commands[commandName] = handler;
         }
 
         // The host's part: the user opens a contact in the contact detail view.
@@ -79,12 +78,6 @@ namespace Act.UI
         {
             ApplicationState.CurrentContact = contact;
             LoadView("Act.UI.IContactDetailView", new ContactDetailView());
-        }
-
-        // The host's part: the user clicks a command bar button (or menu item) bound to the command.
-        public void ExecuteCommand(string commandName)
-        {
-            commands[commandName](commandName);
         }
 
         internal void LoadView(string viewName, object view)
