@@ -13,8 +13,6 @@ using fennevia.AFM.Myob;
 using Act.Framework.Phones;
 using System.Diagnostics;
 
-[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("fennevia.AFM.Tests")]
-
 namespace fennevia.AFM.Server
 {
     internal class ActProcessor

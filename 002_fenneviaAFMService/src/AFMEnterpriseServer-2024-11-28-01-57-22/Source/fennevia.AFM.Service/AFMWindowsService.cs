@@ -54,7 +54,14 @@ namespace fennevia.AFM.Service
 				eventLog.WriteEntry("AFM Enterprise Server is starting");
 
 				// Time it takes to start
-				try { this.RequestAdditionalTime(600000); } catch (NotImplementedException) { } // mono-service does not implement it
+				try
+				{
+					this.RequestAdditionalTime(600000);
+				}
+				catch (NotImplementedException)
+				{
+					// mono-service does not implement it
+				}
 
 				// If the service host has already been started, close it first before starting/restarting again
 				if (this.serviceHost != null)
