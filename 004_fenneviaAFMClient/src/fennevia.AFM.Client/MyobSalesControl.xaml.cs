@@ -429,7 +429,8 @@ namespace fennevia.AFM.Client
 		private void ShowContactData(ContactData data)
 		{
 			((EmployeeNameConverter)this.Resources["employeeNameConverter"]).Employees = data.Employees;
-			this.agedDaysColumn.Header = ClientConfig.UseTermsForAgedReceivables ? "Days overdue" : "Days";
+			bool useTerms = ClientConfig.UseTermsForAgedReceivables;
+			this.agedDaysColumn.Header = useTerms ? "Days overdue" : "Days";
 
 			MyobCacheCustomerCard customerCard = data.CustomerCard;
 			if (customerCard != null)
@@ -439,7 +440,6 @@ namespace fennevia.AFM.Client
 					customerCard.AccountBalanceAmount, customerCard.CreditLimitAmount, customerCard.CreditHold ? " (on hold)" : "", customerCard.TermsDescription);
 				this.customerAddressesListBox.ItemsSource = data.CustomerAddresses.Select(address => UIHelper.GetAddressString(address)).ToList();
 
-				bool useTerms = ClientConfig.UseTermsForAgedReceivables;
 				ObservableCollection<SaleViewModel> sales = new ObservableCollection<SaleViewModel>();
 				foreach (MyobCacheSale sale in data.Sales)
 				{
@@ -578,18 +578,7 @@ namespace fennevia.AFM.Client
 					this.ActHelper.SetCurrentMYOBCustomerCardRecordID(cardRecordID);
 				this.ActHelper.RefreshCurrentContactData();
 
-				Mouse.OverrideCursor = null;
 				Control_RefreshContactData();
-			}
-			catch (FaultException<AFMFault> ex)
-			{
-				Mouse.OverrideCursor = null;
-				ClientLogging.ShowErrorMessage(ex.Detail.Message, MessageTitle);
-			}
-			catch (Exception ex)
-			{
-				Mouse.OverrideCursor = null;
-				ClientLogging.HandleException("Failed to add or link the contact's MYOB card", ex, true);
 			}
 			finally
 			{
@@ -659,12 +648,12 @@ namespace fennevia.AFM.Client
 
 		private void addCustomerButton_Click(object sender, RoutedEventArgs e)
 		{
-			Control_AddLinkCard(MyobCardType.CustomerCard);
+			RunCommand("Failed to add or link the contact's MYOB card", () => Control_AddLinkCard(MyobCardType.CustomerCard));
 		}
 
 		private void addSupplierButton_Click(object sender, RoutedEventArgs e)
 		{
-			Control_AddLinkCard(MyobCardType.SupplierCard);
+			RunCommand("Failed to add or link the contact's MYOB card", () => Control_AddLinkCard(MyobCardType.SupplierCard));
 		}
 
 		private void initialiseButton_Click(object sender, RoutedEventArgs e)

@@ -65,8 +65,6 @@ namespace fennevia.AFM.Client
 			this.CurrentSale.PropertyChanged += CurrentSale_PropertyChanged;
 			this.CurrentSale.SaleLines.CollectionChanged += SaleLines_CollectionChanged;
 			this.DataContext = this.CurrentSale;
-
-			UpdateColumns();
 		}
 
 		#endregion
