@@ -113,12 +113,6 @@ namespace fennevia.AFM.Client
 		{
 			try
 			{
-				if (!this.ServiceAccess.CurrentUser.HasAddSales)
-				{
-					ClientLogging.ShowInfoMessage("You do not have permission to add sales in MYOB. Please contact your AFM administrator.", MessageTitle);
-					return;
-				}
-
 				CustomerSelectWindow customerSelectWindow = new CustomerSelectWindow(this.ActHelper, this.ServiceAccess, typeName, opportunity);
 				UIHelper.SetWindowOwner(this, customerSelectWindow, parentWindowHandle);
 				if (customerSelectWindow.ShowDialog().GetValueOrDefault())
@@ -233,14 +227,13 @@ namespace fennevia.AFM.Client
 		private void UpdateCommandState()
 		{
 			bool connected = this.IsConnectedToServer;
-			AFMUser user = connected ? this.ServiceAccess.CurrentUser : null;
 
 			this.connectButton.IsEnabled = !connected;
 			this.refreshButton.IsEnabled = connected;
-			this.addCustomerButton.IsEnabled = connected && user.HasCustomers;
-			this.addSupplierButton.IsEnabled = connected && user.HasSuppliers;
+			this.addCustomerButton.IsEnabled = connected;
+			this.addSupplierButton.IsEnabled = connected;
 			this.initialiseButton.IsEnabled = connected;
-			this.batchButton.IsEnabled = connected && user.HasCustomers;
+			this.batchButton.IsEnabled = connected;
 			this.lookupButton.IsEnabled = connected;
 			this.inventoryButton.IsEnabled = connected;
 			this.exportButton.IsEnabled = connected;
