@@ -184,6 +184,7 @@ namespace fennevia.AFM.Tests
 
             Assert.Equal(new[] { "D-100", "INST" }, Client.GetMyobCacheItems(true, null, 1, 2, out totalCount, out allItemsCount).Select(item => item.ItemNumber));
             Assert.Equal(4, totalCount);
+            Assert.Empty(Client.GetMyobCacheItems(true, null, 5, 2, out totalCount, out allItemsCount));
             Assert.Equal(new[] { "D-100" }, Client.GetMyobCacheItems(true, "DESK", 0, 10, out totalCount, out allItemsCount).Select(item => item.ItemNumber));
             Assert.Equal(new[] { "F-900" }, Client.GetMyobCacheItems(false, "f-9", 0, 10, out totalCount, out allItemsCount).Select(item => item.ItemNumber));
             Assert.Empty(Client.GetMyobCacheItems(true, "f-9", 0, 10, out totalCount, out allItemsCount));

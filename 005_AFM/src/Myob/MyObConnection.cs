@@ -54,8 +54,17 @@ namespace fennevia.AFM.Myob
             try
             {
                 string connectionString = GetConnectionString();
-                CurrentConnection = new OdbcConnection(connectionString);
-                this.CurrentConnection.Open();
+                OdbcConnection connection = new OdbcConnection(connectionString);
+                try
+                {
+                    connection.Open();
+                }
+                catch
+                {
+                    connection.Dispose();
+                    throw;
+                }
+                CurrentConnection = connection;
             }
             catch (OdbcException odex)
             {
@@ -276,6 +285,8 @@ namespace fennevia.AFM.Myob
                 foreach (DataRow drow in schemaTable.Rows)
                 {
                     columnName = Convert.ToString(drow["columnName"]);
+                    for (int suffix = 1; resultTable.Columns.Contains(columnName); suffix++)
+                        columnName = Convert.ToString(drow["columnName"]) + suffix;
                     column = new DataColumn(columnName, (Type)(drow["DataType"]));
                     column.Unique = (bool)drow["IsUnique"];
                     column.AllowDBNull = (bool)drow["AllowDBNull"];

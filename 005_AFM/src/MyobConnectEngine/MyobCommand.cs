@@ -905,7 +905,7 @@ namespace fennevia.AFM.Myob
             }
             finally
             {
-                if (connection != null)
+                if (connection != null && connectionOverride == null)
                 {
                     connection.Disconnect();
                 }
@@ -1047,9 +1047,9 @@ namespace fennevia.AFM.Myob
 
                 // If it's last or first add an order by date
                 if (mapping.AggregateType == fennevia.AFM.Shared.AggregateType.First)
-                    sql += " ORDER BY Date DESC";
-                else if (mapping.AggregateType == fennevia.AFM.Shared.AggregateType.Last)
                     sql += " ORDER BY Date ASC";
+                else if (mapping.AggregateType == fennevia.AFM.Shared.AggregateType.Last)
+                    sql += " ORDER BY Date DESC";
 
                 // Execute the SQL
                 var dt = connection.ExecuteSQL(sql);
@@ -1059,6 +1059,9 @@ namespace fennevia.AFM.Myob
                 {
                     // Pull the value out
                     var dataObj = dt.Rows[0][0];
+                    if (dataObj == DBNull.Value)
+                        return null;
+
                     var strData = dataObj.ToString();
 
                     if (mapping.ActDestFieldDataType == fennevia.AFM.Shared.ActFieldDataType.Currency)

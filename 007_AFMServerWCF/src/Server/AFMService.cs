@@ -1148,7 +1148,14 @@ namespace fennevia.AFM.Server
                 cnnMyob.Password = password;
 
                 MyobCommand command = new MyobCommand();
-                return command.GetDatafileDetails(cnnMyob);
+                try
+                {
+                    return command.GetDatafileDetails(cnnMyob);
+                }
+                finally
+                {
+                    cnnMyob.Disconnect(); // the command keeps a connection it is given open
+                }
             }
             catch (System.Exception ex)
             {

@@ -88,7 +88,7 @@ namespace fennevia.AFM.Myob
 
                 if(startingIndex > matchedItems.Count)
                 {
-                    return matchedItems;
+                    return new List<MyobCacheItem>();
                 }
                 return matchedItems.Select(item => item).Skip(startingIndex).Take(count).ToList();
             }

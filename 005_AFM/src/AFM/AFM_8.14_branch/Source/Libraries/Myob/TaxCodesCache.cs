@@ -53,6 +53,11 @@ namespace fennevia.AFM.Myob
                         //get LCG tax values for the LCT tax code
                         if (tax.TaxCode == "LCT")
                         {
+                            if (!taxInclusive) //a tax exclusive value: the GST inclusive value (- threshold) / (1 + GST%) * LCT %
+                            {
+                                double GSTRate = GetTaxCodeInfo("GST").TaxPercentageRate / 100;
+                                return Math.Round(Math.Max(value * (1 + GSTRate) - tax.TaxThreshold, 0) / (1 + GSTRate) * tax.TaxPercentageRate / 100, 2);
+                            }
                             Dictionary<String, double> LCGValues = GetLCGTaxValues(value);
                             return LCGValues["LCT"];
                         }
