@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.ServiceModel;
@@ -56,6 +57,20 @@ namespace fennevia.AFM.Tests
             Assert.Equal(id, found.CardRecordID);
             Assert.Equal("1 Main St", found.Attributes.GetByName("Address1AddressLine1").Value);
             Assert.Equal("Perth", found.Attributes.GetByName("Address1City").Value);
+        }
+
+        // A custom list is sent to MYOB as the ID of the list entry whose text the ACT! field holds
+        [Fact]
+        public void CustomListTextBecomesTheListEntrysID()
+        {
+            var mapping = new MappingDictionary { { MappingType.CompanyToMyob, new List<MappingInfo> { new MappingInfo { MyobFieldID = 89, MyobFieldName = "CustomList1", ActFieldName = "TBL_CONTACT.USER1" } } } };
+            var contact = new ActContact();
+            contact.SetAttribute("TBL_CONTACT.COMPANYNAME", "T6b Wholesale");
+            contact.SetAttribute("TBL_CONTACT.USER1", "wholesale");
+
+            MyobCard card = new MappingHelper(mapping, client.GetMyobCustomLists()).ConvertFromActContact(contact, MyobCardType.CustomerCard);
+
+            Assert.Equal(2, card.Attributes.GetByName("CustomList1").Value);
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using fennevia.AFM.Shared;
 using MappingType = fennevia.AFM.Shared.MappingType;
@@ -44,7 +45,11 @@ namespace fennevia.AFM.Tests
             }
             string xml = config.GetXML();
 
-            ActProcessorConfig loaded = ActProcessorConfig.LoadFromXML(xml);
+            ActProcessorConfig loaded;
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");     // read back on a machine that writes decimals with a comma
+            try { loaded = ActProcessorConfig.LoadFromXML(xml); }
+            finally { CultureInfo.CurrentCulture = culture; }
 
             Assert.Equal(ranges.Length, loaded.Mapping.Count);
             Assert.Equal(xml, loaded.GetXML());
@@ -220,6 +225,7 @@ namespace fennevia.AFM.Tests
         [InlineData(110, true, "LCG", 0)]            // consolidated: no tax of its own
         [InlineData(143.5, true, "GW", 43.5)]        // consolidated: WEG + WET rates
         [InlineData(157180, true, "LCT", 23076.92)]  // (value - threshold) / (1 + GST + LCT) * LCT, rounded
+        [InlineData(100000, false, "LCT", 15846)]    // tax exclusive: (value * (1 + GST) - threshold) / (1 + GST) * LCT
         public void MyobCacheTaxCodes_GetTaxValue(double value, bool taxInclusive, string taxCode, double expected)
         {
             Assert.Equal(expected, TaxCodes().GetTaxValue(value, taxInclusive, taxCode), 6);

@@ -183,6 +183,7 @@ namespace fennevia.AFM.Shared
 							if (ids.Any())
 							{
 								myobCard.SetAttribute(mi.MyobFieldID, mi.MyobFieldName, ids.First());
+								continue;
 							}
 						}
 						if (attr != null && attr.Value != null)

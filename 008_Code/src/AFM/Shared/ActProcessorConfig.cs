@@ -36,7 +36,7 @@ namespace fennevia.AFM.Shared
                     ActDestFieldName = regElement.Attribute("actDestFieldName").Value,
                     ActDestFieldDataType = (ActFieldDataType)Enum.Parse(typeof(ActFieldDataType), regElement.Attribute("actDestFieldDataType").Value),
                     UsesMinValue = (!string.IsNullOrEmpty(GetAttributeValue(regElement, "usesMinValue"))) ? Boolean.Parse(regElement.Attribute("usesMinValue").Value) : false,
-                    MinValue = (!string.IsNullOrEmpty(GetAttributeValue(regElement, "minValue"))) ? Double.Parse(regElement.Attribute("minValue").Value) : 0,
+                    MinValue = (!string.IsNullOrEmpty(GetAttributeValue(regElement, "minValue"))) ? Double.Parse(regElement.Attribute("minValue").Value, System.Globalization.CultureInfo.InvariantCulture) : 0,
                     FinancialYearStartDay = (!string.IsNullOrEmpty(GetAttributeValue(regElement, "fyStartDay"))) ? int.Parse(regElement.Attribute("fyStartDay").Value) : 1,
                     FinancialYearStartMonth = (!string.IsNullOrEmpty(GetAttributeValue(regElement, "fyStartMonth"))) ? int.Parse(regElement.Attribute("fyStartMonth").Value) : 7
                 });

@@ -54,6 +54,11 @@ namespace fennevia.AFM.Shared
                     }
                     else if (taxCodeInfo.TaxCode == "LCT") //LCT is calculated differently via a complex function
                     {
+                        if (!taxInclusive) //a tax exclusive value: the GST inclusive value (- threshold) / (1 + GST%) * LCT %
+                        {
+                            double gstRate = GetTaxCodeInfo("GST").TaxPercentageRate / 100;
+                            return Math.Round(Math.Max(value * (1 + gstRate) - taxCodeInfo.TaxThreshold, 0) / (1 + gstRate) * taxCodeInfo.TaxPercentageRate / 100, 2);
+                        }
                         return GetLCGTaxValues(value)["LCT"];
                     }
                     else
