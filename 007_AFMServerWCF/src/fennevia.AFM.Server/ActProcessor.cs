@@ -315,10 +315,10 @@ namespace fennevia.AFM.Server
 
             ServerLogging.LogEvent(string.Format("ActProcessor: Logged in to database as {0}", Username));
 
-            framework.Database.LockDatabase(DatabaseLockReason.Performance, "Database is locked to validate the current list of ACT! fields for ACT! Link for MYOB");
-
             try
             {
+                framework.Database.LockDatabase(DatabaseLockReason.Performance, "Database is locked to validate the current list of ACT! fields for ACT! Link for MYOB");
+
                 ValidateActField(framework, "MYOB Customer Card ID", FieldDataType.Integer);
                 ValidateActField(framework, "MYOB Supplier Card ID", FieldDataType.Integer);
 
