@@ -64,11 +64,11 @@ namespace fennevia.AFM.ServerAdmin
                 EncryptedMyobPassword = this.EncryptedMyobPassword,
                 MaximumSalesToSend = this.MaximumSalesToSend,
                 MaximumPurchasesToSend = this.MaximumPurchasesToSend,
-                MaximumConnections = this.MaximumConnections,
                 MyobWriteDatafilePath = this.MyobWriteDatafilePath,
                 MyobReadDatafilePath = this.MyobReadDatafilePath,
                 MyobDriver = this.MyobDriver,
                 MyobExecutablePath = this.MyobExecutablePath,
+                MaximumConnections = this.MaximumConnections, // after the executable path, whose setter resets it
                 MyobUsername = this.MyobUsername,
                 RefreshInterval = this.RefreshInterval,
                 ServerName = this.ServerName,

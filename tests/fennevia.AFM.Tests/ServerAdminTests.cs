@@ -29,6 +29,7 @@ namespace fennevia.AFM.Tests
                 options.LoadFromConfiguration();
                 options.MyobExecutablePath = "C:\\MYOB\\myobp.exe";
                 options.MaximumConnections = 5;
+                Assert.Equal(5, options.Clone().MaximumConnections);
                 options.MyobWriteDatafilePath = "/data/clearwater.myo";
                 options.RefreshInterval = "25";
                 options.AutoLinkMode = 2;
@@ -109,7 +110,9 @@ namespace fennevia.AFM.Tests
         [Fact]
         public void AdminProxyReadsTheServerAndReceivesItsFaults()
         {
-            var service = new ServiceAccess("localhost", server.Port);
+            var service = new ServiceAccess("localhost", ServerFixture.FreePort());
+            Assert.Throws<Exception>(() => service.ConnectToService());
+            service.ServerPort = server.Port;                           // the next call connects again
             AFMServiceClient client = service.ServiceClient;
 
             Assert.Equal(server.Client.GetCurrentRegistrations().Select(r => r.UnlockCode), client.GetCurrentRegistrations().Select(r => r.UnlockCode));

@@ -427,7 +427,7 @@ namespace fennevia.AFM.ServerAdmin
                     DisplayName = "First Sale By (sales person)",
                     MyobSourceTableName = "Sales",
                     MyobSourceFieldName = "SalesPersonID",
-                    AggregateType = AggregateType.Min,
+                    AggregateType = AggregateType.First,
                     AggregateDateRangeType = AggregateDateRangeType.All,
                     ActDestFieldName = "MYOB First Sale By",
                     ActDestFieldDataType = ActFieldDataType.Character

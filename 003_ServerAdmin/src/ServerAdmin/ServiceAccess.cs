@@ -62,6 +62,7 @@ namespace fennevia.AFM.ServerAdmin
             }
             catch (Exception error)
             {
+                m_serviceClient = null;
                 throw new Exception(String.Format("Failed to connect to the AFM Service on http://{0}:{1}", ServerName, ServerPort), error);
             }
         }
