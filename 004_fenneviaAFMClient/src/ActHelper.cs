@@ -143,18 +143,8 @@ namespace fennevia.AFM.Client
             {
                 string version = this.CurrentApplication.ProductVersion;
 
-                if (version.StartsWith("12.") ||
-                    version.StartsWith("13.") ||
-                    version.StartsWith("14.") ||
-                    version.StartsWith("15.") ||
-                    version.StartsWith("16.") ||
-                    version.StartsWith("17.") ||
-                    version.StartsWith("18.") ||
-                    version.StartsWith("19.") ||
-                    version.StartsWith("20."))
-                    return true;
-                else
-                    return false;
+                int majorVersion;
+                return int.TryParse(version.Split('.')[0], out majorVersion) && majorVersion >= 12;
             }
             catch (Exception ex)
             {

@@ -1,6 +1,7 @@
 // Stand-in for Microsoft Excel (Microsoft.Office.Interop.Excel): Excel is a host program these machines lack.
 // It holds only the members that the client's ExcelHelper calls. Workbooks live in memory: a sheet keeps the cells it is given,
-// ranges are A1 references ("B3", "A1:C4"), inserting shifts the cells below down, copy and paste-special copy cell values.
+// ranges are A1 references ("B3", "A1:C4"), inserting shifts the cells below down and the ranges on them with them, as Excel
+// moves its references; copy and paste-special copy cell values.
 // Nothing is shown and no file is read or written: Open only checks that the template file exists.
 using System;
 using System.Collections.Generic;
@@ -110,6 +111,9 @@ namespace Microsoft.Office.Interop.Excel
         /// <summary>The values of the cells set so far, by (row, column).</summary>
         internal readonly Dictionary<Tuple<int, int>, object> Values = new Dictionary<Tuple<int, int>, object>();
 
+        /// <summary>The ranges made on this sheet, which move down with their cells.</summary>
+        internal readonly List<WeakReference> Ranges = new List<WeakReference>();
+
         internal Worksheet(Application application)
         {
             Application = application;
@@ -162,6 +166,9 @@ namespace Microsoft.Office.Interop.Excel
                 if (cell.Key.Item1 + count <= MaxRows)
                     Values[Tuple.Create(cell.Key.Item1 + count, cell.Key.Item2)] = cell.Value;
             }
+            foreach (Range range in Ranges.Select(reference => reference.Target).OfType<Range>())
+                if (range.Row >= firstRow && range.Column >= firstColumn && range.LastColumn <= lastColumn)
+                    range.MoveDown(count);
         }
     }
 
@@ -176,6 +183,13 @@ namespace Microsoft.Office.Interop.Excel
             Column = column;
             LastRow = lastRow;
             LastColumn = lastColumn;
+            sheet.Ranges.Add(new WeakReference(this));
+        }
+
+        internal void MoveDown(int count)
+        {
+            Row += count;
+            LastRow += count;
         }
 
         /// <summary>First row (1-based).</summary>
@@ -244,10 +258,7 @@ namespace Microsoft.Office.Interop.Excel
         {
             if (shift != XlInsertShiftDirection.xlShiftDown)
                 throw new NotSupportedException("Only xlShiftDown is supported by this stand-in");
-            int count = LastRow - Row + 1;
-            sheet.ShiftDown(Row, Column, LastColumn, count);
-            Row += count;
-            LastRow += count;
+            sheet.ShiftDown(Row, Column, LastColumn, LastRow - Row + 1);
             return true;
         }
 

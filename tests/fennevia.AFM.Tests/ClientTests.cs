@@ -200,12 +200,14 @@ namespace fennevia.AFM.Tests
             Call(excel, "SetCellValue", "A5", "line");
             Call(excel, "SetCellValue", 5, 2, 10.5);
             Call(excel, "SetCellValue", "A6", "Total");
+            Call(excel, "SetCellValue", "C6", "Total note");
 
             Call(excel, "CopyRange", "A5:B5", 3);
 
             var sheet = (MSExcel.Worksheet)excel.GetType().GetProperty("CurrentWorksheet", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(excel);
             Assert.Equal(new object[] { "line", "line", "line", "Total" }, new[] { 5, 6, 7, 8 }.Select(row => sheet.get_Range("A" + row, Type.Missing).Value2).ToArray());
             Assert.Equal(10.5, sheet.get_Range("B7", Type.Missing).Value2);
+            Assert.Equal("Total note", sheet.get_Range("C8", Type.Missing).Value2);  // the whole row moves down
         }
     }
 

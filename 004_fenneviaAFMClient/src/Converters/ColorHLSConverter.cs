@@ -21,7 +21,7 @@ namespace fennevia.AFM.Client.Converters {
                 Color rgb = (Color)value;
                 HlsColor hlsColor = RgbToHls(rgb);
                 double factor = double.Parse(parameter.ToString());
-                hlsColor.L *= factor;
+                hlsColor.L = Math.Min(hlsColor.L * factor, 1.0);
 
                 return HlsToRgb(hlsColor);
             }

@@ -107,7 +107,7 @@ namespace fennevia.AFM.Client
 
 				for (int i = 0; i < count - 1; i++)
 				{
-					range.Insert(MSExcel.XlInsertShiftDirection.xlShiftDown, MSExcel.XlInsertFormatOrigin.xlFormatFromRightOrBelow);
+					entireRow.Insert(MSExcel.XlInsertShiftDirection.xlShiftDown, MSExcel.XlInsertFormatOrigin.xlFormatFromRightOrBelow);
 					range.Copy(Type.Missing);
 
 					MSExcel.Range rangeRef = range.get_Offset(-1, 0);

@@ -50,7 +50,7 @@ namespace fennevia.AFM.Client
                     progressBarTextBlock.Text = e.Error is UserException ? (e.Error as UserException).Message : "Failed to connect to the server";
                     ClientLogging.ShowException("Failed to connect to the server", e.Error);
                 }
-                else if (e.Result is Boolean)
+                else if (e.Result is Boolean && (Boolean)e.Result)
                 {
                     progressBarTextBlock.Text = "Connected to the server successfully";
                     MoveToNextStep = (Boolean)e.Result;

@@ -26,6 +26,7 @@ namespace fennevia.AFM.Client
 
 		private ActHelper ActHelper;
 		private ServiceAccess ServiceAccess;
+		private int ContactRefreshCount; // only the latest contact refresh shows its result
 
 		private const string MessageTitle = "ACT! Link for MYOB";
 
@@ -358,6 +359,7 @@ namespace fennevia.AFM.Client
 				return;
 
 			ClearContactData();
+			int contactRefresh = ++this.ContactRefreshCount;
 			if (this.ActHelper.CurrentContact == null)
 			{
 				this.statusTextBlock.Text = "No current contact";
@@ -398,7 +400,7 @@ namespace fennevia.AFM.Client
 					}
 					return data;
 				},
-				result => ShowContactData((ContactData)result));
+				result => { if (contactRefresh == this.ContactRefreshCount) ShowContactData((ContactData)result); });
 		}
 
 		private void ClearContactData()

@@ -111,7 +111,7 @@ namespace fennevia.AFM.Client
             serviceAccess.ServiceClient.RefreshEntireCache();
         }
 
-        private void Control_SaveSettings()
+        private bool Control_SaveSettings()
         {
             try
             {
@@ -141,6 +141,7 @@ namespace fennevia.AFM.Client
                     ClientConfig.ServerName = serverNameTextBox.Text;
                     ClientConfig.ServerPort = serverPortTextBox.Text;
                 }
+                return validateMessage.Length == 0;
             }
             catch (Exception ex)
             {
@@ -190,8 +191,8 @@ namespace fennevia.AFM.Client
         {
             try
             {
-                Control_SaveSettings();
-                this.RaiseEvent(new RoutedEventArgs(ControlCompletedEvent));
+                if (Control_SaveSettings())
+                    this.RaiseEvent(new RoutedEventArgs(ControlCompletedEvent));
             }
             catch (Exception ex)
             {

@@ -68,6 +68,7 @@ namespace fennevia.AFM.Client
             }
             catch (Exception ex)
             {
+                this.m_serviceClient = null;
                 throw new Exception("Failed to connect to the AFM Service", ex);
             }
         }
