@@ -72,7 +72,7 @@ namespace fennevia.AFM.Service
 				// Start up
 				eventLog.WriteEntry(String.Format("AFM Enterprise Server: Creating service host on http://{0}:{1}", serverName, serverPort));
 				this.serviceHost = new ServiceHost(new fennevia.AFM.Server.AFMService(), new Uri(String.Format("http://{0}:{1}/AFMService", serverName, serverPort), UriKind.Absolute));
-				this.serviceHost.AddServiceEndpoint(typeof(IAFMService), new WSHttpBinding(SecurityMode.None) { MaxReceivedMessageSize = Int32.MaxValue, ReaderQuotas = System.Xml.XmlDictionaryReaderQuotas.Max }, ""); // the quotas the client proxies use
+				this.serviceHost.AddServiceEndpoint(typeof(IAFMService), new WSHttpBinding(SecurityMode.None) { MaxReceivedMessageSize = 4194304, ReaderQuotas = { MaxStringContentLength = 4194304, MaxArrayLength = 4194304 } }, ""); // requests up to 4 MB (the .NET default request limit)
 				eventLog.WriteEntry(String.Format("AFM Enterprise Server: Opening service host on http://{0}:{1}", serverName, serverPort));
 				this.serviceHost.Open();
 				eventLog.WriteEntry(String.Format("AFM Enterprise Server started on http://{0}:{1}", serverName, serverPort));
