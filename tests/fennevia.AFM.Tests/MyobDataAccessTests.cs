@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.IO;
 using System.Linq;
 using fennevia.AFM.Myob;
@@ -57,11 +58,11 @@ namespace fennevia.AFM.Tests
             var table = connection.ExecuteSQLViaReader("SELECT Name, Name, CardRecordID FROM Customers WHERE CardRecordID = 40");
             connection.Disconnect();
 
-            Assert.Equal(new[] { "Name", "Name1", "CardRecordID" }, table.Columns.Cast<System.Data.DataColumn>().Select(column => column.ColumnName));
+            Assert.Equal(new[] { "Name", "Name1", "CardRecordID" }, table.Columns.Cast<DataColumn>().Select(column => column.ColumnName));
             Assert.Equal("Chart Test Pty Ltd", table.Rows[0]["Name1"]);
         }
 
-        // S16: a card's first sale is its oldest and its last the newest; an aggregate over no sales is no value
+        // MyobCommand's aggregates: a card's first sale is its oldest and its last the newest; an aggregate over no sales is no value
         [Theory]
         [InlineData(AggregateType.First, 40, 70.0)]
         [InlineData(AggregateType.Last, 40, 30.0)]
