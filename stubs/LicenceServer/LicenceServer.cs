@@ -1,5 +1,5 @@
 // STAND-IN. This is not the AFM licence (registration) server: that server is outside this project and cannot be had here.
-// It serves the licence server's contract (IAFMRegistrationService, 003_ServerAdmin/src/AFMRegistrationService) over
+// It serves the licence server's contract (IAFMRegistrationService, 003_ServerAdmin/src/fennevia.AFM.ServerAdmin/AFMRegistrationService) over
 // WSHttpBinding(SecurityMode.None) and ALWAYS REFUSES: every operation answers with a FaultException<AFMFault> that gives
 // the reason. It issues no registration, trial or unlock code.
 //   mono LicenceServer.exe [address]      (default http://localhost:65210/AFMRegistrationService)
