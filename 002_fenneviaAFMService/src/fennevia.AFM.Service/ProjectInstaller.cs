@@ -47,15 +47,15 @@ namespace fennevia.AFM.Service
 			}
 
 			// Enable service interaction through the registry, as the installer classes do not offer this
-			RegistryKey rs = Registry.LocalMachine.OpenSubKey(String.Format(@"SYSTEM\CurrentControlSet\Services\{0}", afmServiceName), true);
-			if (rs != null)
+			RegistryKey serviceKey = Registry.LocalMachine.OpenSubKey(String.Format(@"SYSTEM\CurrentControlSet\Services\{0}", afmServiceName), true);
+			if (serviceKey != null)
 			{
 				// Enable interactivity
-				if (rs.GetValue("Type") != null)
+				if (serviceKey.GetValue("Type") != null)
 				{
-					rs.SetValue("Type", (int)rs.GetValue("Type") | 0x100);
+					serviceKey.SetValue("Type", (int)serviceKey.GetValue("Type") | 0x100);
 				}
-				rs.Close();
+				serviceKey.Close();
 			}
 
 			// Create source for logging
@@ -65,8 +65,8 @@ namespace fennevia.AFM.Service
 			}
 
 			stateSaver["ActualServiceName"] = afmServiceName;
-			(Installers[1] as ServiceInstaller).ServiceName = afmServiceName;
-			(Installers[1] as ServiceInstaller).DisplayName = afmServiceDisplayName;
+			this.service.ServiceName = afmServiceName;
+			this.service.DisplayName = afmServiceDisplayName;
 			base.Install(stateSaver);
 		}
 
@@ -75,18 +75,18 @@ namespace fennevia.AFM.Service
 			// Try retrieve from saved state
 			if ((savedState != null) && (savedState.Contains("ActualServiceName")) && (savedState["ActualServiceName"] is string) && (!String.IsNullOrEmpty((string)savedState["ActualServiceName"])))
 			{
-				(Installers[1] as ServiceInstaller).ServiceName = (string)savedState["ActualServiceName"];
+				this.service.ServiceName = (string)savedState["ActualServiceName"];
 			}
 			else
 			{
 				// Check to see if alternate service name has been passed across from the setup executable
 				if ((this.Context.Parameters != null) && (this.Context.Parameters.ContainsKey("afmservicename")) && (!String.IsNullOrEmpty(this.Context.Parameters["afmservicename"])))
 				{
-					(Installers[1] as ServiceInstaller).ServiceName = this.Context.Parameters["afmservicename"];
+					this.service.ServiceName = this.Context.Parameters["afmservicename"];
 				}
 				else
 				{
-					(Installers[1] as ServiceInstaller).ServiceName = "AFMService";
+					this.service.ServiceName = "AFMService";
 				}
 			}
 
