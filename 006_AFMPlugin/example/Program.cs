@@ -1,4 +1,4 @@
-// Example: does ACT!'s part for the AFM plug-in (job C1) and no more, with the stand-in ACT! SDK (stubs/Act):
+// Example: does ACT!'s part for the AFM plug-in and no more, with the stand-in ACT! SDK (stubs/Act):
 // logs on to the database, creates the ActApplication, calls MainPlugin.OnLoad, then shows the contact detail view
 // (the plug-in adds its tab) and the opportunity detail view (the plug-in adds its four toolbar buttons).
 // Usage: AFMPluginExample.exe <copy of stubs/Act/sample/AFM-sample.pad>   (WinForms: needs a display, e.g. xvfb-run -a mono ...)
