@@ -8,12 +8,12 @@ using System.Security.Cryptography;
 namespace fennevia.AFM.Shared
 {
     /// <summary>
-    /// Represents a single user from the SecUs file
+    /// Represents a single user from the AFMUsers setting
     /// </summary>
     public class AFMUser : INotifyPropertyChanged
     {
         /// <summary>
-        /// Represents a single user from the SecUs file
+        /// Represents a single user from the AFMUsers setting
         /// </summary>
         public AFMUser()
         {
@@ -22,7 +22,7 @@ namespace fennevia.AFM.Shared
         }
 
         /// <summary>
-        /// Represents a single user from the SecUs file
+        /// Represents a single user from the AFMUsers setting
         /// </summary>
         /// <param name="actUsername">The name of the actual ACT! user</param>
         public AFMUser(string actUsername)
@@ -152,7 +152,7 @@ namespace fennevia.AFM.Shared
         /// </summary>
         public AFMUsers()
         {
-            Users = new ObservableCollection<AFMUser>();;
+            Users = new ObservableCollection<AFMUser>();
         }
 
         private ObservableCollection<AFMUser> _Users;
@@ -200,30 +200,30 @@ namespace fennevia.AFM.Shared
 
             if (xroot.Elements("AFMUser").Any())
             {
-                var usersList = xroot.Elements("AFMUser").Select(regElement =>
+                var usersList = xroot.Elements("AFMUser").Select(userElement =>
                     new AFMUser()
                     {
-                        ActUsername = regElement.Attribute("actUsername").Value,
-                        IsDefault = bool.Parse(regElement.Attribute("isDefault").Value),
-                        HasBasic = bool.Parse(regElement.Attribute("hasBasic").Value),
-                        HasCustomers = bool.Parse(regElement.Attribute("hasCustomers").Value),
-                        HasSuppliers = bool.Parse(regElement.Attribute("hasSuppliers").Value),
-                        HasAddSales = bool.Parse(regElement.Attribute("hasAddSales").Value)
+                        ActUsername = userElement.Attribute("actUsername").Value,
+                        IsDefault = bool.Parse(userElement.Attribute("isDefault").Value),
+                        HasBasic = bool.Parse(userElement.Attribute("hasBasic").Value),
+                        HasCustomers = bool.Parse(userElement.Attribute("hasCustomers").Value),
+                        HasSuppliers = bool.Parse(userElement.Attribute("hasSuppliers").Value),
+                        HasAddSales = bool.Parse(userElement.Attribute("hasAddSales").Value)
                     });
 
                 users.Users = new ObservableCollection<AFMUser>(usersList);
             }
 
-            if (!users.Users.Where(newUser => newUser.IsDefault).Any())
+            if (!users.Users.Where(user => user.IsDefault).Any())
             {
-                var defaultUsers = new AFMUser() { HasBasic = true };
+                var defaultUser = new AFMUser() { HasBasic = true };
                 if (users.Users.Count > 0)
                 {
-                    users.Users.Insert(0, defaultUsers);
+                    users.Users.Insert(0, defaultUser);
                 }
                 else
                 {
-                    users.Users.Add(defaultUsers);
+                    users.Users.Add(defaultUser);
                 }
             }
 

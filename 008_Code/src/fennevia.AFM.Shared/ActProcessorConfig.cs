@@ -16,34 +16,34 @@ namespace fennevia.AFM.Shared
 
         public static ActProcessorConfig LoadFromXML(string xml)
         {
-            ActProcessorConfig newObj = new ActProcessorConfig();
+            ActProcessorConfig config = new ActProcessorConfig();
             var doc = XElement.Parse(xml);
 
             if (doc.Elements("Mapping").Any())
             {
-                IEnumerable<ActProcessorMapping> mappings = doc.Elements("Mapping").Select(regElement => new ActProcessorMapping
+                IEnumerable<ActProcessorMapping> mappings = doc.Elements("Mapping").Select(mappingElement => new ActProcessorMapping
                 {
-                    IsEnabled = Boolean.Parse(regElement.Attribute("isEnabled").Value),
-                    OnlyUpdateIfDestinationBlank = (!string.IsNullOrEmpty(GetAttributeValue(regElement, "onlyUpdateIfDestinationBlank")))
-                    ? Boolean.Parse(regElement.Attribute("onlyUpdateIfDestinationBlank").Value)
+                    IsEnabled = Boolean.Parse(mappingElement.Attribute("isEnabled").Value),
+                    OnlyUpdateIfDestinationBlank = (!string.IsNullOrEmpty(GetAttributeValue(mappingElement, "onlyUpdateIfDestinationBlank")))
+                    ? Boolean.Parse(mappingElement.Attribute("onlyUpdateIfDestinationBlank").Value)
                     : false,
-                    DisplayName = regElement.Attribute("displayName").Value,
-                    MyobSourceTableName = regElement.Attribute("myobSourceTableName").Value,
-                    MyobSourceFieldName = regElement.Attribute("myobSourceFieldName").Value,
-                    AggregateType = (AggregateType)Enum.Parse(typeof(AggregateType), regElement.Attribute("aggregateType").Value),
-                    AggregateDateRangeType = (AggregateDateRangeType)Enum.Parse(typeof(AggregateDateRangeType), regElement.Attribute("aggregateDateRangeType").Value),
-                    AggregateDateRangeOffset = (AggregateDateRangeOffset)Enum.Parse(typeof(AggregateDateRangeOffset), regElement.Attribute("aggregateDateRangeOffset").Value),
-                    ActDestFieldName = regElement.Attribute("actDestFieldName").Value,
-                    ActDestFieldDataType = (ActFieldDataType)Enum.Parse(typeof(ActFieldDataType), regElement.Attribute("actDestFieldDataType").Value),
-                    UsesMinValue = (!string.IsNullOrEmpty(GetAttributeValue(regElement, "usesMinValue"))) ? Boolean.Parse(regElement.Attribute("usesMinValue").Value) : false,
-                    MinValue = (!string.IsNullOrEmpty(GetAttributeValue(regElement, "minValue"))) ? Double.Parse(regElement.Attribute("minValue").Value, System.Globalization.CultureInfo.InvariantCulture) : 0,
-                    FinancialYearStartDay = (!string.IsNullOrEmpty(GetAttributeValue(regElement, "fyStartDay"))) ? int.Parse(regElement.Attribute("fyStartDay").Value) : 1,
-                    FinancialYearStartMonth = (!string.IsNullOrEmpty(GetAttributeValue(regElement, "fyStartMonth"))) ? int.Parse(regElement.Attribute("fyStartMonth").Value) : 7
+                    DisplayName = mappingElement.Attribute("displayName").Value,
+                    MyobSourceTableName = mappingElement.Attribute("myobSourceTableName").Value,
+                    MyobSourceFieldName = mappingElement.Attribute("myobSourceFieldName").Value,
+                    AggregateType = (AggregateType)Enum.Parse(typeof(AggregateType), mappingElement.Attribute("aggregateType").Value),
+                    AggregateDateRangeType = (AggregateDateRangeType)Enum.Parse(typeof(AggregateDateRangeType), mappingElement.Attribute("aggregateDateRangeType").Value),
+                    AggregateDateRangeOffset = (AggregateDateRangeOffset)Enum.Parse(typeof(AggregateDateRangeOffset), mappingElement.Attribute("aggregateDateRangeOffset").Value),
+                    ActDestFieldName = mappingElement.Attribute("actDestFieldName").Value,
+                    ActDestFieldDataType = (ActFieldDataType)Enum.Parse(typeof(ActFieldDataType), mappingElement.Attribute("actDestFieldDataType").Value),
+                    UsesMinValue = (!string.IsNullOrEmpty(GetAttributeValue(mappingElement, "usesMinValue"))) ? Boolean.Parse(mappingElement.Attribute("usesMinValue").Value) : false,
+                    MinValue = (!string.IsNullOrEmpty(GetAttributeValue(mappingElement, "minValue"))) ? Double.Parse(mappingElement.Attribute("minValue").Value, System.Globalization.CultureInfo.InvariantCulture) : 0,
+                    FinancialYearStartDay = (!string.IsNullOrEmpty(GetAttributeValue(mappingElement, "fyStartDay"))) ? int.Parse(mappingElement.Attribute("fyStartDay").Value) : 1,
+                    FinancialYearStartMonth = (!string.IsNullOrEmpty(GetAttributeValue(mappingElement, "fyStartMonth"))) ? int.Parse(mappingElement.Attribute("fyStartMonth").Value) : 7
                 });
-                newObj.Mapping.AddRange(mappings);
+                config.Mapping.AddRange(mappings);
             }
 
-            return newObj;
+            return config;
         }
 
         public string GetXML()

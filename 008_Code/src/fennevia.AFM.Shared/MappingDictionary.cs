@@ -43,12 +43,12 @@ namespace fennevia.AFM.Shared
             {
                 this.Clear();
 
-                foreach (XElement node in XElement.Parse(xml).Descendants("Map").Cast<XElement>().Select(element => element))
+                foreach (XElement node in XElement.Parse(xml).Descendants("Map"))
                 {
                     MappingType type = (MappingType)Enum.Parse(typeof(MappingType), node.Attribute("type").Value);
 
                     //get a list of all the columns definied in the config file
-                    IEnumerable<MappingInfo> nodes = from element in node.Descendants("MapInfo").Cast<XElement>()
+                    IEnumerable<MappingInfo> mappingInfos = from element in node.Descendants("MapInfo")
                                                       select new MappingInfo() { 
                                                                 MyobFieldID = int.Parse(element.Attribute("myobFieldID").Value),
                                                                 MyobFieldName = element.Attribute("myobFieldName").Value,
@@ -60,7 +60,7 @@ namespace fennevia.AFM.Shared
                     // Ignore duplicates in case the xml file has been hacked
                     if (!this.ContainsKey(type))
                     {
-                        this.Add(type, nodes.ToList<MappingInfo>());
+                        this.Add(type, mappingInfos.ToList<MappingInfo>());
                     }
                 }
             }

@@ -158,18 +158,18 @@ namespace fennevia.AFM.Shared
                     return value;
                 }
 
-                var taxRate = from taxCodeInfo in TaxCodes
+                var taxRates = from taxCodeInfo in TaxCodes
                                 where taxCodeInfo.TaxCode == taxCode
                                 select taxCodeInfo.TaxPercentageRate;
 
-                double returnTaxRate = taxRate.FirstOrDefault();
+                double taxRate = taxRates.FirstOrDefault();
 
-                if (returnTaxRate > 0)
+                if (taxRate > 0)
                 {
                     //Convert the percentage to a decimal value
-                    returnTaxRate = returnTaxRate / 100;
+                    taxRate = taxRate / 100;
 
-                    return value + (value * returnTaxRate);
+                    return value + (value * taxRate);
                 }
                 else
                 {
@@ -190,18 +190,18 @@ namespace fennevia.AFM.Shared
                     return value;
                 }
 
-                var taxRate = from taxCodeInfo in TaxCodes
-                              where taxCodeInfo.TaxCodeID == taxCodeID
-                              select taxCodeInfo.TaxPercentageRate;
+                var taxRates = from taxCodeInfo in TaxCodes
+                               where taxCodeInfo.TaxCodeID == taxCodeID
+                               select taxCodeInfo.TaxPercentageRate;
 
-                double returnTaxRate = taxRate.FirstOrDefault();
+                double taxRate = taxRates.FirstOrDefault();
 
-                if (returnTaxRate > 0)
+                if (taxRate > 0)
                 {
                     //Convert the percentage to a decimal value
-                    returnTaxRate = returnTaxRate / 100;
+                    taxRate = taxRate / 100;
 
-                    return value + (value * returnTaxRate);
+                    return value + (value * taxRate);
                 }
                 else
                 {
