@@ -578,7 +578,7 @@ namespace fennevia.AFM.Server
         }
 
         /// <summary>
-        /// Gets the contact field information from the specified PAD file
+        /// Gets the user logons of the specified PAD file
         /// </summary>
         public List<String> GetUserLogons(String padFilename, String username, String password)
         {

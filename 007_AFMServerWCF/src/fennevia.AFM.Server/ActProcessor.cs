@@ -374,26 +374,26 @@ namespace fennevia.AFM.Server
 
         void ValidateActField(ActFramework framework, string displayName, FieldDataType dataType)
         {
-            ContactFieldDescriptor cardIDField = GetContactField(framework, displayName);
-            if (cardIDField == null)
+            ContactFieldDescriptor field = GetContactField(framework, displayName);
+            if (field == null)
             {
                 ServerLogging.LogEvent(string.Format("ActProcessor: Creating new contact field ({0}) in ACT! database ({1}) for user ({2})",
                                                         displayName, PADFilename, Username), EventLogEntryType.Information);
 
-                FieldDescriptor cardIDFieldDesc = new Act.Framework.Database.FieldDescriptor(displayName, Act.Framework.RecordType.Contacts, dataType);
-                cardIDFieldDesc.AllowEmpty = true;
+                FieldDescriptor newFieldDescriptor = new Act.Framework.Database.FieldDescriptor(displayName, Act.Framework.RecordType.Contacts, dataType);
+                newFieldDescriptor.AllowEmpty = true;
 
-                framework.Fields.Save(cardIDFieldDesc);
+                framework.Fields.Save(newFieldDescriptor);
 
                 ServerLogging.LogEvent(string.Format("ActProcessor: New contact field ({0}) in ACT! database ({1}) for user ({2}) has been created",
                                                         displayName, PADFilename, Username), EventLogEntryType.Information);
             }
             else
             {
-                if (cardIDField.ACTFieldType != dataType)
+                if (field.ACTFieldType != dataType)
                 {
                     ServerLogging.LogEvent(string.Format("ActProcessor: Contact field ({0}) found in ACT! database ({1}) but is not the correct data type of {2}. Actual data type is {3}",
-                                                                displayName, PADFilename, dataType, cardIDField.ACTFieldType), EventLogEntryType.Warning);
+                                                                displayName, PADFilename, dataType, field.ACTFieldType), EventLogEntryType.Warning);
                 }
             }
         }
@@ -668,7 +668,6 @@ namespace fennevia.AFM.Server
 
                 ContactManager cManager = framework.Contacts;
                 Act.Framework.Contacts.ContactList contacts = cManager.GetContacts(null);
-                int count = contacts.Count;
                 Dictionary<Guid, MyobCardInfo> contactsToLink = new Dictionary<Guid, MyobCardInfo>();
                 string actCompanyName = null;
                 string actContactName = null;
@@ -710,8 +709,8 @@ namespace fennevia.AFM.Server
 
                     if (linkIDs.MyobCustomerCardRecordID != null || linkIDs.MyobSupplierCardRecordID != null)
                     {
-                        if (!contactsToLink.ContainsKey((Guid)contact.ID))
-                            contactsToLink.Add((Guid)contact.ID, linkIDs);
+                        if (!contactsToLink.ContainsKey(contact.ID))
+                            contactsToLink.Add(contact.ID, linkIDs);
                     }
                 }
 
@@ -1014,19 +1013,19 @@ namespace fennevia.AFM.Server
                 supplierCards = new List<int>();
                 customerCards = new List<int>();
 
-                CriteriaColumn cardIDCriteria = framework.Lookups.GetCriteriaColumn(customerIDField);
-                CriteriaColumn suppliedCardIDCriteria = framework.Lookups.GetCriteriaColumn(supplierIDField);
+                CriteriaColumn customerCardIDCriteria = framework.Lookups.GetCriteriaColumn(customerIDField);
+                CriteriaColumn supplierCardIDCriteria = framework.Lookups.GetCriteriaColumn(supplierIDField);
 
-                if (cardIDCriteria == null)
+                if (customerCardIDCriteria == null)
                     throw new Exception("ImportNewCards: Could not find the 'MYOB Customer Card ID' criteria column");
 
-                if (suppliedCardIDCriteria == null)
+                if (supplierCardIDCriteria == null)
                     throw new Exception("ImportNewCards: Could not find the 'MYOB Supplier Card ID' criteria column");
 
                 List<Criteria> criteriaList = new List<Criteria>();
 
-                criteriaList.Add(new Criteria(LogicalOperator.Or, 0, 0, cardIDCriteria, OperatorEnum.NotEqualTo, ValueEnum.Empty));
-                criteriaList.Add(new Criteria(LogicalOperator.None, 0, 0, suppliedCardIDCriteria, OperatorEnum.NotEqualTo, ValueEnum.Empty));
+                criteriaList.Add(new Criteria(LogicalOperator.Or, 0, 0, customerCardIDCriteria, OperatorEnum.NotEqualTo, ValueEnum.Empty));
+                criteriaList.Add(new Criteria(LogicalOperator.None, 0, 0, supplierCardIDCriteria, OperatorEnum.NotEqualTo, ValueEnum.Empty));
 
                 Act.Framework.Contacts.ContactList contactList = LookupContacts(framework, criteriaList);
 
@@ -1082,7 +1081,7 @@ namespace fennevia.AFM.Server
             {
                 contact.Company = actContact.CompanyName;
 
-                ContactFieldDescriptor temp = null;
+                ContactFieldDescriptor fieldDescriptor = null;
 
                 foreach (AFMAttribute attr in actContact.Attributes)
                 {
@@ -1095,7 +1094,7 @@ namespace fennevia.AFM.Server
                     {
                         try
                         {
-                            temp = framework.Contacts.GetContactFieldDescriptor(fieldIDName, true);
+                            fieldDescriptor = framework.Contacts.GetContactFieldDescriptor(fieldIDName, true);
                         }
                         catch (Exception ex)
                         {
@@ -1103,7 +1102,7 @@ namespace fennevia.AFM.Server
                         }
                         try
                         {
-                            if (temp != null && temp.ACTFieldType == Act.Framework.Database.FieldDataType.PhoneNumber && !string.IsNullOrEmpty(valString))
+                            if (fieldDescriptor != null && fieldDescriptor.ACTFieldType == Act.Framework.Database.FieldDataType.PhoneNumber && !string.IsNullOrEmpty(valString))
                             {
                                 pnField = framework.PhoneManager.GetPhoneNumberFieldDescriptor(fieldIDName);
 
@@ -1136,7 +1135,7 @@ namespace fennevia.AFM.Server
                         }
                         else
                         {
-                            if (temp != null && !temp.IsReadOnly)
+                            if (fieldDescriptor != null && !fieldDescriptor.IsReadOnly)
                             {
                                 contact.Fields[fieldIDName, true] = valString;
                             }

@@ -202,14 +202,14 @@ namespace fennevia.AFM.Server
         /// </summary>
         public void Load()
         {
-            string mapper = this.MappingFilePath;
+            string filePath = this.MappingFilePath;
             try
             {
-                if (!String.IsNullOrEmpty(mapper))
+                if (!String.IsNullOrEmpty(filePath))
                 {
-                    if (File.Exists(mapper))
+                    if (File.Exists(filePath))
                     {
-                        StreamReader sr = File.OpenText(mapper);
+                        StreamReader sr = File.OpenText(filePath);
                         string contents = sr.ReadToEnd();
                         sr.Close();
 
@@ -242,7 +242,7 @@ namespace fennevia.AFM.Server
             }
             catch (Exception ex)
             {
-                throw new Exception(String.Format("Failed to load the mapping details from {0}", mapper), ex);
+                throw new Exception(String.Format("Failed to load the mapping details from {0}", filePath), ex);
             }
         }
 
@@ -255,20 +255,20 @@ namespace fennevia.AFM.Server
         /// </summary>
         public void Save()
         {
-            string mapper = this.MappingFilePath;
+            string filePath = this.MappingFilePath;
             
             try
             {
                 string contents = MappingDictionary.GetXML();
 
-                if (!String.IsNullOrEmpty(mapper))
+                if (!String.IsNullOrEmpty(filePath))
                 {
-                    File.WriteAllText(mapper, contents);
+                    File.WriteAllText(filePath, contents);
                 }
             }
             catch (Exception ex)
             {
-                throw new Exception(String.Format("Failed to save the mapping details to {0}", mapper), ex);
+                throw new Exception(String.Format("Failed to save the mapping details to {0}", filePath), ex);
             }
         }
 
