@@ -206,21 +206,21 @@ namespace fennevia.AFM.ServerAdmin
         private void testMyobButton_Click(object sender, RoutedEventArgs e)
         {
             TakePasswords();
-            AFMServerOptions o = Options;
+            AFMServerOptions options = Options;
             RunOnServer("Testing the MYOB connection...",
-                client => client.TestCustomConnection(o.MyobDriver, o.MyobWriteDatafilePath, o.MyobExecutablePath, o.MyobUsername, o.EncryptedMyobPassword),
+                client => client.TestCustomConnection(options.MyobDriver, options.MyobWriteDatafilePath, options.MyobExecutablePath, options.MyobUsername, options.EncryptedMyobPassword),
                 result => MessageBox.Show(this, (bool)result ? "The MYOB connection test succeeded." : "The MYOB connection test failed.", Title));
         }
 
         private void testActButton_Click(object sender, RoutedEventArgs e)
         {
             TakePasswords();
-            AFMServerOptions o = Options;
+            AFMServerOptions options = Options;
             RunOnServer("Testing the ACT! connection...",
                 client =>
                 {
-                    client.TestCustomActConnection(o.ActDatabasePADFile, o.ActDatabaseUsername, o.ActDatabasePassword);
-                    return client.GetAllFields(o.ActDatabasePADFile, o.ActDatabaseUsername, o.ActDatabasePassword, false);
+                    client.TestCustomActConnection(options.ActDatabasePADFile, options.ActDatabaseUsername, options.ActDatabasePassword);
+                    return client.GetAllFields(options.ActDatabasePADFile, options.ActDatabaseUsername, options.ActDatabasePassword, false);
                 },
                 result =>
                 {
@@ -257,9 +257,9 @@ namespace fennevia.AFM.ServerAdmin
 
                     if (window.ValidateAfterClose)
                     {
-                        AFMServerOptions o = Options;
+                        AFMServerOptions options = Options;
                         RunOnServer("Validating the ACT! fields...",
-                            client => { client.ValidateActFields(o.ActDatabasePADFile, o.ActDatabaseUsername, o.ActDatabasePassword, mappingXML); return null; },
+                            client => { client.ValidateActFields(options.ActDatabasePADFile, options.ActDatabaseUsername, options.ActDatabasePassword, mappingXML); return null; },
                             result => ReloadServer("The ACT! fields have been validated and the server has reloaded the mapping."));
                     }
                     else

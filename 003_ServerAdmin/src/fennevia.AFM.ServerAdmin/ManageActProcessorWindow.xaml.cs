@@ -30,7 +30,7 @@ namespace fennevia.AFM.ServerAdmin
                 "CurrentMapping", 
                 typeof(ObservableCollection<ActProcessorMapping>), 
                 typeof(ManageActProcessorWindow), 
-                new UIPropertyMetadata( (ObservableCollection<ActProcessorMapping>)null)
+                new UIPropertyMetadata(null)
                 );
         
         #endregion

@@ -22,7 +22,7 @@ namespace fennevia.AFM.ServerAdmin
             IntPtr hwnd = new WindowInteropHelper(window).Handle;
             var currentStyle = GetWindowLong(hwnd, GWL_STYLE);
 
-            SetWindowLong(hwnd, GWL_STYLE, (Int32)(currentStyle & ~WS_MAXIMIZEBOX & ~WS_MINIMIZEBOX));
+            SetWindowLong(hwnd, GWL_STYLE, currentStyle & ~WS_MAXIMIZEBOX & ~WS_MINIMIZEBOX);
         }
     }
 }

@@ -35,7 +35,7 @@ namespace fennevia.AFM.ServerAdmin.AFMService {
         System.Collections.Generic.List<MyobCacheEmployee> GetMyobCacheActiveEmployees();
         
         [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/IAFMService/GetMyobCacheItems", ReplyAction="http://tempuri.org/IAFMService/GetMyobCacheItemsResponse"), System.ServiceModel.FaultContractAttribute(typeof(AFMFault), Action="http://tempuri.org/IAFMService/GetMyobCacheItemsAFMFaultFault", Name="AFMFault", Namespace="http://schemas.datacontract.org/2004/07/fennevia.AFM.Shared")]
-        System.Collections.Generic.List<MyobCacheItem> GetMyobCacheItems(out int totalCount, out int allItemsCount, [System.Runtime.InteropServices.OptionalAttribute()] bool activeOnly, [System.Runtime.InteropServices.OptionalAttribute()] int startingIndex, [System.Runtime.InteropServices.OptionalAttribute()] int count);
+        System.Collections.Generic.List<MyobCacheItem> GetMyobCacheItems(out int totalCount, out int allItemsCount, bool activeOnly, int startingIndex, int count);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/IAFMService/GetMyobTaxCodes", ReplyAction="http://tempuri.org/IAFMService/GetMyobTaxCodesResponse"), System.ServiceModel.FaultContractAttribute(typeof(AFMFault), Action="http://tempuri.org/IAFMService/GetMyobTaxCodesAFMFaultFault", Name="AFMFault", Namespace="http://schemas.datacontract.org/2004/07/fennevia.AFM.Shared")]
         System.Collections.Generic.List<MyobCacheTaxCode> GetMyobTaxCodes();
