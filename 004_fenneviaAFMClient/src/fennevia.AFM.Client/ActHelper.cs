@@ -26,7 +26,7 @@ namespace fennevia.AFM.Client
 {
     /// <summary>
     /// This class is a helper for all access to data related functionality with ACT! It contains all the constant fields that are also
-    /// used within amc.
+    /// used within the AFM server.
     /// </summary>
     public class ActHelper
     {
@@ -161,10 +161,10 @@ namespace fennevia.AFM.Client
         {
             try
             {
-                ContactFieldDescriptor myobCustomerCardIDFieldDecsriptor = this.GetContactFieldFromDisplayName(MyobCustomerRecordID_FieldName);
-                ContactFieldDescriptor myobSupplierCardIDFieldDecsriptor = this.GetContactFieldFromDisplayName(MyobSupplierRecordID_FieldName);
+                ContactFieldDescriptor myobCustomerCardIDFieldDescriptor = this.GetContactFieldFromDisplayName(MyobCustomerRecordID_FieldName);
+                ContactFieldDescriptor myobSupplierCardIDFieldDescriptor = this.GetContactFieldFromDisplayName(MyobSupplierRecordID_FieldName);
 
-                if (myobCustomerCardIDFieldDecsriptor != null && myobSupplierCardIDFieldDecsriptor != null)
+                if (myobCustomerCardIDFieldDescriptor != null && myobSupplierCardIDFieldDescriptor != null)
                     return true;
                 else
                     return false;
@@ -216,8 +216,8 @@ namespace fennevia.AFM.Client
 
         /// <summary>
         /// Returns the given contact as a ActContact class. This class uses AFMFields for
-        /// passing attributes to amc. MYOB Customer Card ID and MYOB Supplier Card ID are specialist types
-        /// as we check the fieldname in amc to determine whether it's a Customer or Supplier Card ID
+        /// passing attributes to the AFM server. MYOB Customer Card ID and MYOB Supplier Card ID are specialist types
+        /// as we check the fieldname in the AFM server to determine whether it's a Customer or Supplier Card ID
         /// </summary>
         /// <param name="contact"></param>
         /// <returns></returns>
@@ -249,7 +249,6 @@ namespace fennevia.AFM.Client
         /// <summary>
         /// Gets the MYOB Record ID (KeyValue) From The Current Contact
         /// </summary>
-        /// <param name="myob">MYOB Customer Record ID</param>
         /// <returns></returns>
         public int? CurrentMYOBCustomerCardRecordID
         {
@@ -266,7 +265,6 @@ namespace fennevia.AFM.Client
         /// <summary>
         /// Gets the MYOB Record ID (KeyValue) From The Current Contact
         /// </summary>
-        /// <param name="myob">MYOB Supplier Record ID</param>
         /// <returns></returns>
         public int? CurrentMYOBSupplierCardRecordID
         {
@@ -591,7 +589,7 @@ namespace fennevia.AFM.Client
         /// <summary>
         /// Returns The ACT! Business Tab Address For A Specified Contact UUID
         /// </summary>
-        /// <param name="uuid">Contact UUID</param>
+        /// <param name="contactID">Contact UUID</param>
         /// <returns></returns>
         public MyobCacheCardAddress GetContactAddress(Guid contactID)
         {
@@ -626,7 +624,7 @@ namespace fennevia.AFM.Client
         /// <summary>
         /// Returns The ACT! Home Tab Address For A Specified Contact
         /// </summary>
-        /// <param name="uuid">Contact UUID</param>
+        /// <param name="contactID">Contact UUID</param>
         /// <returns></returns>
         public MyobCacheCardAddress GetContactHomeAddress(Guid contactID)
         {
@@ -664,7 +662,6 @@ namespace fennevia.AFM.Client
         /// <summary>
         /// Returns The ACT! Business Tab Address For The Current Contact
         /// </summary>
-        /// <param name="uuid">Contact UUID</param>
         /// <returns></returns>
         public MyobCacheCardAddress CurrentContactAddress
         {
@@ -685,7 +682,6 @@ namespace fennevia.AFM.Client
         /// <summary>
         /// Returns The ACT! Home Tab Address For The Current Contact
         /// </summary>
-        /// <param name="uuid">Contact UUID</param>
         /// <returns></returns>
         public MyobCacheCardAddress CurrentContactHomeAddress
         {
@@ -846,7 +842,7 @@ namespace fennevia.AFM.Client
         /// <summary>
         /// Returns a ContactList using the contact ids to gather the contacts from ACT
         /// </summary>
-        /// <param name="guids"></param>
+        /// <param name="contactIDs"></param>
         /// <returns></returns>
         public ContactList GetContactListUsingIDs(List<Guid> contactIDs)
         {
@@ -888,7 +884,7 @@ namespace fennevia.AFM.Client
         /// so they appear as the contact lit in ACT! and allows the user
         /// to easily navigate through the list
         /// </summary>
-        /// <param name="selectedContactIDs"></param>
+        /// <param name="contactList"></param>
         public void SetCurrentLookup(ContactList contactList)
         {
             try
@@ -1030,7 +1026,7 @@ namespace fennevia.AFM.Client
         /// <summary>
         /// Adds an ActContact to the ACT! database
         /// </summary>
-        /// <param name="attrList"></param>
+        /// <param name="actContact"></param>
         public void AddContact(ActContact actContact, bool isSupplierCard, bool linkCompany, bool addCompany)
         {
             Contact newContact = null;

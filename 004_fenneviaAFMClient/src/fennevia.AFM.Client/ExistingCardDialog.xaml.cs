@@ -16,26 +16,26 @@ namespace fennevia.AFM.Client
 			this.CardResult = ExistingCardResult.Cancel;
 			this.ExistingCard = existingCard;
 
-			string customerName;
+			string cardName;
 
 			if (existingCard.DesignationType == MyobDesignationType.Individual)
 			{
-				customerName = string.Format("{0}, {1}", existingCard.CoLastName, existingCard.FirstName);
+				cardName = string.Format("{0}, {1}", existingCard.CoLastName, existingCard.FirstName);
 			}
 			else
 			{
-				customerName = existingCard.CoLastName;
+				cardName = existingCard.CoLastName;
 			}
 
 			if (existingCard.CardType == MyobCardType.SupplierCard)
 			{
 				this.headerTextBlock.Text = "A supplier card with the same name already exists in MYOB AccountRight.";
-				this.infoTextBlock.Text = string.Format("Supplier: {0}", customerName);
+				this.infoTextBlock.Text = string.Format("Supplier: {0}", cardName);
 			}
 			else
 			{
 				this.headerTextBlock.Text = "A customer card with the same name already exists in MYOB AccountRight.";
-				this.infoTextBlock.Text = string.Format("Customer: {0}", customerName);
+				this.infoTextBlock.Text = string.Format("Customer: {0}", cardName);
 			}
 		}
 

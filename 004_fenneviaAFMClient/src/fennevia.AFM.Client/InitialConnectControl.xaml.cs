@@ -47,7 +47,7 @@ namespace fennevia.AFM.Client
                 EnableForm();
                 if (e.Error != null)
                 {
-                    progressBarTextBlock.Text = e.Error is UserException ? (e.Error as UserException).Message : "Failed to connect to the server";
+                    progressBarTextBlock.Text = e.Error is UserException ? e.Error.Message : "Failed to connect to the server";
                     ClientLogging.ShowException("Failed to connect to the server", e.Error);
                 }
                 else if (e.Result is Boolean && (Boolean)e.Result)

@@ -61,8 +61,8 @@ namespace fennevia.AFM.Client
             LookupWorker.DoWork += new DoWorkEventHandler(LookupWorker_DoWork);
             LookupWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(LookupWorker_RunWorkerCompleted);
             LookupWorker.ProgressChanged += new ProgressChangedEventHandler(LookupWorker_ProgressChanged);
-            // Note that doing completed worker te closing of this dialog needs to happen here
-            // when data over the async service, closing of the window needs to be explicitly executed after this if required.
+            // Note that the closing of this dialog needs to happen in the completed worker: as the data comes
+            // over the async service, the window needs to be closed explicitly after it if required.
 
             fromDatePicker.SelectedDate = System.DateTime.Now.AddMonths(-1);
             toDatePicker.SelectedDate = System.DateTime.Now;
@@ -140,7 +140,7 @@ namespace fennevia.AFM.Client
                 switch (parameters.LookupType)
                 {
                     case LookupType.Item:
-                        // Object is the MyobItemCache, Description fields will contain the name
+                        // Object is the MyobCacheItem, Description fields will contain the name
                         if (parameters.Value is MyobCacheItem)
                         {
                             string description = (parameters.Value as MyobCacheItem).ItemName;
@@ -218,14 +218,14 @@ namespace fennevia.AFM.Client
                     double percent = (double)current / (double)count;
                     LookupWorker.ReportProgress(50 + (int)(percent * 40));
 
-                    int? MYOBCardRecordID = ActHelper.GetContactMyobCustomerCardRecordID(scanContact);
-                    if (MYOBCardRecordID != null)
+                    int? myobCardRecordID = ActHelper.GetContactMyobCustomerCardRecordID(scanContact);
+                    if (myobCardRecordID != null)
                     {
                         bool add = false;
-                        if (parameters.LookupSwitch == LookupSwitch.IncludeGreaterThan && recordIDs.Contains((int)MYOBCardRecordID))
+                        if (parameters.LookupSwitch == LookupSwitch.IncludeGreaterThan && recordIDs.Contains((int)myobCardRecordID))
                             add = true;
 
-                        if (parameters.LookupSwitch == LookupSwitch.ExcludeLessThanOrEqualTo && !recordIDs.Contains((int)MYOBCardRecordID))
+                        if (parameters.LookupSwitch == LookupSwitch.ExcludeLessThanOrEqualTo && !recordIDs.Contains((int)myobCardRecordID))
                             add = true;
 
                         if (add && !idsList.Contains(scanContact.ID))
@@ -266,7 +266,7 @@ namespace fennevia.AFM.Client
                     else if (descriptionRadioButton.IsChecked == true)
                     {
                         parameters.LookupType = LookupType.ItemDescription;
-                        parameters.Value = descriptionTextBlock.Text;
+                        parameters.Value = descriptionTextBox.Text;
                         if (descriptionIncludeExclude.SelectedIndex == 0)
                             parameters.LookupSwitch = LookupSwitch.IncludeGreaterThan;
                         else
@@ -276,7 +276,7 @@ namespace fennevia.AFM.Client
                     {
                         parameters.LookupType = LookupType.TotalOutstanding;
                         parameters.Value = Double.Parse(outstandingValue.Text);
-                        if (oustandingIncludeExclude.SelectedIndex == 0)
+                        if (outstandingIncludeExclude.SelectedIndex == 0)
                             parameters.LookupSwitch = LookupSwitch.IncludeGreaterThan;
                         else
                             parameters.LookupSwitch = LookupSwitch.ExcludeLessThanOrEqualTo;
@@ -348,21 +348,19 @@ namespace fennevia.AFM.Client
                     }
                     else if (descriptionRadioButton.IsChecked == true)
                     {
-                        if (!string.IsNullOrEmpty(descriptionTextBlock.Text))
+                        if (!string.IsNullOrEmpty(descriptionTextBox.Text))
                             e.CanExecute = true;
                     }
                     else if (outstandingRadioButton.IsChecked == true)
                     {
-                        string t = outstandingValue.Text;
-                        double d = 0;
-                        if (Double.TryParse(t, out d))
+                        double amount = 0;
+                        if (Double.TryParse(outstandingValue.Text, out amount))
                             e.CanExecute = true;
                     }
                     else if (paidRadioButton.IsChecked == true)
                     {
-                        string t = paidValue.Text;
-                        double d = 0;
-                        if (Double.TryParse(t, out d))
+                        double amount = 0;
+                        if (Double.TryParse(paidValue.Text, out amount))
                             e.CanExecute = true;
                     }
                     else if (invoiceNumberRadioButton.IsChecked == true)

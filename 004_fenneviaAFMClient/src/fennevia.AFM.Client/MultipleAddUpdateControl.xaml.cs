@@ -30,7 +30,7 @@ namespace fennevia.AFM.Client
 		}
 		#endregion
 		#region Fields
-		private BackgroundWorker InitialiseWorker;
+		private BackgroundWorker AddUpdateWorker;
 		#endregion
 		#region Constructors
 		public MultipleAddUpdateControl()
@@ -38,10 +38,10 @@ namespace fennevia.AFM.Client
 			InitializeComponent();
 			this.CacheRefreshRequired = false;
 
-			this.InitialiseWorker = new BackgroundWorker { WorkerReportsProgress = true, WorkerSupportsCancellation = true };
-			this.InitialiseWorker.DoWork += new DoWorkEventHandler(InitialiseWorker_DoWork);
-			this.InitialiseWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(InitialiseWorker_RunWorkerCompleted);
-			this.InitialiseWorker.ProgressChanged += new ProgressChangedEventHandler(InitialiseWorker_ProgressChanged);
+			this.AddUpdateWorker = new BackgroundWorker { WorkerReportsProgress = true, WorkerSupportsCancellation = true };
+			this.AddUpdateWorker.DoWork += new DoWorkEventHandler(AddUpdateWorker_DoWork);
+			this.AddUpdateWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(AddUpdateWorker_RunWorkerCompleted);
+			this.AddUpdateWorker.ProgressChanged += new ProgressChangedEventHandler(AddUpdateWorker_ProgressChanged);
 		}
 		#endregion
 		#region Enums
@@ -121,8 +121,8 @@ namespace fennevia.AFM.Client
 				//Set defaults
 				this.fieldNameComboBox.SelectedIndex = 0;
 				this.fieldOperatorComboBox.SelectedIndex = 0;
-				this.fieldValueTextBlock.Text = "";
-				this.lastBatchRunTextBlock.Content = "No batch has been run";
+				this.fieldValueTextBox.Text = "";
+				this.lastBatchRunLabel.Content = "No batch has been run";
 				this.lastBatchFilterCheckBox.IsChecked = false;
 				this.lastBatchFilterCheckBox.IsEnabled = false;
 
@@ -141,13 +141,13 @@ namespace fennevia.AFM.Client
 
 					if (!string.IsNullOrEmpty(lastBatchDetails.FieldOperator)) this.fieldOperatorComboBox.SelectedValue = lastBatchDetails.FieldOperator;
 
-					if (!string.IsNullOrEmpty(lastBatchDetails.FieldValue)) this.fieldValueTextBlock.Text = lastBatchDetails.FieldValue;
-					else this.fieldValueTextBlock.Text = "Customer";
+					if (!string.IsNullOrEmpty(lastBatchDetails.FieldValue)) this.fieldValueTextBox.Text = lastBatchDetails.FieldValue;
+					else this.fieldValueTextBox.Text = "Customer";
 
 					if (lastBatchDetails.LastRun != null && lastBatchDetails.LastRun.HasValue)
 					{
 						this.CurrentFilterDetails.LastRun = lastBatchDetails.LastRun.Value.Date;
-						this.lastBatchRunTextBlock.Content = string.Format("The last batch was run at {0}", lastBatchDetails.LastRun.Value.ToString());
+						this.lastBatchRunLabel.Content = string.Format("The last batch was run at {0}", lastBatchDetails.LastRun.Value.ToString());
 						this.lastBatchFilterCheckBox.IsChecked = true;
 						this.lastBatchFilterCheckBox.IsEnabled = true;
 					}
@@ -155,7 +155,7 @@ namespace fennevia.AFM.Client
 			}
 			catch (Exception ex)
 			{
-				this.lastBatchRunTextBlock.Content = "No batch has been run";
+				this.lastBatchRunLabel.Content = "No batch has been run";
 				this.lastBatchFilterCheckBox.IsChecked = false;
 				this.lastBatchFilterCheckBox.IsEnabled = false;
 				ClientLogging.HandleException("Failed to retrieve the last time an add/update has run", ex, true);
@@ -167,7 +167,7 @@ namespace fennevia.AFM.Client
 			#endregion
 		}
 
-		private void InitialiseWorker_ProgressChanged(object sender, ProgressChangedEventArgs e)
+		private void AddUpdateWorker_ProgressChanged(object sender, ProgressChangedEventArgs e)
 		{
 			try
 			{
@@ -193,7 +193,7 @@ namespace fennevia.AFM.Client
 			this.cancelButtonTextBlock.Text = "Close";
 		}
 
-		private void InitialiseWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+		private void AddUpdateWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
 			try
 			{
@@ -255,7 +255,7 @@ namespace fennevia.AFM.Client
 			}
 		}
 
-		private void InitialiseWorker_DoWork(object sender, DoWorkEventArgs e)
+		private void AddUpdateWorker_DoWork(object sender, DoWorkEventArgs e)
 		{
 			try
 			{
@@ -283,11 +283,11 @@ namespace fennevia.AFM.Client
 				int recordsCompletedCount = 0;
 				int recordsToComplete = contacts.Count;
 
-				foreach (Contact currentAssociateAct in contacts)
+				foreach (Contact contact in contacts)
 				{
-					ActContact actContact = this.ActHelper.GetActContact(currentAssociateAct);
+					ActContact actContact = this.ActHelper.GetActContact(contact);
 
-					bool cardAlreadyExists = this.ActHelper.GetContactMyobCustomerCardRecordID(currentAssociateAct) == null ? false : true;
+					bool cardAlreadyExists = this.ActHelper.GetContactMyobCustomerCardRecordID(contact) != null;
 					string contactDetails = string.Format("{0} {1}", actContact.FirstName, actContact.LastName).Trim();
 
 					if (!string.IsNullOrEmpty(actContact.CompanyName))
@@ -312,22 +312,22 @@ namespace fennevia.AFM.Client
 							progressText = string.Format("{0} contacts in MYOB...", addUpdateText);
 						}
 
-						InitialiseWorker.ReportProgress(progressPercentage, progressText);
+						AddUpdateWorker.ReportProgress(progressPercentage, progressText);
 
 						MyobCard customerCard = this.MappingHelper.ConvertFromActContact(actContact, MyobCardType.CustomerCard);
 						AddUpdateResult result = serviceClient.AddUpdateCard(customerCard, false);
 
-						this.ActHelper.SetContactCustomerMyobCardID(currentAssociateAct, result.CardRecordID);
+						this.ActHelper.SetContactCustomerMyobCardID(contact, result.CardRecordID);
 						this.CacheRefreshRequired = true;
 					}
 					else
 					{
-						this.InitialiseWorker.ReportProgress(progressPercentage, string.Format("Skipping {0}...", contactDetails));
+						this.AddUpdateWorker.ReportProgress(progressPercentage, string.Format("Skipping {0}...", contactDetails));
 					}
 
 					recordsCompletedCount += 1;
 
-					if (InitialiseWorker.CancellationPending)
+					if (AddUpdateWorker.CancellationPending)
 					{
 						break;
 					}
@@ -335,12 +335,12 @@ namespace fennevia.AFM.Client
 
 				if (this.CacheRefreshRequired)
 				{
-					this.InitialiseWorker.ReportProgress(100, "Refreshing cache...");
+					this.AddUpdateWorker.ReportProgress(100, "Refreshing cache...");
 					serviceClient.RefreshCardsCache();
 				}
 
 				e.Result = recordsCompletedCount;
-				e.Cancel = InitialiseWorker.CancellationPending;
+				e.Cancel = AddUpdateWorker.CancellationPending;
 			}
 			catch (Exception ex)
 			{
@@ -352,7 +352,7 @@ namespace fennevia.AFM.Client
 		{
 			try
 			{
-				if (!InitialiseWorker.IsBusy)
+				if (!AddUpdateWorker.IsBusy)
 				{
 					if (this.addAndUpdateRadioButton.IsChecked.GetValueOrDefault()) this.CurrentAddUpdateMode = AddUpdateMode.AddOrUpdate;
 					else if (this.addOnlyRadioButton.IsChecked.GetValueOrDefault()) this.CurrentAddUpdateMode = AddUpdateMode.AddOnly;
@@ -363,7 +363,7 @@ namespace fennevia.AFM.Client
 						this.CurrentFilterMode = FilterMode.FieldFilter;
 						this.CurrentFilterDetails.FieldName = (this.fieldNameComboBox.SelectedItem as ActFieldInfo).Name;
 						this.CurrentFilterDetails.FieldOperator = (string)this.fieldOperatorComboBox.SelectedValue;
-						this.CurrentFilterDetails.FieldValue = this.fieldValueTextBlock.Text;
+						this.CurrentFilterDetails.FieldValue = this.fieldValueTextBox.Text;
 
 						OperatorEnum lookupOperator;
 
@@ -403,7 +403,7 @@ namespace fennevia.AFM.Client
 					}
 					else
 					{
-						this.InitialiseWorker.RunWorkerAsync();
+						this.AddUpdateWorker.RunWorkerAsync();
 						this.cancelButtonTextBlock.Text = "Cancel";
 						this.IsFormEnabled = false;
 						this.startButton.IsEnabled = false;
@@ -422,9 +422,9 @@ namespace fennevia.AFM.Client
 		{
 			try
 			{
-				if (this.InitialiseWorker.IsBusy)
+				if (this.AddUpdateWorker.IsBusy)
 				{
-					this.InitialiseWorker.CancelAsync();
+					this.AddUpdateWorker.CancelAsync();
 					this.cancelButtonTextBlock.Text = "Cancelling";
 					this.cancelButton.IsEnabled = false;
 				}

@@ -290,12 +290,12 @@ namespace fennevia.AFM.Client
 
                     // We need to lookup all contacts with a MYOB Card ID and no MYOB Customer Card ID
                     // because they contain a reference to the card identification rather than the record ID
-                    List<Criteria> sCriteria = new List<Criteria>();
-                    sCriteria.Add(new Criteria(LogicalOperator.Begin, 0, 0, cardColumn, OperatorEnum.IsNotNull, ValueEnum.Null));     // (MYOB Card ID Is Not Null
-                    sCriteria.Add(new Criteria(LogicalOperator.And, 0, 0, customerCardColumn, OperatorEnum.EqualTo, ValueEnum.Null));  // AND MYOB Customer Card ID Equals Null
+                    List<Criteria> criteriaList = new List<Criteria>();
+                    criteriaList.Add(new Criteria(LogicalOperator.Begin, 0, 0, cardColumn, OperatorEnum.IsNotNull, ValueEnum.Null));     // (MYOB Card ID Is Not Null
+                    criteriaList.Add(new Criteria(LogicalOperator.And, 0, 0, customerCardColumn, OperatorEnum.EqualTo, ValueEnum.Null));  // AND MYOB Customer Card ID Equals Null
 
                     InitialiseWorker.ReportProgress(25, "Searching for ACT! contacts to migrate...");
-                    Act.Framework.Contacts.ContactList matchingContacts = ActHelper.LookupContacts(sCriteria);
+                    Act.Framework.Contacts.ContactList matchingContacts = ActHelper.LookupContacts(criteriaList);
                     total = matchingContacts.Count;
 
                     Dictionary<Guid, int> contacts = new Dictionary<Guid, int>();
@@ -312,9 +312,9 @@ namespace fennevia.AFM.Client
 
                         if (!String.IsNullOrEmpty(myobCardID))
                         {
-                            IEnumerable<int> matchingCustomerCardIndex = customerCards.Where(customerCard => customerCard.CardIdentification.Equals(myobCardID, StringComparison.CurrentCultureIgnoreCase)).Select(customerCard => customerCard.CardRecordID);
-                            if (matchingCustomerCardIndex.Any())
-                                contacts.Add(actContact.ID, matchingCustomerCardIndex.First());
+                            IEnumerable<int> matchingCustomerCardRecordIDs = customerCards.Where(customerCard => customerCard.CardIdentification.Equals(myobCardID, StringComparison.CurrentCultureIgnoreCase)).Select(customerCard => customerCard.CardRecordID);
+                            if (matchingCustomerCardRecordIDs.Any())
+                                contacts.Add(actContact.ID, matchingCustomerCardRecordIDs.First());
                         }
                     }
                     return contacts;
@@ -405,7 +405,7 @@ namespace fennevia.AFM.Client
                     int? linkedCustomerCardID = ActHelper.GetContactMyobCustomerCardRecordID(actContact);
                     if (!linkedCustomerCardID.HasValue)
                     {
-                        IEnumerable<MyobCacheCardLite> matchingCustomerCards = cacheCards.Where(cacheCard => (!(String.IsNullOrEmpty(actCompanyName) || !(cacheCard.Name.ToLower() == actCompanyName)) || ((!String.IsNullOrEmpty(actContactName) && (cacheCard.Name.ToLower() == actContactName)))));
+                        IEnumerable<MyobCacheCardLite> matchingCustomerCards = cacheCards.Where(cacheCard => (!String.IsNullOrEmpty(actCompanyName) && cacheCard.Name.ToLower() == actCompanyName) || (!String.IsNullOrEmpty(actContactName) && cacheCard.Name.ToLower() == actContactName));
                         if (matchingCustomerCards.Any())
                             myobCardInfo.MyobCustomerCardRecordID = matchingCustomerCards.First().CardRecordID;
                     }
@@ -413,7 +413,7 @@ namespace fennevia.AFM.Client
                     int? linkedSupplierCardID = ActHelper.GetContactMyobSupplierCardRecordID(actContact);
                     if (!linkedSupplierCardID.HasValue)
                     {
-                        IEnumerable<MyobCacheCardLite> matchingSupplierCards = cacheSupplierCards.Where(cacheSupplierCard => (!(String.IsNullOrEmpty(actCompanyName) || !(cacheSupplierCard.Name.ToLower() == actCompanyName)) || ((!String.IsNullOrEmpty(actContactName) && (cacheSupplierCard.Name.ToLower() == actContactName)))));
+                        IEnumerable<MyobCacheCardLite> matchingSupplierCards = cacheSupplierCards.Where(cacheSupplierCard => (!String.IsNullOrEmpty(actCompanyName) && cacheSupplierCard.Name.ToLower() == actCompanyName) || (!String.IsNullOrEmpty(actContactName) && cacheSupplierCard.Name.ToLower() == actContactName));
                         if (matchingSupplierCards.Any())
                             myobCardInfo.MyobSupplierCardRecordID = matchingSupplierCards.First().CardRecordID;
                     }

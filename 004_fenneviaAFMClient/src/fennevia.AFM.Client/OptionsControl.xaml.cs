@@ -26,18 +26,18 @@ namespace fennevia.AFM.Client
         }
 
         private BackgroundWorker CacheRefreshWorker;
-        private bool _IsConnectToServer;
+        private bool _IsConnectedToServer;
         public bool IsConnectedToServer
         {
             get
             {
-                return _IsConnectToServer;
+                return _IsConnectedToServer;
             }
             set
             {
-                if (_IsConnectToServer == value) return;
-                _IsConnectToServer = value;
-                if (_IsConnectToServer)
+                if (_IsConnectedToServer == value) return;
+                _IsConnectedToServer = value;
+                if (_IsConnectedToServer)
                 {
                     refreshCacheButton.IsEnabled = true;
                     refreshCacheTextBlock.Text = "Refresh Server Cache";
@@ -153,8 +153,8 @@ namespace fennevia.AFM.Client
         {
             try
             {
-                string tempLogFile = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "AFMClient.log");
-                if (System.IO.File.Exists(tempLogFile))
+                string logFile = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "AFMClient.log");
+                if (System.IO.File.Exists(logFile))
                 {
                     SaveFileDialog saveDialog = new SaveFileDialog();
                     saveDialog.Title = "Save Client Log As...";
@@ -165,9 +165,8 @@ namespace fennevia.AFM.Client
                     saveDialog.DefaultExt = "log";
                     if (saveDialog.ShowDialog() == true)
                     {
-                        string sourceFile = tempLogFile;
                         string targetFile = saveDialog.FileName;
-                        System.IO.File.Copy(sourceFile, targetFile, true);
+                        System.IO.File.Copy(logFile, targetFile, true);
                         MessageBox.Show(String.Format("The client log file has been saved to '{0}'.", targetFile), "Save Client Log File", MessageBoxButton.OK, MessageBoxImage.Information);
                     }
                 }

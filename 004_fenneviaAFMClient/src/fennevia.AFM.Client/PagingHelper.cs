@@ -10,19 +10,19 @@ namespace fennevia.AFM.Client
     {
         const int PageSize = 3000;
 
-        public static ObservableCollection<MyobCacheItem> GetAllItems(ServiceAccess serviceAccess, bool activeOnly, out int allitemsCount)
+        public static ObservableCollection<MyobCacheItem> GetAllItems(ServiceAccess serviceAccess, bool activeOnly, out int allItemsCount)
         {
             try
             {
                 int productCount = 0;
-                var products = serviceAccess.ServiceClient.GetMyobCacheItems(out productCount, out allitemsCount, activeOnly, null, 0, PageSize);
+                var products = serviceAccess.ServiceClient.GetMyobCacheItems(out productCount, out allItemsCount, activeOnly, null, 0, PageSize);
                 if (productCount > PageSize)
                 {
                     IEnumerable<MyobCacheItem> pagedResults = products;
                     int skipCount = PageSize;
                     while (skipCount < productCount)
                     {
-                        var pagedProducts = serviceAccess.ServiceClient.GetMyobCacheItems(out productCount, out allitemsCount, activeOnly, null, skipCount, PageSize);
+                        var pagedProducts = serviceAccess.ServiceClient.GetMyobCacheItems(out productCount, out allItemsCount, activeOnly, null, skipCount, PageSize);
                         pagedResults = pagedResults.Concat(pagedProducts);
                         skipCount += PageSize;
                     }
@@ -36,19 +36,19 @@ namespace fennevia.AFM.Client
             }
         }
 
-        public static ObservableCollection<MyobCacheItem> GetMatchingItems(ServiceAccess serviceAccess, bool activeOnly, string searchText, out int allitemsCount)
+        public static ObservableCollection<MyobCacheItem> GetMatchingItems(ServiceAccess serviceAccess, bool activeOnly, string searchText, out int allItemsCount)
         {
             try
             {
                 int productCount = 0;
-                var products = serviceAccess.ServiceClient.GetMyobCacheItems(out productCount, out allitemsCount, activeOnly, searchText, 0, PageSize);
+                var products = serviceAccess.ServiceClient.GetMyobCacheItems(out productCount, out allItemsCount, activeOnly, searchText, 0, PageSize);
                 if (productCount > PageSize)
                 {
                     IEnumerable<MyobCacheItem> pagedResults = products;
                     int skipCount = PageSize;
                     while (skipCount < productCount)
                     {
-                        var pagedProducts = serviceAccess.ServiceClient.GetMyobCacheItems(out productCount, out allitemsCount, activeOnly, searchText, skipCount, PageSize);
+                        var pagedProducts = serviceAccess.ServiceClient.GetMyobCacheItems(out productCount, out allItemsCount, activeOnly, searchText, skipCount, PageSize);
                         pagedResults = pagedResults.Concat(pagedProducts);
                         skipCount += PageSize;
                     }

@@ -31,14 +31,13 @@ namespace fennevia.AFM.Client
         {
             try
             {
-                const SecurityMode SecurityMode = SecurityMode.None;
-                var endpoint = new WSHttpBinding(SecurityMode) { SendTimeout = TimeSpan.FromMinutes(5), ReceiveTimeout = TimeSpan.FromMinutes(30), OpenTimeout = TimeSpan.FromMinutes(5), CloseTimeout = TimeSpan.FromMinutes(5), MaxBufferPoolSize = int.MaxValue, MaxReceivedMessageSize = int.MaxValue };
+                var binding = new WSHttpBinding(SecurityMode.None) { SendTimeout = TimeSpan.FromMinutes(5), ReceiveTimeout = TimeSpan.FromMinutes(30), OpenTimeout = TimeSpan.FromMinutes(5), CloseTimeout = TimeSpan.FromMinutes(5), MaxBufferPoolSize = int.MaxValue, MaxReceivedMessageSize = int.MaxValue };
 
-                endpoint.ReaderQuotas.MaxDepth = int.MaxValue;
-                endpoint.ReaderQuotas.MaxStringContentLength = int.MaxValue;
-                endpoint.ReaderQuotas.MaxBytesPerRead = int.MaxValue;
-                endpoint.ReaderQuotas.MaxArrayLength = int.MaxValue;
-                endpoint.ReaderQuotas.MaxNameTableCharCount = int.MaxValue;
+                binding.ReaderQuotas.MaxDepth = int.MaxValue;
+                binding.ReaderQuotas.MaxStringContentLength = int.MaxValue;
+                binding.ReaderQuotas.MaxBytesPerRead = int.MaxValue;
+                binding.ReaderQuotas.MaxArrayLength = int.MaxValue;
+                binding.ReaderQuotas.MaxNameTableCharCount = int.MaxValue;
 
                 string serverName = ClientConfig.ServerName;
                 var serverPort = ClientConfig.ServerPort;
@@ -55,11 +54,11 @@ namespace fennevia.AFM.Client
 
                 var endpointAddress = new EndpointAddress(endpointAddressString);
 
-                this.m_serviceClient = new AFMServiceClient(endpoint, endpointAddress);
+                this.m_serviceClient = new AFMServiceClient(binding, endpointAddress);
 
                 foreach (var op in m_serviceClient.Endpoint.Contract.Operations)
                 {
-                    var dataContractBehavior = op.Behaviors.Find<System.ServiceModel.Description.DataContractSerializerOperationBehavior>() as System.ServiceModel.Description.DataContractSerializerOperationBehavior;
+                    var dataContractBehavior = op.Behaviors.Find<System.ServiceModel.Description.DataContractSerializerOperationBehavior>();
                     if (dataContractBehavior != null) dataContractBehavior.MaxItemsInObjectGraph = int.MaxValue;
                 }
 

@@ -21,8 +21,7 @@ namespace fennevia.AFM.Client
 		{
 			AFMDialog dialog = new AFMDialog();
 
-			System.Windows.Interop.WindowInteropHelper owner = new System.Windows.Interop.WindowInteropHelper(dialog);
-			owner.Owner = ownerHandle;
+			new System.Windows.Interop.WindowInteropHelper(dialog).Owner = ownerHandle;
 
 			dialog.messageText.Text = message;
 

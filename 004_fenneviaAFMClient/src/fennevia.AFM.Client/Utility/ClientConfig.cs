@@ -136,9 +136,9 @@ namespace fennevia.AFM.Client
 		}
 
 		/// <summary>
-		/// 0 - Company button
-		/// 1 - Receive old tax return
-		/// 2 - New if no data
+		/// 0 - Do not link companies
+		/// 1 - Link to existing companies
+		/// 2 - Link to companies and create missing companies
 		/// </summary>
 		public static int InitCompanyMode
 		{
