@@ -163,10 +163,10 @@ namespace fennevia.AFM.Client
 
                 // Then use the first stage of the process chosen for the sales opportunity.
                 Stage[] stages = processes.First().Stages;
-                var outtingStage = stages.First();
+                var firstStage = stages.First();
 
                 // Create a new ACT! opportunity using the default name, open status and first stage.
-                Opportunity actOpportunity = CurrentFramework.Opportunities.CreateOpportunity("New Opportunity", OpportunityStatus.Open, outtingStage, DateTime.Now.AddMonths(1), false);
+                Opportunity actOpportunity = CurrentFramework.Opportunities.CreateOpportunity("New Opportunity", OpportunityStatus.Open, firstStage, DateTime.Now.AddMonths(1), false);
                 actOpportunity.UpdateContacts(new Guid[] { actContact.ID }, null);
                 actOpportunity.UpdateCompanies(new Guid[] { actContact.CompanyID }, null);
 

@@ -58,7 +58,7 @@ namespace fennevia.AFM.Client.Charting
         private static void OnSizeChanged(object sender, RoutedEventArgs e)
         {
             var bar = (AnimatedBar)sender;
-            (sender as AnimatedBar).RecalculateBarSize();
+            bar.RecalculateBarSize();
         }
 
         private static void OnMaxValueChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)

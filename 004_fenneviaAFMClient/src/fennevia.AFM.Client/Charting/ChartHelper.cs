@@ -7,7 +7,7 @@ namespace fennevia.AFM.Client.Charting
     {
         public static Point GetCartesianCoordinate(double angle, double radius)
         {
-            double theta = 0.017453292519943295 * (angle - 90);
+            double theta = Math.PI / 180 * (angle - 90);
             double x = radius * Math.Cos(theta);
             double y = radius * Math.Sin(theta);
 

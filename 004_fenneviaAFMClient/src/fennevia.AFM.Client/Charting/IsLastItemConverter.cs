@@ -24,7 +24,7 @@ namespace fennevia.AFM.Client.Charting
                 {
                     var ic = (parent as ItemsControl);
                     int index = ic.ItemContainerGenerator.IndexFromContainer(item);
-                    if (index == (ic as ItemsControl).Items.Count - 1)
+                    if (index == ic.Items.Count - 1)
                         return true;
                 }
             }

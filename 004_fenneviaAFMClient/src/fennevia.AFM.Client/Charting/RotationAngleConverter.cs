@@ -23,13 +23,13 @@ namespace fennevia.AFM.Client.Charting
                 if (container != null)
                     pointIndex = itemsControl.ItemContainerGenerator.IndexFromContainer(container);
 
-                double ratio = points.Select(p => p.Value).Sum();
-                double rotationAngle = 0;
+                double total = points.Select(p => p.Value).Sum();
+                double precedingTotal = 0;
 
                 if (pointIndex > 0)
-                    rotationAngle = points.Select(p => p.Value).Take(pointIndex).Sum();
+                    precedingTotal = points.Select(p => p.Value).Take(pointIndex).Sum();
 
-                return (rotationAngle / ratio) * 360;
+                return (precedingTotal / total) * 360;
 
             }
             return 0d;

@@ -16,8 +16,8 @@ namespace fennevia.AFM.Client.Charting
                 var points = values[1] as ObservableCollection<ChartPoint>;
                 var point = (ChartPoint)values[2];
 
-                var ratio = points.Select(p => p.Value).Sum();
-                var angle = point.Value / ratio * 360;
+                var total = points.Select(p => p.Value).Sum();
+                var angle = point.Value / total * 360;
 
                 if (angle >= 360)
                     angle = 359.99999;

@@ -67,8 +67,8 @@ namespace fennevia.AFM.Client.Converters
                     
                     case "account":
                         if (CacheAccounts == null) return value;
-                        return value is int i 
-                            ? CacheAccounts.Where(account => account.AccountNumberInt == i).FirstOrDefault() 
+                        return value is int accountNumber 
+                            ? CacheAccounts.Where(account => account.AccountNumberInt == accountNumber).FirstOrDefault() 
                             : value;
                 }
                 return value;

@@ -51,7 +51,7 @@ namespace fennevia.AFM.Client.Converters
                         // Keep only the first decimal point
                         int p = s.IndexOf('.');
 
-                        if (!(p < 0))
+                        if (p >= 0)
                         {
                             s = s.Replace(".", "");
                             s = s.Insert(p, ".");
