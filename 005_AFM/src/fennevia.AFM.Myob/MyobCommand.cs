@@ -341,7 +341,7 @@ namespace fennevia.AFM.Myob
 
                 // Map the address specific details for each address
                 int addressID = 1;
-                int cardConstant;
+                int addressKeyOffset;
                 foreach (DataRow dr in dataTable.Rows)
                 {
                     try
@@ -349,8 +349,8 @@ namespace fennevia.AFM.Myob
                         for (int i = 7; i <= 22; i++)
                         {
                             // Calculate the key for the addresses
-                            cardConstant = (addressID - 1) * 16;
-                            key = cardConstant + i - 1;
+                            addressKeyOffset = (addressID - 1) * 16;
+                            key = addressKeyOffset + i - 1;
 
                             // Map the address specific details
                             if (dr[i - 1] != DBNull.Value)
@@ -605,21 +605,21 @@ namespace fennevia.AFM.Myob
                     // Switch back to a read-only connection
                     connectionIdentifier = GetNewReadOnlyConnection();
 
-                    string sqlOne;
+                    string readBackSql;
                     if (myobCard.CardType == MyobCardType.SupplierCard)
                     {
-                        sqlOne = String.Format("SELECT CardRecordID FROM Suppliers WHERE LastName='{0}' AND FirstName='{1}' ORDER BY CardRecordID DESC;", CleanStringForSQL(myobCard.CoLastName), CleanStringForSQL(myobCard.FirstName));
+                        readBackSql = String.Format("SELECT CardRecordID FROM Suppliers WHERE LastName='{0}' AND FirstName='{1}' ORDER BY CardRecordID DESC;", CleanStringForSQL(myobCard.CoLastName), CleanStringForSQL(myobCard.FirstName));
                     }
                     else
                     {
-                        sqlOne = String.Format("SELECT CardRecordID FROM Customers WHERE LastName='{0}' AND FirstName='{1}' ORDER BY CardRecordID DESC;", CleanStringForSQL(myobCard.CoLastName), CleanStringForSQL(myobCard.FirstName));
+                        readBackSql = String.Format("SELECT CardRecordID FROM Customers WHERE LastName='{0}' AND FirstName='{1}' ORDER BY CardRecordID DESC;", CleanStringForSQL(myobCard.CoLastName), CleanStringForSQL(myobCard.FirstName));
                     }
 
                     DataTable dt = null;
 
                     try
                     {
-                        dt = connectionIdentifier.ExecuteSQL(sqlOne);
+                        dt = connectionIdentifier.ExecuteSQL(readBackSql);
                     }
                     catch (Exception ex)
                     {
@@ -683,11 +683,11 @@ namespace fennevia.AFM.Myob
         /// MYOB doesn't allow multi-line fields, nor apostrophes, so some replacements need to be made
         /// to allow the SQL to work properly.
         /// </summary>
-        /// <param name="sql"></param>
+        /// <param name="value"></param>
         /// <returns></returns>
-        private string CleanStringForSQL(string sql)
+        private string CleanStringForSQL(string value)
         {
-            string returnString = sql.Replace("\n\r", " ");
+            string returnString = value.Replace("\n\r", " ");
             returnString = returnString.Replace("\n", " ");
             returnString = returnString.Replace("\r", " ");
             returnString = returnString.Replace("'", "''");
@@ -725,8 +725,8 @@ namespace fennevia.AFM.Myob
 
                 try
                 {
-                    string sqlTwo = cmd.GetReadSQL(sale);
-                    DataTable dt = connection.ExecuteSQL(sqlTwo);
+                    string readSql = cmd.GetReadSQL(sale);
+                    DataTable dt = connection.ExecuteSQL(readSql);
 
                     if (dt != null && dt.Rows != null && dt.Rows.Count > 0)
                     {

@@ -702,8 +702,8 @@ namespace fennevia.AFM.Myob
                     Directory.CreateDirectory(assemblyPath);
                 }
 
-                String configFile = Path.Combine(assemblyPath, "fennevia.AFM.Myob.dll");
-                String configPath = String.Format("{0}.config", configFile);
+                String assemblyFile = Path.Combine(assemblyPath, "fennevia.AFM.Myob.dll");
+                String configPath = String.Format("{0}.config", assemblyFile);
 
                 if (File.Exists(configPath) == false)
                 {

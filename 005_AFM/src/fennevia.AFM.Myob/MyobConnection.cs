@@ -205,11 +205,11 @@ namespace fennevia.AFM.Myob
                 {
                     Connect();
                 }
-                DataTable dr = new DataTable();
+                DataTable dt = new DataTable();
                 OdbcDataAdapter da = new OdbcDataAdapter(sql, CurrentConnection);
-                da.Fill(dr);
+                da.Fill(dt);
                 fennevia.AFM.Shared.ServerLogging.LogTraceEvent(string.Format("-- Executed SQL -------------------------------------------------\n\n{0}", sql));
-                return dr;
+                return dt;
             }
             catch (fennevia.AFM.Shared.UserException)
             {
@@ -290,7 +290,6 @@ namespace fennevia.AFM.Myob
                     column = new DataColumn(columnName, (Type)(drow["DataType"]));
                     column.Unique = (bool)drow["IsUnique"];
                     column.AllowDBNull = (bool)drow["AllowDBNull"];
-                    column.AutoIncrement = (bool)drow["IsAutoIncrement"];
                     column.AutoIncrement = (bool)drow["IsAutoIncrement"];
 
                     columnList.Add(column);

@@ -235,10 +235,10 @@ namespace fennevia.AFM.Myob
             this.Clear();
             try
             {
-                DataTable dr = null;
-                dr = connection.ExecuteSQL(sql);
+                DataTable currencyTable = null;
+                currencyTable = connection.ExecuteSQL(sql);
                 // Loop around all resulting rows, creating a currency object for each row
-                foreach (DataRow drRow in dr.Rows)
+                foreach (DataRow drRow in currencyTable.Rows)
                 {
                     MyobCurrency newCurrency = new MyobCurrency();
                     newCurrency.Create(drRow);

@@ -34,72 +34,72 @@ namespace fennevia.AFM.Myob
                     bool myobAU7 = false;
                     bool myobGenericDriver = false;
 
-                    bool myanz1001 = false;
-                    bool myanz0901 = false;
-                    bool myanz0801 = false;
+                    bool mynz1001 = false;
+                    bool mynz0901 = false;
+                    bool mynz0801 = false;
                     bool myobNZ7 = false;
 
-                    bool myaus1001 = false;
-                    bool myaus0901 = false;
-                    foreach (string s in drivers)
+                    bool myus1001 = false;
+                    bool myus0901 = false;
+                    foreach (string driverName in drivers)
                     {
-                        if (!string.IsNullOrEmpty(s))
+                        if (!string.IsNullOrEmpty(driverName))
                         {
-                            if (s.ToLower() == "myoau1001")
+                            if (driverName.ToLower() == "myoau1001")
                             {
                                 myau1001 = true;
                             }
-                            else if (s.ToLower() == "myoau0901")
+                            else if (driverName.ToLower() == "myoau0901")
                             {
                                 myau0901 = true;
                             }
-                            else if (s.ToLower() == "myoau0801")
+                            else if (driverName.ToLower() == "myoau0801")
                             {
                                 myau0801 = true;
                             }
-                            else if (s.ToLower() == "myob_odbc_au7")
+                            else if (driverName.ToLower() == "myob_odbc_au7")
                             {
                                 myobAU7 = true;
                             }
-                            else if (s.ToLower() == "myob_odbc")
+                            else if (driverName.ToLower() == "myob_odbc")
                             {
                                 myobGenericDriver = true;
                             }
-                            else if (s.ToLower() == "myonz1001")
+                            else if (driverName.ToLower() == "myonz1001")
                             {
-                                myanz1001 = true;
+                                mynz1001 = true;
                             }
-                            else if (s.ToLower() == "myonz0901")
+                            else if (driverName.ToLower() == "myonz0901")
                             {
-                                myanz0901 = true;
+                                mynz0901 = true;
                             }
-                            else if (s.ToLower() == "myonz0801")
+                            else if (driverName.ToLower() == "myonz0801")
                             {
-                                myanz0801 = true;
+                                mynz0801 = true;
                             }
-                            else if (s.ToLower() == "myob_odbc_nz7")
+                            else if (driverName.ToLower() == "myob_odbc_nz7")
                             {
                                 myobNZ7 = true;
                             }
-                            else if (s.ToLower() == "myous1001")
+                            else if (driverName.ToLower() == "myous1001")
                             {
-                                myaus1001 = true;
+                                myus1001 = true;
                             }
-                            else if (s.ToLower() == "myous0901")
+                            else if (driverName.ToLower() == "myous0901")
                             {
-                                myaus0901 = true;
+                                myus0901 = true;
                             }
                         }
                     }
-                    if (myanz1001)
+                    if (mynz1001)
                     {
                         return "MYONZ1001";
                     }
-                    else if (myanz0901)
+                    else if (mynz0901)
                     {
                         return "MYONZ0901";
                     }
-                    else if (myanz0801)
+                    else if (mynz0801)
                     {
                         return "MYONZ0801";
                     }
@@ -131,11 +131,11 @@ namespace fennevia.AFM.Myob
                     {
                         return "MYOB_ODBC";
                     }
-                    else if (myaus1001)
+                    else if (myus1001)
                     {
                         return "MYOUS1001";
                     }
-                    else if (myaus0901)
+                    else if (myus0901)
                     {
                         return "MYOUS0901";
                     }

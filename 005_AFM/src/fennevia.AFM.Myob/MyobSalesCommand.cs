@@ -463,11 +463,7 @@ namespace fennevia.AFM.Myob
                     lines.Add(saleLine);
                 }
 
-                string insertSQL = null;
-
-                insertSQL = MyobSqlHelper.GetInsertSQL("Import_Item_Sales", header, lines);
-
-                return insertSQL;
+                return MyobSqlHelper.GetInsertSQL("Import_Item_Sales", header, lines);
             }
             catch (Exception e)
             {
@@ -531,11 +527,7 @@ namespace fennevia.AFM.Myob
                     lines.Add(saleLine);
                 }
 
-                string insertSQL = null;
-
-                insertSQL = MyobSqlHelper.GetInsertSQL("Import_Professional_Sales", header, lines);
-
-                return insertSQL;
+                return MyobSqlHelper.GetInsertSQL("Import_Professional_Sales", header, lines);
 
             }
             catch (Exception e)
@@ -625,11 +617,7 @@ namespace fennevia.AFM.Myob
                     lines.Add(saleLine);
                 }
 
-                string insertSQL = null;
-
-                insertSQL = MyobSqlHelper.GetInsertSQL("Import_Service_Sales", header, lines);
-
-                return insertSQL;
+                return MyobSqlHelper.GetInsertSQL("Import_Service_Sales", header, lines);
             }
             catch (Exception e)
             {
@@ -703,11 +691,7 @@ namespace fennevia.AFM.Myob
                     lines.Add(saleLine);
                 }
 
-                string insertSQL = null;
-
-                insertSQL = MyobSqlHelper.GetInsertSQL("Import_TimeBilling_Sales", header, lines);
-
-                return insertSQL;
+                return MyobSqlHelper.GetInsertSQL("Import_TimeBilling_Sales", header, lines);
             }
             catch (Exception e)
             {
@@ -770,11 +754,7 @@ namespace fennevia.AFM.Myob
                     lines.Add(saleLine);
                 }
 
-                string insertSQL = null;
-
-                insertSQL = MyobSqlHelper.GetInsertSQL("Import_Miscellaneous_Sales", header, lines);
-
-                return insertSQL.ToString();
+                return MyobSqlHelper.GetInsertSQL("Import_Miscellaneous_Sales", header, lines);
             }
             catch (Exception e)
             {

@@ -37,11 +37,11 @@ namespace fennevia.AFM.Myob
     {
       try
       {
-        IEnumerable<System.Data.DataRow> recentSales = CacheTable.Rows.Cast<System.Data.DataRow>().Where(row => row["CardRecordID"] != DBNull.Value && row["CardRecordID"] is int && (int)row["CardRecordID"] == cardRecordID && row["Date"] != DBNull.Value).OrderByDescending(row => row["Date"]).Take(maximumPurchases);
+        IEnumerable<System.Data.DataRow> recentPurchases = CacheTable.Rows.Cast<System.Data.DataRow>().Where(row => row["CardRecordID"] != DBNull.Value && row["CardRecordID"] is int && (int)row["CardRecordID"] == cardRecordID && row["Date"] != DBNull.Value).OrderByDescending(row => row["Date"]).Take(maximumPurchases);
         List<MyobCachePurchase> purchases = new List<MyobCachePurchase>();
-        foreach (System.Data.DataRow saleRow in recentSales)
+        foreach (System.Data.DataRow purchaseRow in recentPurchases)
         {
-          purchases.Add(BuildPurchaseFromRow(saleRow));
+          purchases.Add(BuildPurchaseFromRow(purchaseRow));
         }
         return purchases;
       }
@@ -164,19 +164,19 @@ namespace fennevia.AFM.Myob
 
     #region Private Methods
     #region BuildPurchaseFromRow
-    private MyobCachePurchase BuildPurchaseFromRow(System.Data.DataRow saleRow)
+    private MyobCachePurchase BuildPurchaseFromRow(System.Data.DataRow purchaseRow)
     {
-      MyobCachePurchase sale = new MyobCachePurchase();
-      sale.CardRecordID = DataHelper.RowValue<int>(saleRow, "CardRecordID");
-      sale.PurchaseID = DataHelper.RowValue<int>(saleRow, "PurchaseID");
-      sale.PurchaseDate = DataHelper.RowValue<DateTime>(saleRow, "Date");
-      sale.PurchaseNumber = DataHelper.RowValue<string>(saleRow, "PurchaseNumber");
-      sale.SupplierInvoiceNumber = DataHelper.RowValue<string>(saleRow, "SupplierInvoiceNumber");
-      sale.TotalPaid = DataHelper.RowValue<double>(saleRow, "TotalPaid");
-      sale.OutstandingBalance = DataHelper.RowValue<double>(saleRow, "OutstandingBalance");
-      sale.PurchaseStatusID = DataHelper.RowValue<string>(saleRow, "PurchaseStatusID");
-      sale.CurrencyID = DataHelper.RowValue<int>(saleRow, "CurrencyID");
-      return sale;
+      MyobCachePurchase purchase = new MyobCachePurchase();
+      purchase.CardRecordID = DataHelper.RowValue<int>(purchaseRow, "CardRecordID");
+      purchase.PurchaseID = DataHelper.RowValue<int>(purchaseRow, "PurchaseID");
+      purchase.PurchaseDate = DataHelper.RowValue<DateTime>(purchaseRow, "Date");
+      purchase.PurchaseNumber = DataHelper.RowValue<string>(purchaseRow, "PurchaseNumber");
+      purchase.SupplierInvoiceNumber = DataHelper.RowValue<string>(purchaseRow, "SupplierInvoiceNumber");
+      purchase.TotalPaid = DataHelper.RowValue<double>(purchaseRow, "TotalPaid");
+      purchase.OutstandingBalance = DataHelper.RowValue<double>(purchaseRow, "OutstandingBalance");
+      purchase.PurchaseStatusID = DataHelper.RowValue<string>(purchaseRow, "PurchaseStatusID");
+      purchase.CurrencyID = DataHelper.RowValue<int>(purchaseRow, "CurrencyID");
+      return purchase;
     }
     #endregion
     #endregion

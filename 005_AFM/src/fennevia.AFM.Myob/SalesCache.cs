@@ -34,9 +34,9 @@ namespace fennevia.AFM.Myob
                 IEnumerable<DataRow> sales = from row in CacheTable.Rows.Cast<DataRow>() where (row["CardRecordID"] != DBNull.Value) && (row["CardRecordID"] is int) && ((int)row["CardRecordID"] == cardRecordID) && row["Date"] != DBNull.Value orderby row["Date"] descending select row;
                 sales = sales.Take(maximumSales);
                 List<AFM.Shared.MyobCacheSale> cachedSales = new List<AFM.Shared.MyobCacheSale>();
-                foreach (DataRow s in sales)
+                foreach (DataRow saleRow in sales)
                 {
-                    cachedSales.Add(BuildSaleFromRow(s));
+                    cachedSales.Add(BuildSaleFromRow(saleRow));
                 }
 
                 return cachedSales;
@@ -52,9 +52,9 @@ namespace fennevia.AFM.Myob
             try
             {
                 List<AFM.Shared.MyobCacheSale> sales = GetSales(cardRecordID, maximumSales);
-                foreach (AFM.Shared.MyobCacheSale s in sales)
+                foreach (AFM.Shared.MyobCacheSale sale in sales)
                 {
-                    s.Jobs = saleLinesCache.GetJobs(s.SaleID);
+                    sale.Jobs = saleLinesCache.GetJobs(sale.SaleID);
                 }
                 return sales;
             }
@@ -348,12 +348,12 @@ namespace fennevia.AFM.Myob
             {
                 if (fromDate.HasValue && toDate.HasValue)
                 {
-                    var cardIDs = from row in CacheTable.Rows.Cast<DataRow>() where ((row["CardRecordID"] != null) && (row["CardRecordID"] != DBNull.Value) && (row["Date"] != null) && (row["Date"] != DBNull.Value) && (row["Date"] is DateTime) && ((DateTime)row["Date"] >= fromDate.Value) && ((DateTime)row["Date"] <= toDate.Value)) group row by row["CardRecordID"] into cardGroup where ((double)cardGroup.Sum(r => (double)r["TotalPaid"]) > value) select (int)cardGroup.Key;
+                    var cardIDs = from row in CacheTable.Rows.Cast<DataRow>() where ((row["CardRecordID"] != null) && (row["CardRecordID"] != DBNull.Value) && (row["Date"] != null) && (row["Date"] != DBNull.Value) && (row["Date"] is DateTime) && ((DateTime)row["Date"] >= fromDate.Value) && ((DateTime)row["Date"] <= toDate.Value)) group row by row["CardRecordID"] into cardGroup where (cardGroup.Sum(r => (double)r["TotalPaid"]) > value) select (int)cardGroup.Key;
                     return cardIDs.ToList();
                 }
                 else
                 {
-                    var cardIDs = from row in CacheTable.Rows.Cast<DataRow>() where ((row["CardRecordID"] != null) && (row["CardRecordID"] != DBNull.Value)) group row by row["CardRecordID"] into cardGroup where ((double)cardGroup.Sum(r => (double)r["TotalPaid"]) > value) select (int)cardGroup.Key;
+                    var cardIDs = from row in CacheTable.Rows.Cast<DataRow>() where ((row["CardRecordID"] != null) && (row["CardRecordID"] != DBNull.Value)) group row by row["CardRecordID"] into cardGroup where (cardGroup.Sum(r => (double)r["TotalPaid"]) > value) select (int)cardGroup.Key;
                     return cardIDs.ToList();
                 }
             }
@@ -369,12 +369,12 @@ namespace fennevia.AFM.Myob
             {
                 if (fromDate.HasValue && toDate.HasValue)
                 {
-                    var cardIDs = from row in CacheTable.Rows.Cast<DataRow>() where ((row["CardRecordID"] != null) && (row["CardRecordID"] != DBNull.Value) && (row["Date"] != null) && (row["Date"] != DBNull.Value) && (row["Date"] is DateTime) && ((DateTime)row["Date"] >= fromDate.Value) && ((DateTime)row["Date"] <= toDate.Value)) group row by row["CardRecordID"] into cardGroup where ((double)cardGroup.Sum(r => (double)r["OutstandingBalance"]) > value) select (int)cardGroup.Key;
+                    var cardIDs = from row in CacheTable.Rows.Cast<DataRow>() where ((row["CardRecordID"] != null) && (row["CardRecordID"] != DBNull.Value) && (row["Date"] != null) && (row["Date"] != DBNull.Value) && (row["Date"] is DateTime) && ((DateTime)row["Date"] >= fromDate.Value) && ((DateTime)row["Date"] <= toDate.Value)) group row by row["CardRecordID"] into cardGroup where (cardGroup.Sum(r => (double)r["OutstandingBalance"]) > value) select (int)cardGroup.Key;
                     return cardIDs.ToList();
                 }
                 else
                 {
-                    var cardIDs = from row in CacheTable.Rows.Cast<DataRow>() where ((row["CardRecordID"] != null) && (row["CardRecordID"] != DBNull.Value)) group row by row["CardRecordID"] into cardGroup where ((double)cardGroup.Sum(r => (double)r["OutstandingBalance"]) > value) select (int)cardGroup.Key;
+                    var cardIDs = from row in CacheTable.Rows.Cast<DataRow>() where ((row["CardRecordID"] != null) && (row["CardRecordID"] != DBNull.Value)) group row by row["CardRecordID"] into cardGroup where (cardGroup.Sum(r => (double)r["OutstandingBalance"]) > value) select (int)cardGroup.Key;
                     return cardIDs.ToList();
                 }
             }
@@ -386,18 +386,18 @@ namespace fennevia.AFM.Myob
 
         private AFM.Shared.MyobCacheSale BuildSaleFromRow(DataRow saleRow)
         {
-            AFM.Shared.MyobCacheSale s = new AFM.Shared.MyobCacheSale();
-            s.CardRecordID = AFM.Shared.DataHelper.RowValue<int>(saleRow, "CardRecordID");
-            s.SaleID = AFM.Shared.DataHelper.RowValue<int>(saleRow, "SaleID");
-            s.SaleDate = AFM.Shared.DataHelper.RowValue<DateTime>(saleRow, "Date");
-            s.InvoiceNumber = AFM.Shared.DataHelper.RowValue<string>(saleRow, "InvoiceNumber");
-            s.CustomerPONumber = AFM.Shared.DataHelper.RowValue<string>(saleRow, "CustomerPONumber");
-            s.TotalPaid = AFM.Shared.DataHelper.RowValue<double>(saleRow, "TotalPaid");
-            s.OutstandingBalance = AFM.Shared.DataHelper.RowValue<double>(saleRow, "OutstandingBalance");
-            s.InvoiceStatusID = AFM.Shared.DataHelper.RowValue<string>(saleRow, "InvoiceStatusID");
-            s.SalesPersonID = AFM.Shared.DataHelper.RowValue<int>(saleRow, "SalesPersonID");
-            s.CurrencyID = AFM.Shared.DataHelper.RowValue<int>(saleRow, "CurrencyID");
-            return s;
+            AFM.Shared.MyobCacheSale sale = new AFM.Shared.MyobCacheSale();
+            sale.CardRecordID = AFM.Shared.DataHelper.RowValue<int>(saleRow, "CardRecordID");
+            sale.SaleID = AFM.Shared.DataHelper.RowValue<int>(saleRow, "SaleID");
+            sale.SaleDate = AFM.Shared.DataHelper.RowValue<DateTime>(saleRow, "Date");
+            sale.InvoiceNumber = AFM.Shared.DataHelper.RowValue<string>(saleRow, "InvoiceNumber");
+            sale.CustomerPONumber = AFM.Shared.DataHelper.RowValue<string>(saleRow, "CustomerPONumber");
+            sale.TotalPaid = AFM.Shared.DataHelper.RowValue<double>(saleRow, "TotalPaid");
+            sale.OutstandingBalance = AFM.Shared.DataHelper.RowValue<double>(saleRow, "OutstandingBalance");
+            sale.InvoiceStatusID = AFM.Shared.DataHelper.RowValue<string>(saleRow, "InvoiceStatusID");
+            sale.SalesPersonID = AFM.Shared.DataHelper.RowValue<int>(saleRow, "SalesPersonID");
+            sale.CurrencyID = AFM.Shared.DataHelper.RowValue<int>(saleRow, "CurrencyID");
+            return sale;
         }
     }
 }

@@ -35,11 +35,9 @@ namespace fennevia.AFM.Myob
         {
             try
             {
-                DataRow row = (from DataRow dr in CacheTable.Rows
-                               where (!DBNull.Value.Equals(dr[idFieldName])) && (dr[idFieldName] is int) && ((int)dr[idFieldName]) == id
-                               select dr).FirstOrDefault();
-
-                return row;
+                return (from DataRow dr in CacheTable.Rows
+                        where (!DBNull.Value.Equals(dr[idFieldName])) && (dr[idFieldName] is int) && ((int)dr[idFieldName]) == id
+                        select dr).FirstOrDefault();
             }
             catch (Exception ex)
             {
@@ -67,11 +65,9 @@ namespace fennevia.AFM.Myob
         {
             try
             {
-                DataRow row = (from DataRow dr in CacheTable.Rows
-                               where (!DBNull.Value.Equals(dr[idFieldName])) && (dr[idFieldName] is String) && ((String)dr[idFieldName]) == id
-                               select dr).FirstOrDefault();
-
-                return row;
+                return (from DataRow dr in CacheTable.Rows
+                        where (!DBNull.Value.Equals(dr[idFieldName])) && (dr[idFieldName] is String) && ((String)dr[idFieldName]) == id
+                        select dr).FirstOrDefault();
             }
             catch (Exception ex)
             {

@@ -36,11 +36,11 @@ namespace fennevia.AFM.Myob
                             return 0;
 
                         //get the WEG tax code
-                        Shared.MyobCacheTaxCode wedTax = GetTaxCodeInfo("WEG");
-                        Shared.MyobCacheTaxCode wedtax = GetTaxCodeInfo("WET");
-                        if (wedTax != null && wedtax != null)
+                        Shared.MyobCacheTaxCode WEGTax = GetTaxCodeInfo("WEG");
+                        Shared.MyobCacheTaxCode WETTax = GetTaxCodeInfo("WET");
+                        if (WEGTax != null && WETTax != null)
                         {
-                            taxRate = wedTax.TaxPercentageRate + wedtax.TaxPercentageRate;
+                            taxRate = WEGTax.TaxPercentageRate + WETTax.TaxPercentageRate;
                         }
                         else
                         {
@@ -79,9 +79,9 @@ namespace fennevia.AFM.Myob
 
                         if (taxInclusive == true)
                         {
-                            double taxInclusiveValue = 0;
-                            taxInclusiveValue = difference / (1 + taxRate);
-                            return (difference - taxInclusiveValue);
+                            double taxExclusiveValue = 0;
+                            taxExclusiveValue = difference / (1 + taxRate);
+                            return (difference - taxExclusiveValue);
                         }
                         else
                             return (difference * taxRate);

@@ -90,7 +90,7 @@ namespace fennevia.AFM.Myob
                 {
                     return new List<MyobCacheItem>();
                 }
-                return matchedItems.Select(item => item).Skip(startingIndex).Take(count).ToList();
+                return matchedItems.Skip(startingIndex).Take(count).ToList();
             }
             catch(Exception ex)
             {
